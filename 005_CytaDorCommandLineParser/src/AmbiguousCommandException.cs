@@ -1,0 +1,15 @@
+using System;
+
+namespace CytaDor.CommandLineParser
+{
+    /// <summary>
+    /// Thrown by command selection when more than one registered command fully matches the
+    /// arguments.
+    /// </summary>
+    public class AmbiguousCommandException : Exception
+    {
+        public AmbiguousCommandException()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CydaZo.Configuration
+{
+    /// <summary>
+    /// Exposes the device discovery option group.
+    /// </summary>
+    public interface IDeviceDiscoveryConfiguration
+    {
+        DeviceDiscoveryConfiguration DeviceDiscovery { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CydaZo.Output
+{
+    /// <summary>
+    /// Returns the formatter for the requested output format.
+    /// </summary>
+    public interface IDeviceInfoFormatterFactory
+    {
+        IDeviceInfoFormatter Create(OutputFormat outputFormat);
+    }
+}

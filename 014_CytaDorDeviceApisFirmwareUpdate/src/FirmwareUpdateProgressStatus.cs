@@ -1,0 +1,14 @@
+namespace CytaDor.DeviceApis.FirmwareUpdate
+{
+    public enum FirmwareUpdateProgressStatus
+    {
+        PreconditionsNotFulfilled,
+        HeadsetNotDocked,
+        DeviceRemoved,
+        UpdateInProgress,
+        ReturnToNormalModeFailed,
+        UpdateFailed,
+        UpdateCompleted,
+        UsbMassStorageDeviceNotDetected
+    }
+}

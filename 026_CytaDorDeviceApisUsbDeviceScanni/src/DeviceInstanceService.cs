@@ -1,0 +1,16 @@
+#nullable enable
+
+using System.Collections.Generic;
+
+namespace CytaDor.DeviceApis.UsbDeviceScanning
+{
+    /// <summary>
+    /// Returns a status code, and writes the related device's handle to the out parameter.
+    /// </summary>
+    internal delegate int GetRelative(out uint relativeHandle, uint deviceHandle, int flags);
+
+    public interface IDeviceInstanceService
+    {
+        IReadOnlyList<DeviceInstance> GetRootDevices();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Constraints
+{
+    public interface IFirmwareConstraintsService
+    {
+        IDowngradeValidator LoadConstraints();
+    }
+}

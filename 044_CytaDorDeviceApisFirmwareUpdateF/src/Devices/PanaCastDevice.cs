@@ -1,0 +1,14 @@
+using CytaDor.DeviceApis.DeviceAbstractions;
+
+namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices
+{
+    public class PanaCastDevice
+    {
+        public SerialNumber SerialNumber { get; }
+
+        public PanaCastDevice(SerialNumber serialNumber)
+        {
+            SerialNumber = serialNumber;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo
+{
+    public interface IDeviceInfoConfiguration
+    {
+        string DeviceInfoXmlFilename { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo
+{
+    public interface IFirmwareUpdateInfoSettings
+    {
+        string FirmwareUpdateInfoPath { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using CytaDor.DeviceApis.DeviceAbstractions;
+
+namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.PanaCast
+{
+    public interface IPanaCastFwUpdater : IDisposable
+    {
+        Version GetFirmwareVersion(SerialNumber serialNumber);
+        void UpdateFirmware(SerialNumber serialNumber, string firmwarePath);
+    }
+}

@@ -1,0 +1,9 @@
+internal sealed class Bootstrap
+{
+	/// <summary>
+	/// Empty constructor; the type holds no state.
+	/// </summary>
+	public Bootstrap()
+	{
+	}
+}
