@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.FwBuildVectorReader;
 
