@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.ModelBase;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
 {

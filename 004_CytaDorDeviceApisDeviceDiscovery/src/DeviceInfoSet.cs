@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.DeviceDiscovery.Win32.NativeMethods;
 using CytaDor.DeviceApis.ModelBase;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using static CytaDor.DeviceApis.ModelBase.Option;
 
 namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
@@ -53,7 +55,7 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
             // throws a Win32Exception from the last error.
             if (Discovery.SetupDiGetDeviceInstanceId(Handle, ref deviceInfo, instanceIdBuffer, BUFFER_SIZE,
                                                      out _) &&
-                DeviceInstanceId.Parse(instanceIdBuffer.ToString()).TryGet(out var instanceId))
+                Option.From(DeviceInstanceId.Parse(instanceIdBuffer.ToString())).TryGet(out var instanceId))
             {
                 return new DeviceInstance(deviceInfo.DevInst, DeviceSetupClass.Get(deviceInfo.ClassGuid),
                                           instanceId);

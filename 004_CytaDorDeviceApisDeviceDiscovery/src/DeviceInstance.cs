@@ -7,6 +7,7 @@ using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.DeviceDiscovery.Win32.DeviceProperties;
 using CytaDor.DeviceApis.DeviceDiscovery.Win32.NativeMethods;
 using CytaDor.DeviceApis.ModelBase;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using static CytaDor.DeviceApis.ModelBase.Option;
 
 namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
@@ -158,9 +159,8 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
                     return None<DeviceInstanceId>();
                 }
 
-                // Read with the platform default character set, which must match how
-                // CM_Get_Device_ID is declared.
-                var instanceString = Marshal.PtrToStringAuto(pointer);
+                // Read as UTF-16, which matches how CM_Get_Device_ID is declared.
+                var instanceString = Marshal.PtrToStringUni(pointer);
                 if (instanceString == null)
                 {
                     return None<DeviceInstanceId>();

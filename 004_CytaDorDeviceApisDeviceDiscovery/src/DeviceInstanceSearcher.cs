@@ -2,6 +2,7 @@ using System;
 using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.DeviceDiscovery.Win32.NativeMethods;
 using CytaDor.DeviceApis.ModelBase;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
 {

@@ -1,3 +1,5 @@
+using CytaDor.DeviceApis.DeviceAbstractions;
+
 namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
 {
     public class DeviceInterface

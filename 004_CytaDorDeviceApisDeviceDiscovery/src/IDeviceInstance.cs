@@ -1,6 +1,7 @@
 using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.DeviceDiscovery.Win32.DeviceProperties;
 using CytaDor.DeviceApis.ModelBase;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using System.Collections.Generic;
 
 namespace CytaDor.DeviceApis.DeviceDiscovery.Win32

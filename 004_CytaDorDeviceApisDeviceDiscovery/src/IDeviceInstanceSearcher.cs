@@ -1,5 +1,6 @@
 using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.ModelBase;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
 {

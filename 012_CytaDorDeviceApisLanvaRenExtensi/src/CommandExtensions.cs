@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 using CytaDor.DeviceApis.LanvaRen;
 using CytaDor.DeviceApis.LanvaRen.DataTypes;
-using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.LanvaRen.Extensions
 {

@@ -6,7 +6,7 @@ namespace CytaDor.DeviceApis.LanvaRen
     /// A command id from the packet's fifth byte. SubcommandType names the enumeration searched to
     /// resolve the sixth byte. Equality uses only Id.
     /// </summary>
-    public class Command : ModelBase.Enumeration, IEquatable<Command>
+    public partial class Command : ModelBase.Enumeration, IEquatable<Command>
     {
         public Command(int id, string name, string description, Type subcommandType) : base(id, name)
         {

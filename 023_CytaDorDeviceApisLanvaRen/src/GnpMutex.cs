@@ -29,7 +29,7 @@ namespace CytaDor.DeviceApis.LanvaRen
             MutexSecurity mutexSecurity = CreateMutexSecuritySettings();
             // Created unowned; the access rule grants everyone full control, so any user's process
             // can open and wait on it.
-            mutex = MutexAcl.Create(false, mutexName, out bool _, mutexSecurity);
+            mutex = new Mutex(false, mutexName, out bool _, mutexSecurity);
         }
 
         public static GnpMutex CreateGnpMutex()

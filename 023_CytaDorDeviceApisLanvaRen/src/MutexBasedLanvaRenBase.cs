@@ -8,12 +8,12 @@ namespace CytaDor.DeviceApis.LanvaRen
 	/// Guards each send with a shared cross-process mutex when the options ask for it, otherwise
 	/// behaves like the base class.
 	/// </summary>
-	public abstract class MutexBasedLanvaRenBase : LanvaRenBase
+	public abstract class MutexBasedGnProtocolBase : GnProtocolBase
 	{
 		private readonly GnpMutexOptions mutexOptions;
 		private readonly GnpMutex gnpMutex = GnpMutex.CreateGnpMutex();
 
-		protected MutexBasedLanvaRenBase(GnpMutexOptions mutexOptions) : base(GetTaskScheduler(mutexOptions))
+		protected MutexBasedGnProtocolBase(GnpMutexOptions mutexOptions) : base(GetTaskScheduler(mutexOptions))
 		{
 			this.mutexOptions = mutexOptions;
 		}

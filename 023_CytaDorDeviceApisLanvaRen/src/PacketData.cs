@@ -10,7 +10,7 @@ namespace CytaDor.DeviceApis.LanvaRen
 	/// Abstract base class for various kinds of packet data.
 	/// Use one of the descendants to wrap a simple packet of data.
 	/// </summary>
-	public abstract class PacketData : IEquatable<PacketData>, IReadOnlyList<byte>
+	public abstract partial class PacketData : IEquatable<PacketData>, IReadOnlyList<byte>
 	{
 		/// <summary>
 		/// The empty packet data (no data).

@@ -13,7 +13,7 @@ namespace CytaDor.DeviceApis.LanvaRen
 		/// Listens to both reply and event packets and completes with the first one the predicate
 		/// accepts.
 		/// </summary>
-		private readonly ILanvaRenListener lanvaRen;
+		private readonly IGnProtocolListener lanvaRen;
 		private readonly Func<GnpPacket, bool> packetPredicate;
 		private readonly CancellationToken globalCancellation;
 		private readonly TaskCompletionSource<GnpPacket> responseTask;
@@ -23,19 +23,19 @@ namespace CytaDor.DeviceApis.LanvaRen
 		/// </summary>
 		/// <param name="lanvaRen">The listener providing the incoming packets.</param>
 		/// <param name="packetPredicate">Decides whether the packet is a match.</param>
-		public PacketWaitHandle(ILanvaRenListener lanvaRen, Func<GnpPacket, bool> packetPredicate) : this(lanvaRen, packetPredicate, CancellationToken.None)
+		public PacketWaitHandle(IGnProtocolListener lanvaRen, Func<GnpPacket, bool> packetPredicate) : this(lanvaRen, packetPredicate, CancellationToken.None)
 		{
 		}
 
-		internal PacketWaitHandle(ILanvaRenListener lanvaRen, Func<GnpPacket, bool> packetPredicate, CancellationToken globalCancellation)
+		internal PacketWaitHandle(IGnProtocolListener lanvaRen, Func<GnpPacket, bool> packetPredicate, CancellationToken globalCancellation)
 		{
 			this.lanvaRen = lanvaRen;
 			this.packetPredicate = packetPredicate;
 			this.globalCancellation = globalCancellation;
 
 			this.responseTask = new TaskCompletionSource<GnpPacket>();
-			lanvaRen.LanvaRenReplyPacketReceived += LanvaRen_LanvaRenPacketReceived;
-			lanvaRen.LanvaRenEventPacketReceived += LanvaRen_LanvaRenPacketReceived;
+			lanvaRen.GnProtocolReplyPacketReceived += LanvaRen_LanvaRenPacketReceived;
+			lanvaRen.GnProtocolEventPacketReceived += LanvaRen_LanvaRenPacketReceived;
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace CytaDor.DeviceApis.LanvaRen
 		/// set.
 		/// </summary>
 		private void LanvaRen_LanvaRenPacketReceived(object sender,
-			LanvaRenPacketInputEventArgs e)
+			GnProtocolPacketInputEventArgs e)
 		{
 			if (packetPredicate(e.Packet))
 			{
@@ -73,8 +73,8 @@ namespace CytaDor.DeviceApis.LanvaRen
 		/// </summary>
 		public void Dispose()
 		{
-			lanvaRen.LanvaRenReplyPacketReceived -= LanvaRen_LanvaRenPacketReceived;
-			lanvaRen.LanvaRenEventPacketReceived -= LanvaRen_LanvaRenPacketReceived;
+			lanvaRen.GnProtocolReplyPacketReceived -= LanvaRen_LanvaRenPacketReceived;
+			lanvaRen.GnProtocolEventPacketReceived -= LanvaRen_LanvaRenPacketReceived;
 		}
 	}
 }

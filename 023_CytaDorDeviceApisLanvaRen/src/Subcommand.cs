@@ -22,7 +22,7 @@ namespace CytaDor.DeviceApis.LanvaRen
         /// <param name="id">The identifier.</param>
         /// <param name="name">The name.</param>
         /// <param name="supportedAttributes">The packet types that this <see cref="Subcommand" /> supports.</param>
-        protected Subcommand(Command command, int id, string name, PacketType[] supportedAttributes) : base(id, name)
+        protected Subcommand(Command command, int id, string name, params PacketType[] supportedAttributes) : base(id, name)
         {
             this.supportedAttributes = supportedAttributes;
             this.Command = command;

@@ -1,6 +1,7 @@
 #nullable enable
 
 using System.Collections.Generic;
+using CytaDor.DeviceApis.DeviceDiscovery.Win32;
 
 namespace CytaDor.DeviceApis.UsbDeviceScanning
 {

@@ -18,7 +18,7 @@ namespace CytaDor.DeviceApis.LanvaRen.UsbHid
             this IServiceCollection services)
         {
             // Register the factory for creating protocol instances
-            services.AddSingleton<ILanvaRenOverUsbHidFactory, LanvaRenOverUsbHidFactory>();
+            services.AddSingleton<IGnProtocolOverUsbHidFactory, GnProtocolOverUsbHidFactory>();
 
             // Register the default raw packet data reader if not already registered by application
             if (!services.Any(d => d.ServiceType == typeof(CytaDor.DeviceApis.LanvaRen.IPacketDataReader)))

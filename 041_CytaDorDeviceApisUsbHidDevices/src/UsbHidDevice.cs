@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CytaDor.DeviceApis.ModelBase.Logging;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.UsbHidDevices.Descriptors;
 using Microsoft.Extensions.Logging;
@@ -38,11 +37,11 @@ namespace CytaDor.DeviceApis.UsbHidDevices
 
         public VendorId VendorId { get; }
 
-        public DeviceAbstractions.ProductId ProductId { get; }
+        public ProductId ProductId { get; }
 
-        public DeviceAbstractions.FirmwareVersion FirmwareVersion { get; }
+        public FirmwareVersion FirmwareVersion { get; }
 
-        public DeviceAbstractions.SerialNumber SerialNumber { get; }
+        public SerialNumber SerialNumber { get; }
 
         public UsbDeviceInstanceId DeviceInstanceId { get; }
 

@@ -29,7 +29,7 @@ namespace CytaDor.DeviceApis.UsbHidDevices
             // NotRange, so a usage range keeps only that entry.
             return new ValueUsage(
                 valueCaps.ReportID,
-                valueCaps.ReportCount > 1 ? UsageType.Array : UsageType.Value,
+                valueCaps.ReportCount > 1 ? UsageType.UsageValueArray : UsageType.UsageValue,
                     Usage.Get(valueCaps.UsagePage, valueCaps.NotRange.Usage),
                 valueCaps.IsAbsolute,
                 valueBytesCount);

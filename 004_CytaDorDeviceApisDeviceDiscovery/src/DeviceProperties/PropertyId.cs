@@ -73,7 +73,9 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32.DeviceProperties
             private static readonly Guid setupApiCategory = new Guid("A45C254E-DF1C-4EFD-8020-67D146A850E0");
             private static readonly Guid instanceCategory = new Guid("78C34FC8-104A-4ACA-9EA4-524D52996E57");
 
+            public static readonly PropertyId HardwareIds = new PropertyId(setupApiCategory, 3);
             public static readonly PropertyId FriendlyName = new PropertyId(setupApiCategory, 14);
+            public static readonly PropertyId BusReportedDeviceDesc = new PropertyId(new Guid("540B947E-8B40-45BC-A8A2-6A0B894CBDA2"), 4);
             public static readonly PropertyId InstanceId = new PropertyId(instanceCategory, 256);
             public static readonly PropertyId ContainerId = new PropertyId(new Guid("8C7ED206-3F8A-4827-B3AB-AE9E1FAEFC6C"), 2);
         }

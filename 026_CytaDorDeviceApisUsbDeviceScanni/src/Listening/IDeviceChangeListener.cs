@@ -1,4 +1,5 @@
 using System;
+using CytaDor.DeviceApis.DeviceDiscovery.Win32;
 
 namespace CytaDor.DeviceApis.UsbDeviceScanning.Listening
 {
