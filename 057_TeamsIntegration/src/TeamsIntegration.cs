@@ -11,7 +11,7 @@ using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Microsoft.Win32;
 using SoftphoneAddRemoveExFeatureInterface;
 using SoftphoneIntegrationPartInterface;
-using UsbDeviceInfo;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using Timer = System.Timers.Timer;
 
 namespace TeamsIntegration
