@@ -7,8 +7,8 @@ using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using CytaDor.DeviceApis.Bluetooth;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.ModelBase;
-using CytaDor.DeviceApis.ModelBase.Extensions;
 using Microsoft.Extensions.Logging;
 using Option = CytaDor.DeviceApis.ModelBase.Option;
 

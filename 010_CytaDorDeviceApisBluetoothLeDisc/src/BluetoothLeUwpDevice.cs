@@ -18,6 +18,13 @@ namespace CytaDor.DeviceApis.Bluetooth.Le.Discovery.Uwp
         private BluetoothLEDevice belwDev;
         private ILogger logger;
 
+        public BluetoothLeUwpDevice(BluetoothLeDeviceId id, BluetoothLEDevice device, BluetoothAddress address, string name, DeviceInformationServiceInfo deviceInformation, ILogger logger)
+            : base(id, address, name, deviceInformation.VendorId, deviceInformation.ProductId, deviceInformation.FirmwareVersion)
+        {
+            belwDev = device;
+            this.logger = logger ?? NullLogger.Instance;
+        }
+
         public override async Task<Option<IGattService>> FindGattServiceAsync(GattServiceId serviceId, CancellationToken cancellationToken)
         {
             // Uncached mode queries the device itself rather than using stored service data.

@@ -1,5 +1,6 @@
 using CytaDor.DeviceApis.Bluetooth.Discovery.Uwp;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.ModelBase;
 using System.Threading.Tasks;
 using Win = Windows.Devices.Enumeration;

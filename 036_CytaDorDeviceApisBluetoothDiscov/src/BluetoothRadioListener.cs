@@ -71,5 +71,16 @@ namespace CytaDor.DeviceApis.Bluetooth.Discovery.Uwp
             this.radio = r;
             this.radio.StateChanged += Radio_StateChanged;
         }
+
+        /// <summary>
+        /// Stops listening; no event is raised afterwards.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.radio != null)
+            {
+                this.radio.StateChanged -= Radio_StateChanged;
+            }
+        }
     }
 }

@@ -11,7 +11,6 @@ using Windows.Devices.Bluetooth.Advertisement;
 using CytaDor.DeviceApis.Bluetooth;
 using Windows.Foundation;
 using CytaDor.DeviceApis.DeviceAbstractions;
-using static CytaDor.DeviceApis.ModelBase.Pattern;
 
 namespace CytaDor.DeviceApis.Bluetooth.Discovery.Uwp.Queries
 {

@@ -3,6 +3,7 @@
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.Bluetooth;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.Bluetooth.Classic
 {
