@@ -10,6 +10,8 @@ namespace CytaDor.DeviceApis.UsbDeviceInformation
         {
         }
 
-        public static DeviceInstanceId ParseId(string value) => Parse(DeviceEnumerator.Hid, value);
+        public static DeviceInstanceId ParseId(string value) =>
+            Parse(value, DeviceEnumerator.Hid, (vendorId, productId, instance) =>
+                new HidDeviceInstanceId(value, vendorId, productId, instance));
     }
 }

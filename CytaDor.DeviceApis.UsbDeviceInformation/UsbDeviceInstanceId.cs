@@ -29,9 +29,16 @@ namespace CytaDor.DeviceApis.UsbDeviceInformation
 
         public SerialNumber SerialNumber { get; }
 
-        public new static DeviceInstanceId Parse(string value) => Parse(DeviceEnumerator.Usb, value);
+        public new static DeviceInstanceId Parse(string value) =>
+            Parse(value, DeviceEnumerator.Usb, (vendorId, productId, instance) =>
+                new UsbDeviceInstanceId(DeviceEnumerator.Usb, value, vendorId, productId, instance));
 
-        protected static DeviceInstanceId Parse(DeviceEnumerator enumerator, string value)
+        /// <summary>
+        /// The id that create makes from the parsed ids, or a plain DeviceInstanceId for a path
+        /// without them.
+        /// </summary>
+        protected static DeviceInstanceId Parse(string value, DeviceEnumerator enumerator,
+            Func<VendorId, ProductId, string, UsbDeviceInstanceId> create)
         {
             var match = IdPattern.Match(value);
             if (!match.Success)
@@ -39,8 +46,7 @@ namespace CytaDor.DeviceApis.UsbDeviceInformation
                 return new DeviceInstanceId(enumerator, value);
             }
 
-            return new UsbDeviceInstanceId(enumerator, value,
-                new VendorId(Convert.ToInt32(match.Groups["vid"].Value, 16)),
+            return create(new VendorId(Convert.ToInt32(match.Groups["vid"].Value, 16)),
                 new ProductId(Convert.ToInt32(match.Groups["pid"].Value, 16)),
                 match.Groups["instance"].Value);
         }

@@ -21,7 +21,7 @@ namespace CytaDor.DeviceApis.UsbDeviceScanning
         private static readonly Regex RevisionPattern = new Regex(@"&REV_(?<major>[0-9]{2})(?<minor>[0-9]{2})",
                                                                   RegexOptions.IgnoreCase);
 
-        private static readonly Regex UsagePagePattern = new Regex(@"^HID_DEVICE_UP:(?<page>[0-9A-F]{4})_U:",
+        private static readonly Regex UsagePagePattern = new Regex(@"UP:(?<page>[0-9A-F]{4})_U:",
                                                                    RegexOptions.IgnoreCase);
 
         private readonly IDeviceInstanceSearcher instanceSearcher;

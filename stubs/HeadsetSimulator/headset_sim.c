@@ -1,0 +1,1019 @@
+/*
+ * Stand-in for the headset hardware: a simulated GN headset (one or more devices) that the
+ * native Windows-API shim of stubs/win32 talks to, in place of the USB HID device behind
+ * hid.dll/kernel32 ReadFile/WriteFile on Windows.
+ *
+ *   headset-sim --devices <file> [--socket <path>]
+ *   (defaults: $HEADSET_SIM_DEVICES, $HEADSET_SIM_SOCKET or /tmp/headset-sim.sock)
+ *
+ * Device list file, one device a line (# starts a comment), comma separated:
+ *   name, VID, PID, DFU PID, serial, firmware version, transport usb|ble, GN protocol yes|no
+ * optionally followed by key=value fields: fwu=<id>[+<id>...] (IDENT FWU_PROTOCOL answer,
+ * default 13 = GnpFile), battery=<percent>.
+ *
+ * Socket protocol (one connection per request; a text command line first):
+ *   LIST                         -> "DEV\t<name>\t<vid>\t<pid>\t<dfupid>\t<serial>\t<fw>\t<usb|ble>\t<yes|no>" per
+ *                                   present device, then "END"
+ *   OPEN\t<serial>               -> "OK" then HID report frames both ways: 2-byte LE length + report
+ *                                   (report id in byte 0). Input reports go to every open handle.
+ *   GETREPORT\t<serial>\t<F|I>\t<id> -> "OK\t<hex of the report>"
+ *   SETFEATURE\t<serial>\t<hex>  -> "OK"
+ *   GNP\t<serial>                -> "OK" then raw GN packets both ways, each prefixed by one length
+ *                                   byte (for the Bluetooth LE stand-in)
+ * stdin commands: list | press <button> [serial] | release <button> [serial] | jack in|out [serial]
+ *   | qd in|out [serial] | unplug [serial] | plug [serial] | reboot [serial] | dfu [serial]
+ *   | version <ver> [serial] | help | quit    (buttons: hook mute flash redial linebusy reject)
+ */
+#define _GNU_SOURCE
+#include <ctype.h>
+#include <errno.h>
+#include <poll.h>
+#include <signal.h>
+#include <stdarg.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+#include <sys/socket.h>
+#include <sys/un.h>
+#include <time.h>
+#include <unistd.h>
+
+#include "md5.h"
+
+#define MAX_DEV 32
+#define MAX_CLIENTS 128
+#define MAX_FILES 8
+#define REPORT_LEN 64
+
+/* GN protocol packet types (top two bits of byte 3), as 023's PacketType */
+#define PT_EVENT 0x00
+#define PT_READ 0x40
+#define PT_WRITE 0x80
+#define PT_REPLY 0xC0
+
+/* commands */
+#define CMD_IDENT 2
+#define CMD_FILE 3
+#define CMD_DFU 7
+#define CMD_DEVICE 13
+#define CMD_FWU 15
+#define CMD_STATUS 18
+#define CMD_VIDEO 38
+#define CMD_ECHO 252
+#define CMD_NACK 254
+#define CMD_ACK 255
+
+/* NACK codes */
+#define NACK_BAD_STATE 0xF3
+#define NACK_UNKNOWN_CMD 0xF6
+#define NACK_FILE_NOT_FOUND 0xF7
+#define NACK_ILLEGAL_PARAM 0xFA
+#define NACK_OUT_OF_SEQUENCE 0xFB
+#define NACK_NO_SPACE 0xFC
+#define NACK_UNKNOWN_SUB_CMD 0xFF
+
+typedef struct {
+    char name[64];
+    uint8_t *data;
+    uint32_t size;
+    uint8_t md5[16];
+} simfile_t;
+
+typedef struct {
+    char name[128];
+    unsigned vid, pid, dfupid;
+    char serial[64];
+    char fw[32];
+    int usb, gnp;
+    uint8_t fwu[8];
+    int nfwu;
+    int battery;
+    /* state */
+    int present, dfu_mode;
+    uint8_t buttons1, buttons2; /* input report 2 bytes 1 and 2 */
+    uint8_t leds1, leds2;       /* output report 3 bytes 1 and 2 */
+    uint8_t feature1;
+    simfile_t files[MAX_FILES];
+    /* file transfer in progress */
+    int xfer_active;
+    char xfer_name[64];
+    uint8_t *xfer_data;
+    uint32_t xfer_size, xfer_got;
+    uint8_t xfer_seq;
+    int delete_pending;
+    /* reboot */
+    double reboot_at, return_at;
+    char next_fw[32];
+} device_t;
+
+enum { C_CMD, C_HID, C_GNP };
+
+typedef struct {
+    int fd;
+    int state;
+    int dev;
+    uint8_t in[8192];
+    size_t inlen;
+    uint8_t pkt[256]; /* GN packet being assembled from output reports */
+    size_t pktlen;
+} client_t;
+
+static device_t devs[MAX_DEV];
+static int ndev;
+static client_t clients[MAX_CLIENTS];
+static int nclients;
+static int listen_fd = -1;
+static const char *sock_path;
+static int verbose;
+
+static double now_s(void)
+{
+    struct timespec ts;
+    clock_gettime(CLOCK_MONOTONIC, &ts);
+    return (double)ts.tv_sec + ts.tv_nsec / 1e9;
+}
+
+static void say(const char *fmt, ...)
+{
+    va_list ap;
+    va_start(ap, fmt);
+    vprintf(fmt, ap);
+    va_end(ap);
+    printf("\n");
+    fflush(stdout);
+}
+
+static void trim(char *s)
+{
+    char *p = s;
+    while (isspace((unsigned char)*p)) p++;
+    memmove(s, p, strlen(p) + 1);
+    size_t n = strlen(s);
+    while (n > 0 && isspace((unsigned char)s[n - 1])) s[--n] = 0;
+}
+
+static unsigned cur_pid(const device_t *d) { return d->dfu_mode && d->dfupid ? d->dfupid : d->pid; }
+
+/* ---------------------------------------------------------------- device list */
+
+static int load_devices(const char *path)
+{
+    FILE *f = fopen(path, "r");
+    if (!f) { fprintf(stderr, "headset-sim: cannot read device list %s: %s\n", path, strerror(errno)); return -1; }
+    char line[1024];
+    int lineno = 0;
+    while (fgets(line, sizeof line, f)) {
+        lineno++;
+        char *hash = strchr(line, '#');
+        if (hash) *hash = 0;
+        trim(line);
+        if (!*line) continue;
+        char *fields[16];
+        int nf = 0;
+        char *s = line;
+        for (;;) {
+            char *c = strchr(s, ',');
+            if (c) *c = 0;
+            trim(s);
+            if (nf < 16) fields[nf++] = s;
+            if (!c) break;
+            s = c + 1;
+        }
+        if (nf < 8) { fprintf(stderr, "headset-sim: %s:%d: expected 8 fields\n", path, lineno); continue; }
+        if (ndev >= MAX_DEV) break;
+        device_t *d = &devs[ndev];
+        memset(d, 0, sizeof *d);
+        snprintf(d->name, sizeof d->name, "%s", fields[0]);
+        d->vid = (unsigned)strtoul(fields[1], NULL, 0);
+        d->pid = (unsigned)strtoul(fields[2], NULL, 0);
+        d->dfupid = (unsigned)strtoul(fields[3], NULL, 0);
+        snprintf(d->serial, sizeof d->serial, "%s", fields[4]);
+        snprintf(d->fw, sizeof d->fw, "%s", fields[5]);
+        d->usb = strcasecmp(fields[6], "ble") != 0;
+        d->gnp = strcasecmp(fields[7], "no") != 0;
+        d->fwu[0] = 13;
+        d->nfwu = 1;
+        d->battery = 80;
+        for (int i = 8; i < nf; i++) {
+            if (strncasecmp(fields[i], "fwu=", 4) == 0) {
+                d->nfwu = 0;
+                char *p = fields[i] + 4;
+                while (*p && d->nfwu < 8) {
+                    d->fwu[d->nfwu++] = (uint8_t)strtoul(p, &p, 0);
+                    while (*p && !isdigit((unsigned char)*p)) p++;
+                }
+            } else if (strncasecmp(fields[i], "battery=", 8) == 0) {
+                d->battery = atoi(fields[i] + 8);
+            }
+        }
+        d->present = 1;
+        d->buttons2 = 0x03; /* QD connected, jack in */
+        d->feature1 = 0x03;
+        ndev++;
+    }
+    fclose(f);
+    return 0;
+}
+
+static device_t *find_device(const char *serial, int present_only)
+{
+    for (int i = 0; i < ndev; i++)
+        if (strcasecmp(devs[i].serial, serial) == 0 && (!present_only || devs[i].present)) return &devs[i];
+    return NULL;
+}
+
+/* ---------------------------------------------------------------- clients */
+
+static void close_client(int i)
+{
+    close(clients[i].fd);
+    clients[i] = clients[--nclients];
+}
+
+static void close_device_clients(device_t *d)
+{
+    int idx = (int)(d - devs);
+    for (int i = nclients - 1; i >= 0; i--)
+        if (clients[i].state != C_CMD && clients[i].dev == idx) close_client(i);
+}
+
+static int write_all(int fd, const void *buf, size_t len)
+{
+    const char *p = buf;
+    while (len > 0) {
+        ssize_t n = send(fd, p, len, MSG_NOSIGNAL);
+        if (n < 0) { if (errno == EINTR) continue; return -1; }
+        p += n;
+        len -= (size_t)n;
+    }
+    return 0;
+}
+
+static void send_input_report(device_t *d, const uint8_t *report)
+{
+    uint8_t frame[2 + REPORT_LEN];
+    frame[0] = REPORT_LEN;
+    frame[1] = 0;
+    memcpy(frame + 2, report, REPORT_LEN);
+    int idx = (int)(d - devs);
+    for (int i = 0; i < nclients; i++)
+        if (clients[i].state == C_HID && clients[i].dev == idx) write_all(clients[i].fd, frame, sizeof frame);
+}
+
+static void send_button_report(device_t *d)
+{
+    uint8_t r[REPORT_LEN] = {0};
+    r[0] = 2;
+    r[1] = d->buttons1;
+    r[2] = d->buttons2;
+    send_input_report(d, r);
+}
+
+/* Sends a GN packet from the device: as input report 1 to HID handles (chunked into 63-byte
+ * pieces), and length-prefixed to raw GNP connections. */
+static void send_packet(device_t *d, const uint8_t *pkt, size_t len)
+{
+    if (verbose) {
+        printf("[%s] >>", d->serial);
+        for (size_t i = 0; i < len; i++) printf(" %02x", pkt[i]);
+        printf("\n");
+        fflush(stdout);
+    }
+    int idx = (int)(d - devs);
+    for (size_t off = 0; off < len; off += 63) {
+        uint8_t r[REPORT_LEN] = {0};
+        r[0] = 1;
+        memcpy(r + 1, pkt + off, len - off < 63 ? len - off : 63);
+        send_input_report(d, r);
+    }
+    uint8_t frame[1 + 256];
+    frame[0] = (uint8_t)len;
+    memcpy(frame + 1, pkt, len);
+    for (int i = 0; i < nclients; i++)
+        if (clients[i].state == C_GNP && clients[i].dev == idx) write_all(clients[i].fd, frame, len + 1);
+}
+
+/* ---------------------------------------------------------------- GN protocol */
+
+typedef struct {
+    uint8_t dst, src, id, type, cmd;
+    int has_sub;
+    uint8_t sub;
+    const uint8_t *data;
+    size_t dlen;
+} gnp_t;
+
+static void reply(device_t *d, const gnp_t *rq, const void *data, size_t dlen)
+{
+    uint8_t p[64];
+    if (dlen > 57) dlen = 57;
+    p[0] = rq->src;
+    p[1] = rq->dst;
+    p[2] = rq->id;
+    p[3] = (uint8_t)(PT_REPLY | (6 + dlen));
+    p[4] = rq->cmd;
+    p[5] = rq->sub;
+    if (dlen) memcpy(p + 6, data, dlen);
+    send_packet(d, p, 6 + dlen);
+}
+
+static void ack(device_t *d, const gnp_t *rq)
+{
+    uint8_t p[5] = {rq->src, rq->dst, rq->id, (uint8_t)(PT_REPLY | 5), CMD_ACK};
+    send_packet(d, p, 5);
+}
+
+static void nack(device_t *d, const gnp_t *rq, uint8_t code)
+{
+    uint8_t p[6] = {rq->src, rq->dst, rq->id, (uint8_t)(PT_REPLY | 6), CMD_NACK, code};
+    send_packet(d, p, 6);
+    say("[%s] GNP NACK 0x%02x to cmd %u sub %u type 0x%02x", d->serial, code, rq->cmd, rq->sub, rq->type);
+}
+
+static void reply_str(device_t *d, const gnp_t *rq, const char *s, int nul)
+{
+    reply(d, rq, s, strlen(s) + (nul ? 1 : 0));
+}
+
+/* Finds a firmware version in the bytes of a transferred file: the text after "version" and
+ * '=', ':', '"' or spaces, made of digits and dots. */
+static int find_version_in(const uint8_t *b, size_t n, char *out, size_t cap)
+{
+    for (size_t i = 0; i + 8 < n; i++) {
+        if (strncasecmp((const char *)b + i, "version", 7) != 0) continue;
+        size_t j = i + 7;
+        int seps = 0;
+        while (j < n && seps < 4 && (b[j] == '=' || b[j] == ':' || b[j] == '"' || b[j] == '\'' || b[j] == ' ')) { j++; seps++; }
+        if (seps == 0 || j >= n || !isdigit(b[j])) continue;
+        size_t k = 0;
+        int dots = 0;
+        while (j < n && k + 1 < cap && (isdigit(b[j]) || b[j] == '.')) { dots += b[j] == '.'; out[k++] = (char)b[j++]; }
+        out[k] = 0;
+        while (k > 0 && out[k - 1] == '.') out[--k] = 0;
+        if (dots >= 1) return 1;
+    }
+    return 0;
+}
+
+static int find_version(const simfile_t *f, char *out, size_t cap)
+{
+    if (find_version_in(f->data, f->size, out, cap)) return 1;
+    if (f->size > 4 && memcmp(f->data, "PK\3\4", 4) == 0) {
+        char tmp[] = "/tmp/headset-sim-XXXXXX";
+        int fd = mkstemp(tmp);
+        if (fd < 0) return 0;
+        int ok = write_all(fd, f->data, f->size) == 0;
+        close(fd);
+        int found = 0;
+        if (ok) {
+            char cmd[128];
+            snprintf(cmd, sizeof cmd, "unzip -p '%s' 2>/dev/null", tmp);
+            FILE *p = popen(cmd, "r");
+            if (p) {
+                size_t capb = 1 << 20, len = 0;
+                uint8_t *buf = malloc(capb);
+                size_t r;
+                while (buf && (r = fread(buf + len, 1, capb - len, p)) > 0) {
+                    len += r;
+                    if (len == capb) { capb *= 2; buf = realloc(buf, capb); }
+                }
+                pclose(p);
+                if (buf) found = find_version_in(buf, len, out, cap);
+                free(buf);
+            }
+        }
+        unlink(tmp);
+        return found;
+    }
+    return 0;
+}
+
+static void bump_version(const char *v, char *out, size_t cap)
+{
+    unsigned a = 0, b = 0, c = 0;
+    sscanf(v, "%u.%u.%u", &a, &b, &c);
+    snprintf(out, cap, "%u.%u.%u", a, b, c + 1);
+}
+
+static void schedule_reboot(device_t *d, const char *new_fw)
+{
+    double t = now_s();
+    d->reboot_at = t + 1.0;
+    d->return_at = t + 3.0;
+    snprintf(d->next_fw, sizeof d->next_fw, "%s", new_fw ? new_fw : d->fw);
+}
+
+static simfile_t *find_file(device_t *d, const char *name)
+{
+    for (int i = 0; i < MAX_FILES; i++)
+        if (d->files[i].data && strcmp(d->files[i].name, name) == 0) return &d->files[i];
+    return NULL;
+}
+
+static void delete_file(device_t *d, const char *name)
+{
+    simfile_t *f = find_file(d, name);
+    if (f) { free(f->data); memset(f, 0, sizeof *f); }
+}
+
+static void handle_file(device_t *d, const gnp_t *rq)
+{
+    const uint8_t *x = rq->data;
+    size_t n = rq->dlen;
+    switch (rq->sub) {
+    case 0: /* WRITE: start (name + size), continuation (0x40|len, seq, data), cancel (0x80) */
+        if (n < 1) { nack(d, rq, NACK_ILLEGAL_PARAM); return; }
+        if ((x[0] & 0xC0) == 0x00) {
+            size_t plen = x[0] & 0x3F;
+            if (plen < 5 || n < 1 + plen) { nack(d, rq, NACK_ILLEGAL_PARAM); return; }
+            uint32_t size = ((uint32_t)x[1] << 24) | ((uint32_t)x[2] << 16) | ((uint32_t)x[3] << 8) | x[4];
+            free(d->xfer_data);
+            d->xfer_data = malloc(size ? size : 1);
+            d->xfer_size = size;
+            d->xfer_got = 0;
+            d->xfer_seq = 0;
+            d->xfer_active = 1;
+            size_t nl = plen - 4 < sizeof d->xfer_name - 1 ? plen - 4 : sizeof d->xfer_name - 1;
+            memcpy(d->xfer_name, x + 5, nl);
+            d->xfer_name[nl] = 0;
+            say("[%s] file transfer start: %s, %u bytes", d->serial, d->xfer_name, size);
+        } else if ((x[0] & 0xC0) == 0x40) {
+            if (!d->xfer_active) { if (rq->type != PT_EVENT) nack(d, rq, NACK_BAD_STATE); return; }
+            size_t blen = (x[0] & 0x3F);
+            if (blen < 1 || n < 1 + blen) { if (rq->type != PT_EVENT) nack(d, rq, NACK_ILLEGAL_PARAM); return; }
+            if (x[1] != d->xfer_seq) {
+                say("[%s] file transfer: block %u out of sequence (expected %u)", d->serial, x[1], d->xfer_seq);
+                d->xfer_active = 0;
+                if (rq->type != PT_EVENT) nack(d, rq, NACK_OUT_OF_SEQUENCE);
+                return;
+            }
+            size_t dl = blen - 1;
+            if (d->xfer_got + dl > d->xfer_size) dl = d->xfer_size - d->xfer_got;
+            memcpy(d->xfer_data + d->xfer_got, x + 2, dl);
+            d->xfer_got += (uint32_t)dl;
+            d->xfer_seq++;
+            if (d->xfer_got >= d->xfer_size) {
+                delete_file(d, d->xfer_name);
+                simfile_t *f = NULL;
+                for (int i = 0; i < MAX_FILES && !f; i++) if (!d->files[i].data) f = &d->files[i];
+                if (!f) { f = &d->files[0]; free(f->data); }
+                snprintf(f->name, sizeof f->name, "%s", d->xfer_name);
+                f->data = d->xfer_data;
+                f->size = d->xfer_size;
+                md5_digest(f->data, f->size, f->md5);
+                d->xfer_data = NULL;
+                d->xfer_active = 0;
+                say("[%s] file transfer complete: %s, %u bytes", d->serial, f->name, f->size);
+            }
+        } else if (x[0] & 0x80) {
+            d->xfer_active = 0;
+            say("[%s] file transfer cancelled", d->serial);
+        }
+        if (rq->type != PT_EVENT) ack(d, rq);
+        return;
+    case 3: { /* GET_DIR: first block -> count, next blocks -> entries */
+        static int cursor[MAX_DEV];
+        int di = (int)(d - devs);
+        int count = 0;
+        for (int i = 0; i < MAX_FILES; i++) count += d->files[i].data != NULL;
+        if (n < 1 || x[0] == 0) {
+            cursor[di] = 0;
+            uint8_t r[2] = {0x01, (uint8_t)count};
+            reply(d, rq, r, 2);
+            return;
+        }
+        int k = 0;
+        for (int i = 0; i < MAX_FILES; i++) {
+            if (!d->files[i].data) continue;
+            if (k++ != cursor[di]) continue;
+            simfile_t *f = &d->files[i];
+            uint8_t r[58] = {0};
+            size_t nl = strlen(f->name);
+            if (nl > 33) nl = 33;
+            r[0] = (uint8_t)(0x40 | (24 + nl));
+            memcpy(r + 5, f->md5, 16);
+            r[21] = (uint8_t)(f->size >> 24);
+            r[22] = (uint8_t)(f->size >> 16);
+            r[23] = (uint8_t)(f->size >> 8);
+            r[24] = (uint8_t)f->size;
+            memcpy(r + 25, f->name, nl);
+            cursor[di]++;
+            reply(d, rq, r, 25 + nl);
+            return;
+        }
+        nack(d, rq, NACK_FILE_NOT_FOUND);
+        return;
+    }
+    case 4: /* DELETE: write starts deleting, read polls (1 = done) */
+        if (rq->type == PT_WRITE) {
+            if (n < 1) { nack(d, rq, NACK_ILLEGAL_PARAM); return; }
+            char name[64];
+            size_t nl = x[0] & 0x3F;
+            if (nl > n - 1) nl = n - 1;
+            if (nl > sizeof name - 1) nl = sizeof name - 1;
+            memcpy(name, x + 1, nl);
+            name[nl] = 0;
+            if (!find_file(d, name)) { nack(d, rq, NACK_FILE_NOT_FOUND); return; }
+            delete_file(d, name);
+            say("[%s] file deleted: %s", d->serial, name);
+            ack(d, rq);
+        } else {
+            uint8_t r[1] = {1};
+            reply(d, rq, r, 1);
+        }
+        return;
+    default:
+        nack(d, rq, NACK_UNKNOWN_SUB_CMD);
+    }
+}
+
+static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
+{
+    if (len < 5) return;
+    gnp_t rq;
+    rq.dst = p[0];
+    rq.src = p[1];
+    rq.id = p[2];
+    rq.type = p[3] & 0xC0;
+    size_t plen = p[3] & 0x3F;
+    if (plen > len) plen = len;
+    rq.cmd = p[4];
+    rq.has_sub = rq.cmd != CMD_ACK && plen > 5;
+    rq.sub = rq.has_sub ? p[5] : 0;
+    rq.data = p + (rq.has_sub ? 6 : 5);
+    rq.dlen = plen > (size_t)(rq.has_sub ? 6 : 5) ? plen - (rq.has_sub ? 6 : 5) : 0;
+    if (verbose) {
+        printf("[%s] <<", d->serial);
+        for (size_t i = 0; i < plen; i++) printf(" %02x", p[i]);
+        printf("\n");
+        fflush(stdout);
+    }
+    if (!d->gnp) {
+        say("[%s] ignores GN protocol packet (device without GN protocol)", d->serial);
+        return;
+    }
+    if (rq.type == PT_REPLY) return;
+    if (rq.cmd == CMD_ECHO) {
+        if (rq.type == PT_READ) reply(d, &rq, rq.data, rq.dlen);
+        else if (rq.type == PT_WRITE) ack(d, &rq);
+        return;
+    }
+    if (!rq.has_sub) { if (rq.type != PT_EVENT) nack(d, &rq, NACK_UNKNOWN_SUB_CMD); return; }
+    if (rq.cmd == CMD_FILE) { handle_file(d, &rq); return; }
+    if (rq.type == PT_EVENT) return;
+    int rd = rq.type == PT_READ;
+    uint8_t b[8];
+    switch (rq.cmd) {
+    case CMD_IDENT:
+        if (!rd) break;
+        switch (rq.sub) {
+        case 0x00: reply_str(d, &rq, d->name, 0); return;             /* NAME */
+        case 0x01: reply_str(d, &rq, d->serial, 1); return;           /* ID (serial) */
+        case 0x02: b[0] = 0x01; reply(d, &rq, b, 1); return;          /* TYPE: headset */
+        case 0x03: case 0x0E: reply_str(d, &rq, d->fw, 1); return;    /* VERSION, VERSION1 */
+        case 0x11: b[0] = (uint8_t)cur_pid(d); b[1] = (uint8_t)(cur_pid(d) >> 8); reply(d, &rq, b, 2); return; /* PID */
+        case 0x12: b[0] = 1; b[1] = 1; reply(d, &rq, b, 2); return;   /* VERSION_REQ: hardware 1, configuration 1 */
+        case 0x13: b[0] = (uint8_t)d->dfupid; b[1] = (uint8_t)(d->dfupid >> 8); reply(d, &rq, b, 2); return; /* DFU_PID */
+        case 0x14: reply(d, &rq, d->fwu, (size_t)d->nfwu); return;    /* FWU_PROTOCOL */
+        case 0x15: reply_str(d, &rq, d->name, 0); return;             /* AUDIO_NAME */
+        case 0x17: reply_str(d, &rq, d->name, 0); return;             /* BLUETOOTH_NAME */
+        }
+        break;
+    case CMD_STATUS:
+        if (!rd) break;
+        switch (rq.sub) {
+        case 0: b[0] = 0; reply(d, &rq, b, 1); return;                         /* USB_STATE: not busy */
+        case 2: b[0] = (uint8_t)d->battery; b[1] = 0; reply(d, &rq, b, 2); return; /* HS_BATTERY: level, not charging */
+        case 8: b[0] = 0; reply(d, &rq, b, 1); return;                         /* BUSY_STATE */
+        }
+        break;
+    case CMD_VIDEO:
+        if (rd && rq.sub == 0x1D) { b[0] = 0; reply(d, &rq, b, 1); return; } /* CAMERA_STATUS: off */
+        break;
+    case CMD_DEVICE:
+        if (rq.sub == 0x11 && rd) { b[0] = 1; reply(d, &rq, b, 1); return; } /* GET_CONFIG_MODE_PERMISSION */
+        if (rq.sub == 0x12 && !rd) {                                         /* END_CONFIG_MODE */
+            ack(d, &rq);
+            if (d->dfu_mode) { say("[%s] leaving DFU mode", d->serial); schedule_reboot(d, NULL); }
+            return;
+        }
+        break;
+    case CMD_DFU:
+        if (rq.sub == 0x03 && !rd) { /* FIRMWARE_UPDATE_FROM_FILE */
+            simfile_t *f = find_file(d, "upgrade.zip");
+            if (!f) for (int i = 0; i < MAX_FILES && !f; i++) if (d->files[i].data) f = &d->files[i];
+            if (!f) { nack(d, &rq, NACK_FILE_NOT_FOUND); return; }
+            char v[32];
+            if (!find_version(f, v, sizeof v)) bump_version(d->fw, v, sizeof v);
+            ack(d, &rq);
+            say("[%s] firmware update from file %s started; will reboot with version %s", d->serial, f->name, v);
+            schedule_reboot(d, v);
+            return;
+        }
+        break;
+    }
+    nack(d, &rq, NACK_UNKNOWN_SUB_CMD);
+}
+
+/* ---------------------------------------------------------------- HID output */
+
+static const char *LED_NAMES1[8] = {"off-hook LED", "ring", "mute LED", "microphone mute LED", "online LED", "hold LED", "message waiting LED", "pseudo off-hook"};
+
+static void handle_output_report(client_t *c, device_t *d, const uint8_t *r, size_t len)
+{
+    if (len < 2) return;
+    if (r[0] == 1) {
+        size_t n = len - 1 < 63 ? len - 1 : 63;
+        if (c->pktlen + n > sizeof c->pkt) c->pktlen = 0;
+        memcpy(c->pkt + c->pktlen, r + 1, n);
+        c->pktlen += n;
+        if (c->pktlen < 4) return;
+        size_t need = c->pkt[3] & 0x3F;
+        if (need < 5) { c->pktlen = 0; return; }
+        if (c->pktlen < need) return;
+        uint8_t p[64];
+        memcpy(p, c->pkt, need);
+        c->pktlen = 0;
+        handle_gnp(d, p, need);
+    } else if (r[0] == 3) {
+        uint8_t l1 = r[1], l2 = len > 2 ? r[2] : 0;
+        for (int i = 0; i < 8; i++)
+            if ((l1 ^ d->leds1) & (1 << i)) say("[%s] %s %s", d->serial, LED_NAMES1[i], (l1 & (1 << i)) ? "on" : "off");
+        if ((l2 ^ d->leds2) & 1) say("[%s] ringer %s", d->serial, (l2 & 1) ? "on" : "off");
+        d->leds1 = l1;
+        d->leds2 = l2;
+    } else {
+        say("[%s] output report id %u ignored", d->serial, r[0]);
+    }
+}
+
+/* ---------------------------------------------------------------- requests */
+
+static void hex_of(const uint8_t *b, size_t n, char *out)
+{
+    for (size_t i = 0; i < n; i++) sprintf(out + 2 * i, "%02x", b[i]);
+    out[2 * n] = 0;
+}
+
+static void handle_command_line(int ci, char *line)
+{
+    client_t *c = &clients[ci];
+    char *f[6];
+    int nf = 0;
+    char *s = line;
+    f[nf++] = s;
+    while (nf < 6 && (s = strchr(s, '\t'))) { *s++ = 0; f[nf++] = s; }
+    char out[512];
+    if (strcmp(f[0], "LIST") == 0) {
+        for (int i = 0; i < ndev; i++) {
+            device_t *d = &devs[i];
+            if (!d->present) continue;
+            int n = snprintf(out, sizeof out, "DEV\t%s\t0x%04X\t0x%04X\t0x%04X\t%s\t%s\t%s\t%s\n", d->name, d->vid, cur_pid(d), d->dfupid,
+                             d->serial, d->fw, d->usb ? "usb" : "ble", d->gnp ? "yes" : "no");
+            write_all(c->fd, out, (size_t)n);
+        }
+        write_all(c->fd, "END\n", 4);
+        close_client(ci);
+        return;
+    }
+    device_t *d = nf > 1 ? find_device(f[1], 1) : NULL;
+    if (strcmp(f[0], "OPEN") == 0 || strcmp(f[0], "GNP") == 0) {
+        int hid = f[0][0] == 'O';
+        if (!d || (hid && !d->usb)) { write_all(c->fd, "ERR\n", 4); close_client(ci); return; }
+        write_all(c->fd, "OK\n", 3);
+        c->state = hid ? C_HID : C_GNP;
+        c->dev = (int)(d - devs);
+        c->pktlen = 0;
+        if (verbose) say("[%s] %s opened", d->serial, hid ? "HID handle" : "GNP channel");
+        return;
+    }
+    if (strcmp(f[0], "GETREPORT") == 0 && d && nf >= 4) {
+        uint8_t r[REPORT_LEN] = {0};
+        size_t n;
+        unsigned id = (unsigned)atoi(f[3]);
+        if (f[2][0] == 'F') {
+            if (id != 4) { write_all(c->fd, "ERR\n", 4); close_client(ci); return; }
+            r[0] = 4;
+            r[1] = d->feature1;
+            n = 2;
+        } else {
+            r[0] = (uint8_t)id;
+            if (id == 2) { r[1] = d->buttons1; r[2] = d->buttons2; }
+            n = REPORT_LEN;
+        }
+        char hex[2 * REPORT_LEN + 1];
+        hex_of(r, n, hex);
+        int m = snprintf(out, sizeof out, "OK\t%s\n", hex);
+        write_all(c->fd, out, (size_t)m);
+        close_client(ci);
+        return;
+    }
+    if (strcmp(f[0], "SETFEATURE") == 0 && d && nf >= 3) {
+        unsigned id = 0, v = 0;
+        sscanf(f[2], "%2x%2x", &id, &v);
+        if (id == 4) {
+            d->feature1 = (uint8_t)v;
+            say("[%s] feature report 4 set to %02x", d->serial, v);
+        }
+        write_all(c->fd, "OK\n", 3);
+        close_client(ci);
+        return;
+    }
+    write_all(c->fd, "ERR\n", 4);
+    close_client(ci);
+}
+
+/* Returns 0 to keep the client, -1 when it was closed. */
+static int client_data(int ci)
+{
+    client_t *c = &clients[ci];
+    ssize_t n = recv(c->fd, c->in + c->inlen, sizeof c->in - c->inlen, 0);
+    if (n <= 0) {
+        if (n < 0 && errno == EINTR) return 0;
+        close_client(ci);
+        return -1;
+    }
+    c->inlen += (size_t)n;
+    for (;;) {
+        c = &clients[ci];
+        if (c->state == C_CMD) {
+            uint8_t *nl = memchr(c->in, '\n', c->inlen);
+            if (!nl) {
+                if (c->inlen == sizeof c->in) { close_client(ci); return -1; }
+                return 0;
+            }
+            *nl = 0;
+            char line[1024];
+            snprintf(line, sizeof line, "%s", (char *)c->in);
+            size_t used = (size_t)(nl - c->in) + 1;
+            memmove(c->in, c->in + used, c->inlen - used);
+            c->inlen -= used;
+            int before = nclients;
+            handle_command_line(ci, line);
+            if (nclients < before) return -1;
+            continue;
+        }
+        device_t *d = &devs[c->dev];
+        if (c->state == C_HID) {
+            if (c->inlen < 2) return 0;
+            size_t fl = (size_t)c->in[0] | ((size_t)c->in[1] << 8);
+            if (c->inlen < 2 + fl) return 0;
+            uint8_t rep[4096];
+            memcpy(rep, c->in + 2, fl);
+            memmove(c->in, c->in + 2 + fl, c->inlen - 2 - fl);
+            c->inlen -= 2 + fl;
+            handle_output_report(c, d, rep, fl);
+        } else {
+            if (c->inlen < 1) return 0;
+            size_t fl = c->in[0];
+            if (c->inlen < 1 + fl) return 0;
+            uint8_t p[256];
+            memcpy(p, c->in + 1, fl);
+            memmove(c->in, c->in + 1 + fl, c->inlen - 1 - fl);
+            c->inlen -= 1 + fl;
+            handle_gnp(d, p, fl);
+        }
+        if (ci >= nclients || clients[ci].fd != c->fd) return -1;
+    }
+}
+
+/* ---------------------------------------------------------------- stdin commands */
+
+static device_t *pick_device(const char *serial)
+{
+    if (serial && *serial) {
+        device_t *d = find_device(serial, 0);
+        if (!d) say("no device with serial %s", serial);
+        return d;
+    }
+    for (int i = 0; i < ndev; i++)
+        if (devs[i].present) return &devs[i];
+    say("no device present");
+    return NULL;
+}
+
+static int button_bit(const char *name, int *byte, int *absolute)
+{
+    static const struct { const char *n; int byte, bit, abs; } B[] = {
+        {"hook", 1, 0, 1}, {"mute", 1, 1, 0}, {"flash", 1, 2, 0}, {"redial", 1, 3, 0},
+        {"linebusy", 1, 4, 1}, {"reject", 1, 5, 0}, {"qd", 2, 0, 1}, {"jack", 2, 1, 1},
+    };
+    for (size_t i = 0; i < sizeof B / sizeof B[0]; i++)
+        if (strcasecmp(name, B[i].n) == 0) { *byte = B[i].byte; *absolute = B[i].abs; return B[i].bit; }
+    return -1;
+}
+
+static void print_devices(void)
+{
+    for (int i = 0; i < ndev; i++) {
+        device_t *d = &devs[i];
+        say("%s | %s | VID 0x%04X PID 0x%04X DFU PID 0x%04X | serial %s | fw %s | %s | GNP %s | %s%s | %s, jack %s",
+            d->present ? "present" : "absent ", d->name, d->vid, cur_pid(d), d->dfupid, d->serial, d->fw, d->usb ? "usb" : "ble",
+            d->gnp ? "yes" : "no", d->dfu_mode ? "DFU mode" : "normal", d->reboot_at > 0 ? ", rebooting" : "",
+            (d->buttons1 & 1) ? "off-hook" : "on-hook", (d->buttons2 & 2) ? "in" : "out");
+    }
+}
+
+static int running = 1;
+
+static void stdin_command(char *line)
+{
+    trim(line);
+    if (!*line) return;
+    char *w[4] = {0};
+    int nw = 0;
+    for (char *t = strtok(line, " \t"); t && nw < 4; t = strtok(NULL, " \t")) w[nw++] = t;
+    if (strcmp(w[0], "list") == 0) { print_devices(); return; }
+    if (strcmp(w[0], "quit") == 0 || strcmp(w[0], "exit") == 0) { running = 0; return; }
+    if (strcmp(w[0], "help") == 0) {
+        say("commands: list | press <button> [serial] | release <button> [serial] | jack in|out [serial] | qd in|out [serial]");
+        say("          unplug [serial] | plug [serial] | reboot [serial] | dfu [serial] | version <ver> [serial] | verbose | quit");
+        say("buttons: hook mute flash redial linebusy reject");
+        return;
+    }
+    if (strcmp(w[0], "verbose") == 0) { verbose = !verbose; say("verbose %s", verbose ? "on" : "off"); return; }
+    if ((strcmp(w[0], "press") == 0 || strcmp(w[0], "release") == 0) && nw >= 2) {
+        int byte, abs;
+        int bit = button_bit(w[1], &byte, &abs);
+        if (bit < 0) { say("unknown button %s", w[1]); return; }
+        device_t *d = pick_device(w[2]);
+        if (!d) return;
+        uint8_t *b = byte == 1 ? &d->buttons1 : &d->buttons2;
+        int press = w[0][0] == 'p';
+        if (press) *b |= (uint8_t)(1 << bit);
+        else *b &= (uint8_t)~(1 << bit);
+        send_button_report(d);
+        if (press && !abs) {
+            /* a relative button reports one press; the next report clears it */
+            *b &= (uint8_t)~(1 << bit);
+            send_button_report(d);
+        }
+        say("[%s] %s %s", d->serial, press ? "pressed" : "released", w[1]);
+        return;
+    }
+    if ((strcmp(w[0], "jack") == 0 || strcmp(w[0], "qd") == 0) && nw >= 2) {
+        device_t *d = pick_device(w[2]);
+        if (!d) return;
+        int bit = w[0][0] == 'j' ? 1 : 0;
+        int in = strcasecmp(w[1], "in") == 0;
+        if (in) { d->buttons2 |= (uint8_t)(1 << bit); d->feature1 |= (uint8_t)(1 << bit); }
+        else { d->buttons2 &= (uint8_t)~(1 << bit); d->feature1 &= (uint8_t)~(1 << bit); }
+        send_button_report(d);
+        say("[%s] %s %s", d->serial, w[0], in ? "in" : "out");
+        return;
+    }
+    if (strcmp(w[0], "unplug") == 0 || strcmp(w[0], "plug") == 0) {
+        device_t *d = pick_device(w[1]);
+        if (!d) return;
+        d->present = w[0][0] == 'p';
+        if (!d->present) close_device_clients(d);
+        say("[%s] %s", d->serial, d->present ? "plugged in" : "unplugged");
+        return;
+    }
+    if (strcmp(w[0], "reboot") == 0) {
+        device_t *d = pick_device(w[1]);
+        if (d) { d->dfu_mode = 0; schedule_reboot(d, NULL); say("[%s] rebooting", d->serial); }
+        return;
+    }
+    if (strcmp(w[0], "dfu") == 0) {
+        device_t *d = pick_device(w[1]);
+        if (!d) return;
+        close_device_clients(d);
+        d->dfu_mode = 1;
+        say("[%s] now in DFU mode (PID 0x%04X)", d->serial, cur_pid(d));
+        return;
+    }
+    if (strcmp(w[0], "version") == 0 && nw >= 2) {
+        device_t *d = pick_device(w[2]);
+        if (d) { snprintf(d->fw, sizeof d->fw, "%s", w[1]); say("[%s] firmware version %s", d->serial, d->fw); }
+        return;
+    }
+    say("unknown command (try help)");
+}
+
+/* ---------------------------------------------------------------- main loop */
+
+static void run_timers(void)
+{
+    double t = now_s();
+    for (int i = 0; i < ndev; i++) {
+        device_t *d = &devs[i];
+        if (d->reboot_at > 0 && t >= d->reboot_at) {
+            d->reboot_at = 0;
+            d->present = 0;
+            close_device_clients(d);
+            say("[%s] rebooting (gone)", d->serial);
+        }
+        if (d->return_at > 0 && d->reboot_at == 0 && t >= d->return_at) {
+            d->return_at = 0;
+            d->present = 1;
+            d->dfu_mode = 0;
+            snprintf(d->fw, sizeof d->fw, "%s", d->next_fw);
+            say("[%s] back, firmware version %s", d->serial, d->fw);
+        }
+    }
+}
+
+static int next_timeout_ms(void)
+{
+    double t = now_s(), next = -1;
+    for (int i = 0; i < ndev; i++) {
+        double a = devs[i].reboot_at > 0 ? devs[i].reboot_at : devs[i].return_at;
+        if (a > 0 && (next < 0 || a < next)) next = a;
+    }
+    if (next < 0) return -1;
+    double ms = (next - t) * 1000.0;
+    return ms < 0 ? 0 : (int)ms + 1;
+}
+
+static void on_signal(int sig) { (void)sig; running = 0; }
+
+int main(int argc, char **argv)
+{
+    const char *devfile = getenv("HEADSET_SIM_DEVICES");
+    sock_path = getenv("HEADSET_SIM_SOCKET");
+    for (int i = 1; i < argc; i++) {
+        if (strcmp(argv[i], "--devices") == 0 && i + 1 < argc) devfile = argv[++i];
+        else if (strcmp(argv[i], "--socket") == 0 && i + 1 < argc) sock_path = argv[++i];
+        else if (strcmp(argv[i], "--verbose") == 0 || strcmp(argv[i], "-v") == 0) verbose = 1;
+        else if (argv[i][0] != '-') devfile = argv[i];
+        else { fprintf(stderr, "usage: headset-sim --devices <file> [--socket <path>] [--verbose]\n"); return 2; }
+    }
+    if (!sock_path || !*sock_path) sock_path = "/tmp/headset-sim.sock";
+    if (!devfile) { fprintf(stderr, "headset-sim: no device list (--devices <file> or HEADSET_SIM_DEVICES)\n"); return 2; }
+    if (load_devices(devfile) < 0) return 1;
+
+    listen_fd = socket(AF_UNIX, SOCK_STREAM | SOCK_CLOEXEC, 0);
+    struct sockaddr_un a;
+    memset(&a, 0, sizeof a);
+    a.sun_family = AF_UNIX;
+    snprintf(a.sun_path, sizeof a.sun_path, "%s", sock_path);
+    unlink(sock_path);
+    if (bind(listen_fd, (struct sockaddr *)&a, sizeof a) < 0 || listen(listen_fd, 64) < 0) {
+        fprintf(stderr, "headset-sim: cannot listen on %s: %s\n", sock_path, strerror(errno));
+        return 1;
+    }
+    signal(SIGPIPE, SIG_IGN);
+    signal(SIGINT, on_signal);
+    signal(SIGTERM, on_signal);
+    say("headset-sim listening on %s with %d device(s)", sock_path, ndev);
+    print_devices();
+
+    int stdin_open = 1;
+    char sbuf[1024];
+    size_t slen = 0;
+    while (running) {
+        struct pollfd pf[2 + MAX_CLIENTS];
+        int np = 0;
+        pf[np].fd = listen_fd; pf[np].events = POLLIN; np++;
+        pf[np].fd = stdin_open ? 0 : -1; pf[np].events = POLLIN; np++;
+        int base = np;
+        for (int i = 0; i < nclients; i++) { pf[np].fd = clients[i].fd; pf[np].events = POLLIN; np++; }
+        int r = poll(pf, (nfds_t)np, next_timeout_ms());
+        if (r < 0 && errno != EINTR) break;
+        run_timers();
+        if (r <= 0) continue;
+        if (pf[0].revents & POLLIN) {
+            int fd = accept4(listen_fd, NULL, NULL, SOCK_CLOEXEC);
+            if (fd >= 0) {
+                if (nclients < MAX_CLIENTS) {
+                    memset(&clients[nclients], 0, sizeof clients[nclients]);
+                    clients[nclients].fd = fd;
+                    clients[nclients].state = C_CMD;
+                    nclients++;
+                } else {
+                    close(fd);
+                }
+            }
+        }
+        if (pf[1].revents & (POLLIN | POLLHUP)) {
+            ssize_t n = read(0, sbuf + slen, sizeof sbuf - 1 - slen);
+            if (n <= 0) {
+                stdin_open = 0; /* keep serving without stdin */
+            } else {
+                slen += (size_t)n;
+                char *nl;
+                while ((nl = memchr(sbuf, '\n', slen))) {
+                    *nl = 0;
+                    char line[1024];
+                    snprintf(line, sizeof line, "%s", sbuf);
+                    size_t used = (size_t)(nl - sbuf) + 1;
+                    memmove(sbuf, sbuf + used, slen - used);
+                    slen -= used;
+                    stdin_command(line);
+                }
+                if (slen == sizeof sbuf - 1) slen = 0;
+            }
+        }
+        /* clients: match poll results by fd, since the array changes while serving */
+        for (int k = base; k < np; k++) {
+            if (!(pf[k].revents & (POLLIN | POLLHUP | POLLERR))) continue;
+            for (int i = 0; i < nclients; i++)
+                if (clients[i].fd == pf[k].fd) { client_data(i); break; }
+        }
+    }
+    unlink(sock_path);
+    return 0;
+}
