@@ -16,9 +16,13 @@ namespace CytaDor.DeviceApis.LanvaRen.Bluetooth.Le.Uwp
         public GattNotificationPacketStream(GattCharacteristic gnpCharacteristic, IPacketDataReader dataReader) : base(dataReader)
         {
             this.gnpCharacteristic = gnpCharacteristic;
-            // Subscribed for the lifetime of the object; nothing in this class removes the
-            // handler.
+            // Subscribed until Dispose removes the handler.
             gnpCharacteristic.ValueChanged += GnpCharacteristic_ValueChanged;
+        }
+
+        public void Dispose()
+        {
+            gnpCharacteristic.ValueChanged -= GnpCharacteristic_ValueChanged;
         }
 
         private void GnpCharacteristic_ValueChanged(GattCharacteristic sender, GattValueChangedEventArgs args)

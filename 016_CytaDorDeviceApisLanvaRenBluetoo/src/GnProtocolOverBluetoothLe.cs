@@ -3,6 +3,7 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using CytaDor.DeviceApis.Bluetooth.Le;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 
@@ -38,6 +39,7 @@ namespace CytaDor.DeviceApis.LanvaRen.Bluetooth.Le.Uwp
 
         protected override void Dispose(bool disposing)
         {
+            base.Dispose(disposing);
             incomingPackets.PacketReceived -= IncomingPackets_PacketReceived;
             incomingPackets.Dispose();
             // Disposing the service releases the opened GATT session; the characteristic needs no

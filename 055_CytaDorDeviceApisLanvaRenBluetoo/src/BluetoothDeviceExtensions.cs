@@ -10,7 +10,7 @@ namespace CytaDor.DeviceApis.LanvaRen.Bluetooth.Classic
     /// </summary>
     public static class BluetoothDeviceExtensions
     {
-        public static ILanvaRen OpenGnpConnection(this BluetoothDevice device)
+        public static IGnProtocol OpenGnpConnection(this BluetoothDevice device)
         {
             return new LanvaRenOverBluetooth(device.OpenConnection());
         }
@@ -19,7 +19,7 @@ namespace CytaDor.DeviceApis.LanvaRen.Bluetooth.Classic
         /// Nothing is wrapped until the device connection has been opened; if opening fails or
         /// throws, no adapter is created.
         /// </summary>
-        public static async Task<ILanvaRen> OpenGnpConnectionAsync(this BluetoothDevice device)
+        public static async Task<IGnProtocol> OpenGnpConnectionAsync(this BluetoothDevice device)
         {
             return new LanvaRenOverBluetooth(await device.OpenConnectionAsync());
         }

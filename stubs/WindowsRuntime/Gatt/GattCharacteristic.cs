@@ -21,9 +21,10 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
         Task<GattCommunicationStatus> WriteAsync(byte[] value, CancellationToken cancellationToken);
 
         /// <summary>
-        /// Starts sending the headset's values to the callback.
+        /// Starts sending the headset's values to the callback; Unreachable when the headset
+        /// cannot be reached.
         /// </summary>
-        void Subscribe(Action<byte[]> onValue);
+        GattCommunicationStatus Subscribe(Action<byte[]> onValue);
     }
 
     public sealed class GattCharacteristic
@@ -120,7 +121,17 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
                 if (subscribePeer)
                 {
-                    peer.Subscribe(Notify);
+                    var status = peer.Subscribe(Notify);
+                    if (status != GattCommunicationStatus.Success)
+                    {
+                        lock (sync)
+                        {
+                            configuration = GattClientCharacteristicConfigurationDescriptorValue.None;
+                            peerSubscribed = false;
+                        }
+                    }
+
+                    return status;
                 }
 
                 return GattCommunicationStatus.Success;
