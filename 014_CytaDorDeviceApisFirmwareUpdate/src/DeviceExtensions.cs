@@ -212,6 +212,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         }
 
         /// <summary>
+        /// Sends the read request and blocks until the reply arrives.
+        /// </summary>
+        private static PacketData SendGnpReadPacket(this IDevice device, Address address, Subcommand subcommand)
+        {
+            return device.ReadAsync(address, subcommand).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
         /// CAMERA_STATUS results as reported by the device.
         /// </summary>
         private enum CameraStatus : byte

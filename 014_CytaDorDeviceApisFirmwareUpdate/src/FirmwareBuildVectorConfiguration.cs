@@ -1,5 +1,6 @@
 using System;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FwBuildVectorReader;
 using CytaDor.DeviceApis.ModelBase;
 
@@ -20,10 +21,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         {
             TargetDeviceDfuPid = targetDeviceDfuPid;
 
-            // The options must be non-null; an empty option means no check for that setting.
-            Language = language ?? throw new ArgumentNullException(nameof(language));
-            Region = region ?? throw new ArgumentNullException(nameof(region));
-            TuneRegion = tuneRegion ?? throw new ArgumentNullException(nameof(tuneRegion));
+            // An empty option means no check for that setting.
+            Language = language;
+            Region = region;
+            TuneRegion = tuneRegion;
         }
     }
 }

@@ -14,7 +14,18 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
     {
         NotFound,
         NormalMode,
-        DfuMode
+        DfuMode,
+
+        // Names used by the device factories and matching hubs, as aliases of the results above.
+        NoMatch = NotFound,
+        None = NotFound,
+        UnknownDevice = NotFound,
+        ProductModeMatch = NormalMode,
+        NotRecovery = NormalMode,
+        KnownNormalMode = NormalMode,
+        FwUpdateModeMatch = DfuMode,
+        InRecovery = DfuMode,
+        KnownFirmwareUpdateMode = DfuMode
     }
 
     /// <summary>
@@ -30,7 +41,6 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         bool SupportsTunePackRegion { get; }
         bool SupportsLanguageCode { get; }
 
-        Task<FirmwareVersion> GetFirmwareVersionAsync();
         Task EnterFwUpdateModeAsync();
 
         bool MustBeDockedInCradleAfterFirmwareUpdate { get; }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.LanvaRen;
 using CytaDor.DeviceApis.LanvaRen.DataTypes;
 using CytaDor.DeviceApis.ModelBase;
@@ -12,7 +13,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
     /// Thin wrappers over IGnpDevice that turn firmware-update commands into GNP reads, writes and
     /// events, and decode the raw replies into typed values.
     /// </summary>
-    public static class IGnpDeviceExtensions
+    public static partial class IGnpDeviceExtensions
     {
         /// <summary>
         /// Send a read request to the device

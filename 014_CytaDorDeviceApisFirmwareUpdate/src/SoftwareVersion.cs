@@ -1,4 +1,5 @@
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FwBuildVectorReader;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate

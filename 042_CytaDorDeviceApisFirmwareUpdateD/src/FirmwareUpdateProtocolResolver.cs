@@ -60,7 +60,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
             // An empty optional means the adapter cannot update this target over the air at all,
             // which is reported separately from a protocol mismatch.
-            if (!protocols.TryGetValue(out var otaProtocol))
+            if (!protocols.TryGet(out var otaProtocol))
             {
                 throw new OtaNotSupportedException();
             }

@@ -14,6 +14,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
     using CytaDor.DeviceApis.LanvaRen.Extensions.Files;
     using CytaDor.DeviceApis.ModelBase;
     using CytaDor.DeviceApis.UsbDeviceScanning;
+    using CytaDor.DeviceApis.UsbDeviceInformation;
     using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
     using System;
     using System.Collections.Generic;
@@ -356,7 +357,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
             // protocolId here.
             var protocols = await device.GetSupportedFirmwareUpdateProtocolsOverTheAirAsync((IOtaDevice)device);
 
-            if (!protocols.TryGetValue(out var otaProtocol))
+            if (!protocols.TryGet(out var otaProtocol))
             {
                 throw new OtaNotSupportedException();
             }

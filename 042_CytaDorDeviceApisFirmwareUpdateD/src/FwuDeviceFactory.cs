@@ -6,7 +6,6 @@ using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
 using Microsoft.Extensions.Logging;
 using System.Linq;
 using System.Threading.Tasks;
-using ProductId = CytaDor.DeviceApis.DeviceAbstractions.ProductId;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 {

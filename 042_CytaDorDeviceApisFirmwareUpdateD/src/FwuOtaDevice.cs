@@ -63,6 +63,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
         public event EventHandler<GnpInputEventArgs> EventReceived;
 
+        /// <summary>
+        /// Reads the version from the target's address on every call.
+        /// </summary>
+        public Task<FirmwareVersion> GetFirmwareVersionAsync()
+        {
+            return this.GetFirmwareVersionAsync(PrimaryGnpAddress);
+        }
+
         public Task<PacketData> ReadAsync(Address targetGnpAddress, Subcommand command, PacketData data, TimeSpan timeout)
         {
             return this.gnpDevice.ReadAsync(targetGnpAddress, command, data, timeout);

@@ -6,7 +6,13 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade
         Updating,
         Error,
         Complete,
-        AlreadyUpToDate
+        AlreadyUpToDate,
+
+        // Names used by the update process, as aliases of the states above.
+        Started = Starting,
+        Running = Updating,
+        Completed = Complete,
+        Failed = Error
     }
 
     public interface IProgressMonitor

@@ -52,7 +52,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOtaPartitionUpdater
             return buildVectorInfo.FirmwareFiles.Where(file =>
                 (file.ContentId == ContentID.SqifPartition || file.ContentId == ContentID.CspsPartition) &&
                 file.Target.Id == TargetID.Bluecore &&
-                (!buildVectorInfo.HasLanguageSpecificFirmwareFiles || file.Language?.Id == languageCode));
+                (!buildVectorInfo.HasLanguageSpecificFirmwareFiles || file.Language?.Id.Value == languageCode));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FwBuildVectorReader;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate.Preconditions
