@@ -16,9 +16,9 @@ namespace ValmeRen
     private UsbHidTelephonyDevice.ITelephonyDevice internalDevice;
 
 
-    public TelephonyDevice(UsbDeviceInfo.UsbHidDeviceInfo usbHidDeviceInfo)
+    public TelephonyDevice(CytaDor.DeviceApis.UsbDeviceInformation.UsbHidDeviceInfo usbHidDeviceInfo)
     {
-      var usbDevice = new UsbHidDevice.UsbHidDevice(usbHidDeviceInfo);
+      var usbDevice = new CytaDor.DeviceApis.UsbHidDevices.UsbHidDevice(Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance, usbHidDeviceInfo);
 
       // May return null. The constructor then leaves all copied properties at their defaults, so
       // Name stays null, which is what TelephonyDeviceFactory checks to reject the device.

@@ -6,7 +6,7 @@ namespace ValmeRen
     /// Returns null when the device cannot be opened or has neither hook-state nor QD-connection
     /// support. Otherwise the caller owns the result and must dispose it.
     /// </summary>
-    public static ITelephonyDevice CreateInstance(UsbDeviceInfo.UsbHidDeviceInfo usbHidDeviceInfo)
+    public static ITelephonyDevice CreateInstance(CytaDor.DeviceApis.UsbDeviceInformation.UsbHidDeviceInfo usbHidDeviceInfo)
     {
       var device = new TelephonyDevice(usbHidDeviceInfo);
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace CytaDor.DeviceApis.LanvaRen
+namespace GnProtocol
 {
     /// <summary>
     /// Codes carried in the data of a NACK reply; 0x00 means no error and the custom codes run from

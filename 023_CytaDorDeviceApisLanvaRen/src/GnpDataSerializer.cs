@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace CytaDor.DeviceApis.LanvaRen
+namespace GnProtocol
 {
     public static class GnpDataSerializer
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace CytaDor.DeviceApis.LanvaRen
+namespace GnProtocol
 {
     public static class GnpPacketSerializer
     {

@@ -2,7 +2,8 @@ using GnProtocol;
 using System;
 using System.Linq;
 using System.Threading;
-using UsbHidDeviceInterface;
+using CytaDor.DeviceApis.UsbDeviceInformation;
+using CytaDor.DeviceApis.UsbHidDevices;
 using Microsoft.Win32;
 using System.Diagnostics;
 
@@ -73,7 +74,7 @@ namespace GnProtocolOverUsbHid
             // zero is skipped by the increment.
             this.sequenceNumber = (byte)random.Next(0x00, 0xFE);
 
-            this.gnpTopLevelCollection = device.TopLevelCollections.FirstOrDefault(x => x.MainUsagePage == 0xFF00);
+            this.gnpTopLevelCollection = device.TopLevelCollections.FirstOrDefault(x => x.MainUsagePage.Id == 0xFF00);
             if (this.gnpTopLevelCollection != null)
             {
                 // Subscribe before opening so no input arriving right after Open is lost.
@@ -140,7 +141,7 @@ namespace GnProtocolOverUsbHid
                             GnpPacketLogger.LogGnpPacket(gnpLogFilename, gnpLogFileMutex, "OUT", data);
                         }
 
-                        this.gnpTopLevelCollection.SetHidValueArrayOutput(0xFF00, USAGE_GN_DATA, data);
+                        this.gnpTopLevelCollection.SetOutputData(Usage.Get(0xFF00, USAGE_GN_DATA), data);
                     }
                     catch (Exception e)
                     {
@@ -217,7 +218,7 @@ namespace GnProtocolOverUsbHid
                         // still raise the reply event.
                         this.sequenceNumberForReply = packet.SequenceNumber;
                         this.responseReceivedEvent.Reset();
-                        this.gnpTopLevelCollection.SetHidValueArrayOutput(0xFF00, USAGE_GN_DATA, data);
+                        this.gnpTopLevelCollection.SetOutputData(Usage.Get(0xFF00, USAGE_GN_DATA), data);
                         // The mutex stays held during the wait, so other processes cannot
                         // interleave a request before this reply arrives.
                         if (this.responseReceivedEvent.WaitOne(responseTimeoutMs))
@@ -259,46 +260,46 @@ namespace GnProtocolOverUsbHid
             var nackSubcommand = (NackSubcommand) packet.Data[0];
             switch (nackSubcommand)
             {
-                case NackSubcommand.NACK_NO_ERR_CODE:
+                case NackSubcommand.GNP_NACK_NO_ERROR_CODE:
                     exception = new GnpNackException("No error code", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_BAD_STATE:
+                case NackSubcommand.GNP_NACK_BAD_STATE:
                     exception = new GnpNackException("Bad state", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_TRANSMIT:
+                case NackSubcommand.GNP_NACK_TRANSMIT_FAILED:
                     exception = new GnpNackException("Transmit failed", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_ILLEGAL_ADDRESS:
+                case NackSubcommand.GNP_NACK_ILLEGAL_ADDR:
                     exception = new GnpNackException("Illegal address", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_UNKNOWN_SUBCMD:
+                case NackSubcommand.GNP_NACK_UNKNOWN_SUB_CMD:
                     exception = new GnpNackException("Unknown subcommand", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_UNKNOWN_CMD:
+                case NackSubcommand.GNP_NACK_UNKNOWN_CMD:
                     exception = new GnpNackException("Unknown command", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_FILE_NOT_FOUND:
+                case NackSubcommand.GNP_NACK_FILE_NOT_FOUND:
                     exception = new GnpNackException("File not found", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_INTERNAL_ERROR:
+                case NackSubcommand.GNP_NACK_INTERNAL_ERROR:
                     exception = new GnpNackException("Internal error", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_REPLY_ERROR:
+                case NackSubcommand.GNP_NACK_REPLY_ERROR:
                     exception = new GnpNackException("Reply error", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_ILLEGAL_PARAMETER:
+                case NackSubcommand.GNP_NACK_ILLEGAL_PARAM:
                     exception = new GnpNackException("Illegal parameter", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_OUT_OF_SEQUENCE:
+                case NackSubcommand.GNP_NACK_OUT_OF_SEQUENCE:
                     exception = new GnpNackException("Out of sequence", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_NO_SPACE:
+                case NackSubcommand.GNP_NACK_NO_SPACE:
                     exception = new GnpNackException("No space", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_ACCESS_DENIED:
+                case NackSubcommand.GNP_NACK_ACCESS_DENIED:
                     exception = new GnpNackException("Access denied", nackSubcommand);
                     break;
-                case NackSubcommand.NACK_NO_MORE_DATA:
+                case NackSubcommand.GNP_NACK_NO_MORE_DATA:
                     exception = new GnpNackException("No more data", nackSubcommand);
                     break;
                 // Subcommand values not listed here still throw, keeping the raw value.
@@ -318,9 +319,9 @@ namespace GnProtocolOverUsbHid
         void OnInputReceived(object sender, HidValueArrayInputEventArgs args)
         {
             // Ignores any report that is not the vendor data usage on page 0xFF00.
-            if (args.MainUsagePage != 0xFF00 ||
-                args.UsageInfo.UsagePage != 0xFF00 ||
-                args.UsageInfo.Usage != USAGE_GN_DATA)
+            if (args.MainUsagePage.Id != 0xFF00 ||
+                args.UsageInfo.Usage.UsagePage.Id != 0xFF00 ||
+                args.UsageInfo.Usage.Id != USAGE_GN_DATA)
             {
                 return;
             }
@@ -363,7 +364,7 @@ namespace GnProtocolOverUsbHid
                 }
 
                 // Packet types other than reply and event are logged but not dispatched.
-                if (this.responsePacket.Type == GnpPacket.PacketType.REPLY)
+                if (this.responsePacket.Type == GnpPacket.PacketType.Reply)
                 {
                     this.GnProtocolReplyPacketReceived?.Invoke(this, new GnProtocolPacketInputEventArgs() { Packet = this.responsePacket});
 
@@ -374,7 +375,7 @@ namespace GnProtocolOverUsbHid
                         this.responseReceivedEvent.Set();
                     }
                 }
-                else if (this.responsePacket.Type == GnpPacket.PacketType.EVENT)
+                else if (this.responsePacket.Type == GnpPacket.PacketType.Event)
                 {
                     this.GnProtocolEventPacketReceived?.Invoke(this, new GnProtocolPacketInputEventArgs() { Packet = this.responsePacket });
                 }

@@ -17,6 +17,12 @@ namespace CytaDor.DeviceApis.UsbHidDevices
         event EventHandler<InputSwitchEventArgs> SwitchInputReceived;
         event EventHandler<InputDataEventArgs> DataInputReceived;
 
+        /// <summary>
+        /// The same switch and data input, with the usage's report id, absolute flag and size.
+        /// </summary>
+        event EventHandler<HidButtonInputEventArgs> ButtonInputReceived;
+        event EventHandler<HidValueArrayInputEventArgs> ValueArrayInputReceived;
+
         DevicePath DevicePath { get; }
         UsagePage MainUsagePage { get; }
 

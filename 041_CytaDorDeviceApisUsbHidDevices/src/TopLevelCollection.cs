@@ -81,6 +81,12 @@ namespace CytaDor.DeviceApis.UsbHidDevices
         public event EventHandler<InputDataEventArgs> DataInputReceived;
 
         /// <inheritdoc/>
+        public event EventHandler<HidButtonInputEventArgs> ButtonInputReceived;
+
+        /// <inheritdoc/>
+        public event EventHandler<HidValueArrayInputEventArgs> ValueArrayInputReceived;
+
+        /// <inheritdoc/>
         public DevicePath DevicePath { get; }
 
         /// <inheritdoc/>
@@ -500,7 +506,7 @@ namespace CytaDor.DeviceApis.UsbHidDevices
             // Transitions are tracked even when nobody subscribes, so a later subscriber gets
             // changes relative to the real previous state.
             SwitchItemTransitions stateChanges = switchItemTracker.TrackSwitchTransitions(report);
-            if (SwitchInputReceived == null)
+            if (SwitchInputReceived == null && ButtonInputReceived == null)
             {
                 return;
             }
@@ -509,18 +515,31 @@ namespace CytaDor.DeviceApis.UsbHidDevices
             foreach (var usage in stateChanges.ItemsTurnedOn)
             {
                 SwitchInputReceived?.Invoke(this, InputSwitchEventArgs.ItemTurnedOn(usage));
+                ButtonInputReceived?.Invoke(this, CreateButtonInputEventArgs(report, usage, true));
             }
 
             foreach (var usage in stateChanges.ItemsTurnedOff)
             {
                 SwitchInputReceived?.Invoke(this, InputSwitchEventArgs.ItemTurnedOff(usage));
+                ButtonInputReceived?.Invoke(this, CreateButtonInputEventArgs(report, usage, false));
             }
+        }
+
+        private HidButtonInputEventArgs CreateButtonInputEventArgs(InputReport report, Usage usage, bool value)
+        {
+            var capability = report.Descriptor.GetCapability(usage);
+            return new HidButtonInputEventArgs
+            {
+                MainUsagePage = MainUsagePage,
+                UsageInfo = new ButtonUsage(capability.ReportId.Value, usage, capability.IsAbsolute),
+                Value = value
+            };
         }
 
         private void ParseValueInput(InputReport report)
         {
             // Without subscribers the report's data items are not read at all.
-            if (DataInputReceived == null)
+            if (DataInputReceived == null && ValueArrayInputReceived == null)
             {
                 return;
             }
@@ -529,7 +548,21 @@ namespace CytaDor.DeviceApis.UsbHidDevices
             {
                 var ev = new InputDataEventArgs(dataItem.Usage, dataItem.Data);
                 DataInputReceived?.Invoke(this, ev);
+                ValueArrayInputReceived?.Invoke(this, CreateValueArrayInputEventArgs(report, dataItem));
             }
+        }
+
+        private HidValueArrayInputEventArgs CreateValueArrayInputEventArgs(InputReport report, DataItem dataItem)
+        {
+            var capability = report.Descriptor.GetCapability(dataItem.Usage);
+            return new HidValueArrayInputEventArgs
+            {
+                MainUsagePage = MainUsagePage,
+                UsageInfo = new ValueUsage(capability.ReportId.Value,
+                    capability.ReportCount > 1 ? UsageType.UsageValueArray : UsageType.UsageValue,
+                    dataItem.Usage, capability.IsAbsolute, capability.Size.TotalBytes),
+                Value = dataItem.Data
+            };
         }
 
         private void AssertDeviceIsOpen()

@@ -1,7 +1,7 @@
 namespace UsbHidTelephonyDevice
 {    
     using System.Threading;
-    using UsbHidDeviceInterface;
+    using CytaDor.DeviceApis.UsbHidDevices;
 
 
     /// <summary>

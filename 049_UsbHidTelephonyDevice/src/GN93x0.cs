@@ -2,7 +2,7 @@ namespace UsbHidTelephonyDevice
 {
     using System.Diagnostics;
     using System.Threading;
-    using UsbHidDeviceInterface;
+    using CytaDor.DeviceApis.UsbHidDevices;
 
 
     /// <summary>

@@ -6,7 +6,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using GnProtocol;
-using UsbHidDeviceInterface;
+using CytaDor.DeviceApis.UsbDeviceInformation;
+using CytaDor.DeviceApis.UsbHidDevices;
 
 namespace UsbHidTelephonyDevice
 {
@@ -146,7 +147,7 @@ namespace UsbHidTelephonyDevice
 
         public int ProductId
         {
-            get { return usbDevice.ProductId; }
+            get { return usbDevice.ProductId.Value; }
         }
 
         public string Name
@@ -158,12 +159,12 @@ namespace UsbHidTelephonyDevice
 
         public string DeviceInstanceId
         {
-            get { return usbDevice.DeviceInstanceId; }
+            get { return usbDevice.DeviceInstanceId.Value; }
         }
 
         public string SerialNumber
         {
-            get { return usbDevice.SerialNumber; }
+            get { return usbDevice.SerialNumber.Value; }
         }
 
         public string AudioDeviceName { get; private set; }
@@ -192,7 +193,7 @@ namespace UsbHidTelephonyDevice
 
         public bool IsLyncCompliant
         {
-            get { return usbDevice.IsMsLyncCertified; }
+            get { return usbDevice.TopLevelCollections.Contains(UsagePage.Get(USAGE_PAGE_TELEPHONY)); }
         }
 
         public bool IsMicrophoneMuteSupported
@@ -327,13 +328,13 @@ namespace UsbHidTelephonyDevice
                 // the telephony page, then the consumer page. A device with none of these is
                 // rejected with ArgumentException.
                 topLevelCollection =
-                    usbDevice.TopLevelCollections.FirstOrDefault(x => x.MainUsagePage == 0xFF00);
+                    usbDevice.TopLevelCollections.FirstOrDefault(x => x.MainUsagePage.Id == 0xFF00);
                 if (topLevelCollection == null)
                 {
-                    topLevelCollection = usbDevice.TopLevelCollections.FirstOrDefault(x => x.MainUsagePage == USAGE_PAGE_TELEPHONY);
+                    topLevelCollection = usbDevice.TopLevelCollections.FirstOrDefault(x => x.MainUsagePage.Id == USAGE_PAGE_TELEPHONY);
                     if (topLevelCollection == null)
                     {
-                        topLevelCollection = usbDevice.TopLevelCollections.FirstOrDefault(x => x.MainUsagePage == USAGE_PAGE_CONSUMER);
+                        topLevelCollection = usbDevice.TopLevelCollections.FirstOrDefault(x => x.MainUsagePage.Id == USAGE_PAGE_CONSUMER);
                         if (topLevelCollection == null)
                         {
                             throw new ArgumentException("The HID device has no telephony support");
@@ -347,8 +348,8 @@ namespace UsbHidTelephonyDevice
                 // The collection is opened inside the device lock, before any usage query or
                 // output, because every later step reads from or writes to it.
                 topLevelCollection.Open();
-                UsbDevicePath = topLevelCollection.DevicePath;
-                FirmwareVersion = usbDevice.FirmwareVersion;
+                UsbDevicePath = topLevelCollection.DevicePath.Value;
+                FirmwareVersion = usbDevice.FirmwareVersion.Version;
                 AudioDeviceName = usbDevice.Name;
                 UseInBandRinger = true;
                 hasGnProtocolSupport = usbDevice.HasGnProtocolSupport;
@@ -371,7 +372,7 @@ namespace UsbHidTelephonyDevice
                     {
                         try
                         {
-                            var identVersionCommand = GnpCommands.GnpIdentVersion;
+                            var identVersionCommand = GnProtocol.GnpCommands.GnpIdentVersion;
                             identVersionCommand.DestinationAddress = targetGnpAddress;
                             var gnpResponse = gnProtocolHandler.SendGnProtocolPacketAndWaitForResponse(identVersionCommand);
                             // Retry is cleared as soon as a response arrives. A failure to parse
@@ -411,7 +412,7 @@ namespace UsbHidTelephonyDevice
 
                         try
                         {
-                            var identAudioNameCommand = GnpCommands.GnpIdentAudioName;
+                            var identAudioNameCommand = GnProtocol.GnpCommands.GnpIdentAudioName;
                             identAudioNameCommand.DestinationAddress = targetGnpAddress;
                             var gnpResponse = gnProtocolHandler.SendGnProtocolPacketAndWaitForResponse(identAudioNameCommand);
                             AudioDeviceName = GnpDataSerializer.DeserializeAsciiString(gnpResponse.Data, 1, true);
@@ -420,7 +421,7 @@ namespace UsbHidTelephonyDevice
                         {
                         }
 
-                        hasPseudoHookSwitch = topLevelCollection.HasUsage(USAGE_PAGE_GN_LED, USAGE_GN_PSEUDO_OFF_HOOK, UsageType.Button, ReportType.Output);
+                        hasPseudoHookSwitch = topLevelCollection.HasUsage(USAGE_PAGE_GN_LED, USAGE_GN_PSEUDO_OFF_HOOK, UsageType.UsageButton, ReportType.OutputReport);
 
                         // Read current telephony state using GNP if state read is supported
                         try
@@ -462,53 +463,53 @@ namespace UsbHidTelephonyDevice
                 ledUsagePage = hasGnProtocolSupport ? USAGE_PAGE_GN_LED : USAGE_PAGE_LED;
                 telephonyUsagePage = hasGnProtocolSupport ? USAGE_PAGE_GN_TELEPHONY : USAGE_PAGE_TELEPHONY;
                 hasHookSwitch = topLevelCollection.HasUsage(ledUsagePage, USAGE_LED_OFF_HOOK,
-                                                            UsageType.Button, ReportType.Output);
-                hasOnline = topLevelCollection.HasUsage(ledUsagePage, USAGE_LED_ONLINE, UsageType.Button,
-                                                        ReportType.Output);
+                                                            UsageType.UsageButton, ReportType.OutputReport);
+                hasOnline = topLevelCollection.HasUsage(ledUsagePage, USAGE_LED_ONLINE, UsageType.UsageButton,
+                                                        ReportType.OutputReport);
                 hasMicrophoneMute = topLevelCollection.HasUsage(ledUsagePage,
-                                                                USAGE_LED_MIC_MUTE, UsageType.Button, ReportType.Output);
-                hasMute = topLevelCollection.HasUsage(ledUsagePage, USAGE_LED_MUTE, UsageType.Button, ReportType.Output);
-                hasHold = topLevelCollection.HasUsage(ledUsagePage, USAGE_LED_HOLD, UsageType.Button, ReportType.Output);
+                                                                USAGE_LED_MIC_MUTE, UsageType.UsageButton, ReportType.OutputReport);
+                hasMute = topLevelCollection.HasUsage(ledUsagePage, USAGE_LED_MUTE, UsageType.UsageButton, ReportType.OutputReport);
+                hasHold = topLevelCollection.HasUsage(ledUsagePage, USAGE_LED_HOLD, UsageType.UsageButton, ReportType.OutputReport);
                 hasMessageWaiting = topLevelCollection.HasUsage(ledUsagePage,
-                                                                USAGE_LED_MESSAGE_WAIT, UsageType.Button,
-                                                                ReportType.Output);
+                                                                USAGE_LED_MESSAGE_WAIT, UsageType.UsageButton,
+                                                                ReportType.OutputReport);
                 hasInbandRinger = topLevelCollection.HasUsage(ledUsagePage,
-                                                              USAGE_LED_RING, UsageType.Button, ReportType.Output);
+                                                              USAGE_LED_RING, UsageType.UsageButton, ReportType.OutputReport);
                 hasOutbandRinger = topLevelCollection.HasUsage(telephonyUsagePage,
-                                                               USAGE_TEL_RINGER, UsageType.Button,
-                                                               ReportType.Output);
+                                                               USAGE_TEL_RINGER, UsageType.UsageButton,
+                                                               ReportType.OutputReport);
                 isLineBusySupported = topLevelCollection.HasUsage(telephonyUsagePage,
-                                                                  USAGE_TEL_LINE_BUSY, UsageType.Button,
-                                                                  ReportType.Input);
+                                                                  USAGE_TEL_LINE_BUSY, UsageType.UsageButton,
+                                                                  ReportType.InputReport);
                 isOutOfRangeSupported = topLevelCollection.HasUsage(telephonyUsagePage,
-                                                                  USAGE_GN_OUT_OF_RANGE, UsageType.Button,
-                                                                  ReportType.Input);
+                                                                  USAGE_GN_OUT_OF_RANGE, UsageType.UsageButton,
+                                                                  ReportType.InputReport);
                 isQDConnectionStateSupported = topLevelCollection.HasUsage(
                     USAGE_PAGE_GN_MISC,
-                    USAGE_GN_MISC_QD_CONNECTION, UsageType.Button, ReportType.Feature);
+                    USAGE_GN_MISC_QD_CONNECTION, UsageType.UsageButton, ReportType.FeatureReport);
                 isJackConnectionStateSupported = topLevelCollection.HasUsage(
-                    USAGE_PAGE_GN_MISC, USAGE_GN_MISC_JACK_CONNECTION, UsageType.Button,
-                    ReportType.Feature);
+                    USAGE_PAGE_GN_MISC, USAGE_GN_MISC_JACK_CONNECTION, UsageType.UsageButton,
+                    ReportType.FeatureReport);
 
                 // Initial read of headset docking state
                 if (isQDConnectionStateSupported)
                 {
-                    IsHeadsetQDConnected = topLevelCollection.GetHidButtonFeature(USAGE_PAGE_GN_MISC, USAGE_GN_MISC_QD_CONNECTION);
+                    IsHeadsetQDConnected = topLevelCollection.GetFeatureSwitch(Usage.Get(USAGE_PAGE_GN_MISC, USAGE_GN_MISC_QD_CONNECTION));
                     if (IsHeadsetQDConnected)
                     {
                         // The HID layer's internal button state is seeded with the state read from
                         // the device. The first input report is then compared against the real
                         // current state instead of off.
-                        topLevelCollection.SetHidButtonInputInternalStateToOn(USAGE_PAGE_GN_MISC, USAGE_GN_MISC_QD_CONNECTION);
+                        topLevelCollection.SetInputSwitchInternalStateToOn(Usage.Get(USAGE_PAGE_GN_MISC, USAGE_GN_MISC_QD_CONNECTION));
                     }
                 }
 
                 if (isJackConnectionStateSupported)
                 {
-                    IsHeadsetJackConnected = topLevelCollection.GetHidButtonFeature(USAGE_PAGE_GN_MISC, USAGE_GN_MISC_JACK_CONNECTION);
+                    IsHeadsetJackConnected = topLevelCollection.GetFeatureSwitch(Usage.Get(USAGE_PAGE_GN_MISC, USAGE_GN_MISC_JACK_CONNECTION));
                     if (IsHeadsetJackConnected)
                     {
-                        topLevelCollection.SetHidButtonInputInternalStateToOn(USAGE_PAGE_GN_MISC, USAGE_GN_MISC_JACK_CONNECTION);
+                        topLevelCollection.SetInputSwitchInternalStateToOn(Usage.Get(USAGE_PAGE_GN_MISC, USAGE_GN_MISC_JACK_CONNECTION));
                     }
                 }
 
@@ -518,13 +519,13 @@ namespace UsbHidTelephonyDevice
                     isHookSwitchEventAbsolute =
                         topLevelCollection.IsButtonUsageAbsolute(telephonyUsagePage,
                                                                  USAGE_TEL_HOOK_SWITCH,
-                                                                 ReportType.Input);
+                                                                 ReportType.InputReport);
                     // Only absolute hook switches are seeded. A relative switch toggles isOffHook
                     // in OnHookSwitchEvent and keeps no on/off state in the HID layer.
                     if (isHookSwitchEventAbsolute && isOffHook)
                     {
-                        topLevelCollection.SetHidButtonInputInternalStateToOn(telephonyUsagePage,
-                                                                              USAGE_TEL_HOOK_SWITCH);
+                        topLevelCollection.SetInputSwitchInternalStateToOn(Usage.Get(telephonyUsagePage,
+                                                                              USAGE_TEL_HOOK_SWITCH));
                     }
                 }
 
@@ -534,29 +535,29 @@ namespace UsbHidTelephonyDevice
                     isMicMuteEventAbsolute =
                         topLevelCollection.IsButtonUsageAbsolute(telephonyUsagePage,
                                                                  USAGE_TEL_PHONE_MUTE,
-                                                                 ReportType.Input);
+                                                                 ReportType.InputReport);
                 }
 
                 if (hasPseudoHookSwitch && isPseudoOffHook)
                 {
-                    topLevelCollection.SetHidButtonInputInternalStateToOn(
-                        USAGE_PAGE_GN_TELEPHONY, USAGE_GN_PSEUDO_OFF_HOOK);
+                    topLevelCollection.SetInputSwitchInternalStateToOn(Usage.Get(
+                        USAGE_PAGE_GN_TELEPHONY, USAGE_GN_PSEUDO_OFF_HOOK));
                 }
 
                 if (isLineBusySupported && isLineBusy)
                 {
-                    topLevelCollection.SetHidButtonInputInternalStateToOn(
-                        telephonyUsagePage, USAGE_TEL_LINE_BUSY);
+                    topLevelCollection.SetInputSwitchInternalStateToOn(Usage.Get(
+                        telephonyUsagePage, USAGE_TEL_LINE_BUSY));
                 }
 
                 if (hasOnline && isOnline)
                 {
-                    topLevelCollection.SetHidButtonInputInternalStateToOn(
-                        telephonyUsagePage, USAGE_TEL_ONLINE);
+                    topLevelCollection.SetInputSwitchInternalStateToOn(Usage.Get(
+                        telephonyUsagePage, USAGE_TEL_ONLINE));
                 }
 
                 // Enforce only to have one handle to device at any time.
-                semaphoreName = topLevelCollection.DevicePath;
+                semaphoreName = topLevelCollection.DevicePath.Value;
                 foreach (var c in Path.GetInvalidFileNameChars())
                 {
                     // Replace invalid file name characters with '_'
@@ -571,7 +572,7 @@ namespace UsbHidTelephonyDevice
                 // Get additional HID buttons
                 buttonTlc =
                     usbDevice.TopLevelCollections.FirstOrDefault(
-                        x => x.MainUsagePage == USAGE_PAGE_BUTTON);
+                        x => x.MainUsagePage.Id == USAGE_PAGE_BUTTON);
                 if (buttonTlc != null)
                 {
                     buttonTlc.ButtonInputReceived += OnButtonInputReceived;
@@ -583,7 +584,7 @@ namespace UsbHidTelephonyDevice
                 {
                     consumerTlc =
                         usbDevice.TopLevelCollections.FirstOrDefault(
-                            x => x.MainUsagePage == USAGE_PAGE_CONSUMER);
+                            x => x.MainUsagePage.Id == USAGE_PAGE_CONSUMER);
                 }
                 if (consumerTlc != null)
                 {
@@ -1127,10 +1128,10 @@ namespace UsbHidTelephonyDevice
                 catch (Exception)
                 {
                     if (topLevelCollection.HasUsage(USAGE_PAGE_GN_TELEPHONY,
-                                                    USAGE_GN_TELEPHONY_CONTROL, UsageType.Button, ReportType.Feature))
+                                                    USAGE_GN_TELEPHONY_CONTROL, UsageType.UsageButton, ReportType.FeatureReport))
                     {
-                        topLevelCollection.SetHidButtonFeature(USAGE_PAGE_GN_TELEPHONY,
-                                                               USAGE_GN_TELEPHONY_CONTROL, true);
+                        topLevelCollection.SetFeatureSwitch(Usage.Get(USAGE_PAGE_GN_TELEPHONY,
+                                                               USAGE_GN_TELEPHONY_CONTROL), true);
                     }
                 }
             }
@@ -1144,7 +1145,7 @@ namespace UsbHidTelephonyDevice
         {
             try
             {
-                var attachEventCommand = GnpCommands.GnpDeviceAttachEvent;
+                var attachEventCommand = GnProtocol.GnpCommands.GnpDeviceAttachEvent;
                 attachEventCommand.DestinationAddress = targetGnpAddress;
                 gnProtocolHandler.SendGnProtocolPacket(attachEventCommand);
             }
@@ -1578,9 +1579,9 @@ namespace UsbHidTelephonyDevice
             Trace.WriteLine(
                 string.Format(
                     "TelephonyDevice: Button input from {0}: MainUsagePage: 0x{1:X2}, UsagePage: 0x{2:X2}, Usage: 0x{3:X2}, value: {4}",
-                    Name, hidButtonInputEventArgs.MainUsagePage,
-                    hidButtonInputEventArgs.UsageInfo.UsagePage,
-                    hidButtonInputEventArgs.UsageInfo.Usage,
+                    Name, hidButtonInputEventArgs.MainUsagePage.Id,
+                    hidButtonInputEventArgs.UsageInfo.Usage.UsagePage.Id,
+                    hidButtonInputEventArgs.UsageInfo.Usage.Id,
                     hidButtonInputEventArgs.Value));
             
             if (usbDevice == null)
@@ -1588,7 +1589,7 @@ namespace UsbHidTelephonyDevice
 
             // If both telephony and led tlcs are present and GN protocol is available,
             // then ignore telephony tlc input events as they are also reported via GNP event packets.
-            if (hidButtonInputEventArgs.UsageInfo.UsagePage == USAGE_PAGE_TELEPHONY
+            if (hidButtonInputEventArgs.UsageInfo.Usage.UsagePage.Id == USAGE_PAGE_TELEPHONY
                 && HasProprietaryHidTelephonyInterface)
             {
                 return;
@@ -1598,13 +1599,13 @@ namespace UsbHidTelephonyDevice
             {
                 try
                 {
-                    switch (hidButtonInputEventArgs.UsageInfo.UsagePage)
+                    switch (hidButtonInputEventArgs.UsageInfo.Usage.UsagePage.Id)
                     {
                         // Vendor and standard telephony pages share the same usage numbers, so one
                         // usage switch serves both.
                         case USAGE_PAGE_GN_TELEPHONY:
                         case USAGE_PAGE_TELEPHONY:
-                            switch (hidButtonInputEventArgs.UsageInfo.Usage)
+                            switch (hidButtonInputEventArgs.UsageInfo.Usage.Id)
                             {
                                 case USAGE_TEL_HOOK_SWITCH:
                                     OnHookSwitchEvent(hidButtonInputEventArgs.Value, isHookSwitchEventAbsolute);
@@ -1681,7 +1682,7 @@ namespace UsbHidTelephonyDevice
                             }
                             break;
                         case USAGE_PAGE_CONSUMER:
-                            switch (hidButtonInputEventArgs.UsageInfo.Usage)
+                            switch (hidButtonInputEventArgs.UsageInfo.Usage.Id)
                             {
                                 case USAGE_CON_VOLUME_UP:
                                     RaiseButtonEvent(ButtonId.VolumeUp, hidButtonInputEventArgs.Value);
@@ -1695,7 +1696,7 @@ namespace UsbHidTelephonyDevice
                             }
                             break;
                         case USAGE_PAGE_GN_MISC:
-                            switch (hidButtonInputEventArgs.UsageInfo.Usage)
+                            switch (hidButtonInputEventArgs.UsageInfo.Usage.Id)
                             {
                                 case USAGE_GN_MISC_QD_CONNECTION:
                                     OnHeadsetQdConnectOrDisconnect(hidButtonInputEventArgs.Value);
@@ -1706,7 +1707,7 @@ namespace UsbHidTelephonyDevice
                             }
                             break;
                         case USAGE_PAGE_BUTTON:
-                            switch (hidButtonInputEventArgs.UsageInfo.Usage)
+                            switch (hidButtonInputEventArgs.UsageInfo.Usage.Id)
                             {
                                 case USAGE_BUTTON_1:
                                     RaiseButtonEvent(ButtonId.CustomButton1, hidButtonInputEventArgs.Value);

@@ -1,5 +1,5 @@
 using System;
-using UsbHidDeviceInterface;
+using CytaDor.DeviceApis.UsbHidDevices;
 
 namespace UsbHidTelephonyDevice
 {
@@ -15,7 +15,7 @@ namespace UsbHidTelephonyDevice
 
       try
       {
-        switch( usbHidDevice.ProductId )
+        switch( usbHidDevice.ProductId.Value )
         {
           case 0x2100:
             telephonyDevice = new ZALVALIX( usbHidDevice );
