@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FwBuildVectorReader;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate.BulkUsb

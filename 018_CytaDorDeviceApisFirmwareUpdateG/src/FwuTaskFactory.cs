@@ -26,7 +26,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile.Tasks
         /// productId here is the normal-mode id, which ProgrammingTask watches for when the device
         /// reconnects.
         /// </summary>
-        public IFwuTask CreateProgrammingTask(ILogger logger, CancellationToken token, IGnProtocol gnpDevice, Address gnpAddress, DeviceAbstractions.ProductId productId, DeviceAbstractions.SerialNumber serialNumber)
+        public IFwuTask CreateProgrammingTask(ILogger logger, CancellationToken token, IGnProtocol gnpDevice, Address gnpAddress, UsbDeviceInformation.ProductId productId, UsbDeviceInformation.SerialNumber serialNumber)
         {
             return new ProgrammingTask(logger, token, gnpDevice, gnpAddress, productId, serialNumber);
         }
@@ -34,7 +34,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile.Tasks
         /// <summary>
         /// Recovery receives both ids and the scanner, so it can find the device in either mode.
         /// </summary>
-        public IFwuTask CreateRecoverFwuTask(ILogger logger, CancellationToken token, Address gnpAddress, DeviceAbstractions.ProductId productId, DeviceAbstractions.ProductId dfuProductId, DeviceAbstractions.SerialNumber serialNumber, IUsbDeviceScanner deviceScanner)
+        public IFwuTask CreateRecoverFwuTask(ILogger logger, CancellationToken token, Address gnpAddress, UsbDeviceInformation.ProductId productId, UsbDeviceInformation.ProductId dfuProductId, UsbDeviceInformation.SerialNumber serialNumber, IUsbDeviceScanner deviceScanner)
         {
             return new RecoverTask(logger, token, gnpAddress, productId, dfuProductId, serialNumber, deviceScanner);
         }

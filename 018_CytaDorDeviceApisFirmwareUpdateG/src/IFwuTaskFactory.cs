@@ -1,4 +1,4 @@
-using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.LanvaRen;
 using CytaDor.DeviceApis.LanvaRen.Extensions.Files;
 using CytaDor.DeviceApis.UsbDeviceScanning;

@@ -21,15 +21,15 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile.Tasks
         private readonly CancellationToken token;
         private readonly IGnProtocol gnpDevice;
         private readonly Address gnpAddress;
-        private readonly DeviceAbstractions.ProductId productId;
-        private readonly DeviceAbstractions.SerialNumber serialNumber;
+        private readonly UsbDeviceInformation.ProductId productId;
+        private readonly UsbDeviceInformation.SerialNumber serialNumber;
 
         private TaskProgressHandler progressHandler;
         private bool deviceHasReturnedToNormalMode;
 
         private const int GNP_START_UPGRADE = 0x02;
 
-        internal ProgrammingTask(ILogger logger, CancellationToken token, IGnProtocol gnpDevice, Address gnpAddress, DeviceAbstractions.ProductId productId, DeviceAbstractions.SerialNumber serialNumber)
+        internal ProgrammingTask(ILogger logger, CancellationToken token, IGnProtocol gnpDevice, Address gnpAddress, UsbDeviceInformation.ProductId productId, UsbDeviceInformation.SerialNumber serialNumber)
         {
             this.logger = logger;
             this.token = token;

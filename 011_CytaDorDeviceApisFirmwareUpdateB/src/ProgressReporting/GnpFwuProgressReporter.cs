@@ -1,4 +1,4 @@
-using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate.BulkUsb.Gnp;
 using CytaDor.DeviceApis.LanvaRen;
 using Microsoft.Extensions.Logging;

@@ -1,4 +1,4 @@
-using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate.BulkUsb.Devices;
 using CytaDor.DeviceApis.FirmwareUpdate.BulkUsb.ProgressReporting;
 using Microsoft.Extensions.Logging;

@@ -1,5 +1,4 @@
 using CytaDor.DeviceApis.FirmwareUpdate.BulkUsb.ProgressReporting;
-using CytaDor.DeviceApis.FirmwareUpdate.BulkUsb.Repository;
 using CytaDor.DeviceApis.LanvaRen;
 using Microsoft.Extensions.Logging;
 using System;

@@ -26,19 +26,19 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile
         private readonly IUsbDeviceScannerFactory usbDeviceScannerFactory;
 
         private readonly string firmwareFile;
-        private readonly GnProtocol.Address primaryGnpAddress;
-        private readonly DeviceAbstractions.ProductId normalModePid;
-        private readonly DeviceAbstractions.ProductId fwUpdateModePid;
+        private readonly LanvaRen.Address primaryGnpAddress;
+        private readonly UsbDeviceInformation.ProductId normalModePid;
+        private readonly UsbDeviceInformation.ProductId fwUpdateModePid;
         private readonly FirmwareFile binaryFile;
 
-        private DeviceAbstractions.SerialNumber serialNumber;
+        private UsbDeviceInformation.SerialNumber serialNumber;
         private readonly IDevice device;
 
         private CancellationTokenSource taskController;
         private IFwuTask currentTask;
         private UsbDeviceScanning.IUsbDeviceScanner deviceScanner;
         private UsbHidDevices.IUsbHidDevice hidDevice;
-        private GnProtocol.IGnProtocol gnpDevice;
+        private LanvaRen.IGnProtocol gnpDevice;
         private IGnpFileService gnpFileService;
 
         private PreconditionStatusCode preconditionStatus;
@@ -122,8 +122,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile
             return Task.FromResult(preconditionStatus);
         }
 
-        public DeviceAbstractions.FirmwareVersion FirmwareFileVersion { get; }
-        public DeviceAbstractions.FirmwareVersion DeviceFirmwareVersion { get; private set; }
+        public UsbDeviceInformation.FirmwareVersion FirmwareFileVersion { get; }
+        public UsbDeviceInformation.FirmwareVersion DeviceFirmwareVersion { get; private set; }
 
         public FwBuildVectorReader.LanguageId LanguageCode { get; set; }
         public FwBuildVectorReader.RegionId LanguagePackRegion { get; set; }
@@ -144,17 +144,17 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile
             DeviceFirmwareVersion = await device.GetFirmwareVersionAsync().ConfigureAwait(false);
             serialNumber = await device.GetSerialNumberAsync().ConfigureAwait(false);
             
-            var devicePath = ((IGnpDevice)device).Path;
-            hidDevice = new UsbHidDevices.UsbHidDevice(logger, devicePath);
-            gnpDevice = new GnProtocol.UsbHid.GnProtocolOverUsbHid(logger, hidDevice, primaryGnpAddress);
-            gnpFileService = gnpFileServiceFactory.Create(gnpDevice);
-            
-            deviceScanner = usbDeviceScannerFactory.CreateUsbHidScanner(logger);
+            deviceScanner = usbDeviceScannerFactory.CreateScannerFor(UsbDeviceInformation.VendorId.Fenlario);
             // Hot-plug events are forwarded to whichever task is current, which is how
             // ProgrammingTask sees the device return after reboot.
             deviceScanner.UsbHidDeviceAdded += DeviceScanner_UsbHidDeviceAdded;
             deviceScanner.UsbHidDeviceRemoved += DeviceScanner_UsbHidDeviceRemoved;
-            deviceScanner.Start();
+            await deviceScanner.StartAsync().ConfigureAwait(false);
+
+            // The HID device is the attached one with this device's instance id.
+            hidDevice = new UsbHidDevices.UsbHidDevice(logger, deviceScanner.AttachedHidDevices.First(IsSameDevice));
+            gnpDevice = new LanvaRen.UsbHid.GnProtocolOverUsbHid(logger, hidDevice);
+            gnpFileService = gnpFileServiceFactory.CreateFileService(gnpDevice);
         }
 
         public Task TransferFirmwareAsync()
