@@ -3,14 +3,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 
-namespace CytaDor.Tests.Bluetooth
+namespace CytaDor.Tests
 {
     /// <summary>
     /// Runs the headset simulator (stubs/HeadsetSimulator, built with the library) with the given
     /// device list lines on a socket of its own, and points the Windows Runtime stand-in of this
     /// process at it through HEADSET_SIM_SOCKET for as long as it runs.
     /// </summary>
-    internal sealed class SimulatedHeadsets : IDisposable
+    public sealed class SimulatedHeadsets : IDisposable
     {
         private const string SocketVariable = "HEADSET_SIM_SOCKET";
 
@@ -50,6 +50,15 @@ namespace CytaDor.Tests.Bluetooth
             Task.Run(() => process.StandardOutput.ReadToEnd());
 
             Environment.SetEnvironmentVariable(SocketVariable, socket);
+        }
+
+        /// <summary>
+        /// Types a command into the simulator, as a person at its console would.
+        /// </summary>
+        public void Type(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            process.StandardInput.Flush();
         }
 
         public void Dispose()
