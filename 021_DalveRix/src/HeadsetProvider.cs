@@ -3,8 +3,9 @@ using System.Linq;
 using System.Threading;
 using ValmeRen;
 using Microsoft.Win32;
-using UsbDeviceScanner;
-using UsbDeviceScannerInterface;
+using CytaDor.DeviceApis.UsbDeviceInformation;
+using CytaDor.DeviceApis.UsbDeviceScanning;
+using Microsoft.Extensions.DependencyInjection;
 using SharedSoftphoneInfo;
 
 namespace DalveRix {
@@ -20,8 +21,8 @@ namespace DalveRix {
 
         private readonly SharedSoftphoneInfoManager sharedSoftphoneInfoManager;
         private readonly RegistryMonitor regMonitor;
+        private readonly ServiceProvider deviceServices;
         private readonly IUsbDeviceScanner deviceScanner;
-        private readonly TelephonyDeviceFactory deviceFactory;
 
         private ITelephonyDevice activeDevice;
         private string currentCipcAudioDeviceName;
@@ -37,11 +38,11 @@ namespace DalveRix {
                 regMonitor = new RegistryMonitor(RegistryHive.CurrentUser, @"Software\Calranex Systems, Inc.\Communicator");
                 regMonitor.RegChanged += RegistryChanged;
 
-                deviceFactory = new TelephonyDeviceFactory();
-                deviceScanner = new UsbDeviceScanner.UsbDeviceScanner();
-                deviceScanner.FenlarioUsbHidDeviceAdded += OnDeviceAdded;
-                deviceScanner.FenlarioUsbHidDeviceRemoved += OnDeviceRemoved;
-                deviceScanner.Start();
+                deviceServices = new ServiceCollection().AddLogging().AddUsbDeviceScanner().BuildServiceProvider();
+                deviceScanner = deviceServices.GetRequiredService<IUsbDeviceScanner>();
+                deviceScanner.UsbHidDeviceAdded += OnDeviceAdded;
+                deviceScanner.UsbHidDeviceRemoved += OnDeviceRemoved;
+                deviceScanner.StartAsync();
             }
             catch (Exception) {
             }
@@ -69,14 +70,14 @@ namespace DalveRix {
                 }
             }
 
-            deviceScanner.FenlarioUsbHidDeviceAdded -= OnDeviceAdded;
-            deviceScanner.FenlarioUsbHidDeviceRemoved -= OnDeviceRemoved;
+            deviceScanner.UsbHidDeviceAdded -= OnDeviceAdded;
+            deviceScanner.UsbHidDeviceRemoved -= OnDeviceRemoved;
         }
 
         /// <summary>
         /// On device added
         /// </summary>
-        private void OnDeviceAdded(UsbHidDeviceInfo deviceInfo) {
+        private void OnDeviceAdded(object sender, UsbHidDeviceEventArgs args) {
             lock (deviceLock) {
                 if (activeDevice == null) {
                     // Only arms selection when no headset is active, so a second headset plugged
@@ -89,10 +90,10 @@ namespace DalveRix {
         /// <summary>
         /// On device removed
         /// </summary>
-        private void OnDeviceRemoved(UsbHidDeviceInfo deviceInfo) {
+        private void OnDeviceRemoved(object sender, UsbHidDeviceEventArgs args) {
             lock (deviceLock) {
                 // If active device
-                if (activeDevice != null && deviceInfo.ContainsDevicePath(activeDevice.UsbDevicePath)) {
+                if (activeDevice != null && args.Device.TopLevelCollections.Any(t => t.DevicePath.Value == activeDevice.UsbDevicePath)) {
                     activeDevice.ButtonInput -= OnButtonInput;
                     activeDevice.Dispose();
                     activeDevice = null;
@@ -133,7 +134,7 @@ namespace DalveRix {
                                 // A missing value is read as pressed or off hook.
                                 CallManager.Instance.FromHeadsetHookSwitch(args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.MicrophoneMute:
+                            case ButtonId.MicMute:
                                 CallManager.Instance.FromHeadsetMicrophoneMute();
                                 break;
                             case ButtonId.Redial:
@@ -142,52 +143,47 @@ namespace DalveRix {
                             case ButtonId.Flash:
                                 CallManager.Instance.FromHeadsetFlash();
                                 break;
-                            case ButtonId.Reject:
+                            case ButtonId.RejectCall:
                                 CallManager.Instance.FromHeadsetRejectCall();
                                 break;
                             case ButtonId.FireAlarm:
                                 CallManager.Instance.FromHeadsetFireAlarm();
                                 break;
-                            case ButtonId.Zero:
+                            case ButtonId.PhoneKey0:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('0', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.One:
+                            case ButtonId.PhoneKey1:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('1', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Two:
+                            case ButtonId.PhoneKey2:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('2', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Three:
+                            case ButtonId.PhoneKey3:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('3', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Four:
+                            case ButtonId.PhoneKey4:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('4', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Five:
+                            case ButtonId.PhoneKey5:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('5', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Six:
+                            case ButtonId.PhoneKey6:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('6', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Seven:
+                            case ButtonId.PhoneKey7:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('7', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Eight:
+                            case ButtonId.PhoneKey8:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('8', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Nine:
+                            case ButtonId.PhoneKey9:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('9', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Star:
+                            case ButtonId.PhoneKeyStar:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('*', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Hash:
+                            case ButtonId.PhoneKeyPound:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('#', args.Value.GetValueOrDefault(true));
-                                break;
-                            case ButtonId.MultiTapZero:
-                                // GN 9320 sends this button id when '0' button pressed, need a brutal press and release
-                                CallManager.Instance.FromHeadsetPhoneKeyNumber('0', true);
-                                CallManager.Instance.FromHeadsetPhoneKeyNumber('0', false);
                                 break;
                         }
                     }
@@ -212,7 +208,7 @@ namespace DalveRix {
                 // Refreshed here so RegistryChanged compares against the name last used for
                 // selection.
                 currentCipcAudioDeviceName = GetSelectedAudioDeviceNameInSoftphone();
-                var devices = deviceScanner.AttachedFenlarioHidDevices;
+                var devices = deviceScanner.AttachedHidDevices;
 
                 activeDevice = null;
                 // The headset is cleared first, which resets CallManager's call state even when
@@ -235,7 +231,7 @@ namespace DalveRix {
                             var path = GetUsbDevicePath(device);
                             if (path != null) {
                                 try {
-                                    activeDevice = deviceFactory.CreateInstance(path, null);
+                                    activeDevice = TelephonyDeviceFactory.CreateInstance(device);
                                     if (activeDevice != null) {
                                         CallManager.Instance.SetHeadset(activeDevice);
                                         activeDevice.ButtonInput += OnButtonInput;
@@ -263,24 +259,24 @@ namespace DalveRix {
         }
 
         /// <summary>
-        /// Helper to get usb path for use with deviceFactory
+        /// Helper to get the usb path of the collection to use; a device without one is not opened
         /// </summary>
         private string GetUsbDevicePath(UsbHidDeviceInfo deviceInfo) {
             string path = null;
             // Preference order: vendor telephony page, then standard telephony, then consumer; the
             // first collection of the first matching page is used, and null means the device
             // cannot be opened.
-            var teleTopCollections = deviceInfo.TopLevelCollections.Where(p => p.MainUsagePage == (ushort) HidUsagePage.FenlarioTelephonyDevice);
-            var telephonyTopCollections = deviceInfo.TopLevelCollections.Where(p => p.MainUsagePage == (ushort) HidUsagePage.Telephony);
-            var consumerTopCollections = deviceInfo.TopLevelCollections.Where(p => p.MainUsagePage == (ushort) HidUsagePage.Consumer);
+            var teleTopCollections = deviceInfo.TopLevelCollections.Where(p => p.MainUsagePage == UsagePage.GnProtocol);
+            var telephonyTopCollections = deviceInfo.TopLevelCollections.Where(p => p.MainUsagePage == UsagePage.Get(0x0B));
+            var consumerTopCollections = deviceInfo.TopLevelCollections.Where(p => p.MainUsagePage == UsagePage.Get(0x0C));
             if (teleTopCollections.Any()) {
-                path = teleTopCollections.FirstOrDefault().DevicePath;
+                path = teleTopCollections.FirstOrDefault().DevicePath.Value;
             }
             else if (telephonyTopCollections.Any()) {
-                path = telephonyTopCollections.FirstOrDefault().DevicePath;
+                path = telephonyTopCollections.FirstOrDefault().DevicePath.Value;
             }
             else if (consumerTopCollections.Any()) {
-                path = consumerTopCollections.FirstOrDefault().DevicePath;
+                path = consumerTopCollections.FirstOrDefault().DevicePath.Value;
             }
             return path;
         }
@@ -305,6 +301,7 @@ namespace DalveRix {
             // Dispose order follows construction; a failed constructor leaves these null.
             regMonitor.Dispose();
             deviceScanner.Dispose();
+            deviceServices.Dispose();
             deviceSelectionTimer.Dispose();
         }
     }
