@@ -13,5 +13,6 @@ namespace CytaDor.DeviceApis.UsbHidDevices
         public const int ERROR_FILE_NOT_FOUND = 2;
         public const int ERROR_OPERATION_ABORTED = 995;
         public const int ERROR_IO_PENDING = 997;
+        public const int WAIT_TIMEOUT = 258;
     }
 }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching;
@@ -194,11 +195,11 @@ namespace CydaZo
 
         private static void SetFirmwareConfiguration(IFirmwareUpdater fwUpdater, FirmwareConfiguration configuration)
         {
-            // Null and values of zero or less fail these checks, so the updater default stays. For
+            // Values of zero or less fail these checks, so the updater default stays. For
             // example, Region 0 leaves LanguagePackRegion unset.
             if (configuration.Region > 0)
             {
-                fwUpdater.LanguagePackRegion = new RegionId(configuration.Region.Value);
+                fwUpdater.LanguagePackRegion = new RegionId(configuration.Region);
             }
 
             if (configuration.LanguageCode > 0)
@@ -208,7 +209,7 @@ namespace CydaZo
 
             if (configuration.TuneRegion > 0)
             {
-                fwUpdater.TunePackRegion = new RegionId(configuration.TuneRegion.Value);
+                fwUpdater.TunePackRegion = new RegionId(configuration.TuneRegion);
             }
         }
 

@@ -56,7 +56,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.VS3K
             var (fwBinaryPath, uptFilePath, iteFirmwarePath, expectedSystemFirmwareVersion) = _firmwareFilesResolver(firmwareFilePath);
 
             // Create firmware update context
-            ProgressReporter reportProgress = ReportProgress;
+            Phases.ProgressReporter reportProgress = ReportProgress;
             // Every phase shares this one context. Values a phase writes into it, such as CorMac
             // and ForMac, are what later phases and the final progress message read.
             var context = new FirmwareUpdateContext(_updater, reportProgress)

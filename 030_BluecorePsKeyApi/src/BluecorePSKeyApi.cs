@@ -25,6 +25,7 @@ namespace BluecorePsKeyApi
         /// Zero alone means success.
         /// </summary>
         OK = 0, //! No Error
+        Success = OK,
         NOT_OPENED = 1, //! Error due PS Key file closure, during PS Key management operation
         ALREADY_OPEN = 2, //! Error due PS Key  already open  when the open operation is triggered
         OPEN_FAILED = 3, //! Error due  PS Key file open failure.

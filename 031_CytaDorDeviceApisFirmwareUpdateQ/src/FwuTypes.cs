@@ -8,6 +8,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.QualcommHid
         ACCEPT_FILE = 0,
         FILE_TRANSFER_DONE = 1,
         START_UPGRADE = 2,
+        PRE_CHECK_PACKAGE = 3,
     }
 
     /// <summary>

@@ -86,6 +86,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.QualcommHid
             // This throws if the device has no normal-mode product id, because Value is read
             // unconditionally.
             normalModePid = this.device.NormalModeProductId.Value;
+            fwUpdateModePid = this.device.FirmwareUpdateModeProductId.Value;
             primaryGnpAddress = (byte)device.PrimaryGnpAddress;
             stateChangeDetectionTimer = new Timer(StateChangeDetectionTimerTick);
             fakeProgressTimer = new Timer(FakeProgressTimerTick);
@@ -103,6 +104,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.QualcommHid
             // Recovery always talks to GNP address 0x01, because a recoverable device exposes no
             // primary address.
             primaryGnpAddress = 0x01;
+            fwUpdateModePid = recoverableDevice.FirmwareUpdateModeProductId.Value;
             stateChangeDetectionTimer = new Timer(StateChangeDetectionTimerTick);
             fakeProgressTimer = new Timer(FakeProgressTimerTick);
             fakeProgressCounter = 20;
@@ -112,9 +114,11 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.QualcommHid
 
         public async Task InitializeAsync()
         {
-            deviceScanner = deviceScannerFactory.GetDeviceScanner(false);
+            deviceScanner = deviceScannerFactory.CreateScannerFor(VendorId.Fenlario);
             deviceScanner.UsbHidDeviceAdded += DeviceScanner_FenlarioUsbHidDeviceAdded;
             deviceScanner.UsbHidDeviceRemoved += DeviceScanner_FenlarioUsbHidDeviceRemoved;
+            await deviceScanner.StartAsync();
+            BuildVectorInfo = BuildVectorReader.Load(firmwareFile);
             CreateGnpHidDevice();
 
             if (hidDevice == null)

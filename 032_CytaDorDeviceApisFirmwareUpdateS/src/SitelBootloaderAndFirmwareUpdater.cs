@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.FirmwareUpdate.FirmwareUpdaterUtilities;
 using CytaDor.DeviceApis.FwBuildVectorReader;
+using CytaDor.DeviceApis.LanvaRen;
+using CytaDor.DeviceApis.LanvaRen.DataTypes;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using Microsoft.Extensions.Logging;
 using Timer=System.Threading.Timer;
@@ -34,7 +36,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
         private string bootloaderHexFilename;
 
         private static readonly Subcommand DECT_TEST_PRODUCTION =
-            GnProtocol.Command.Get(0x10).GetSubcommand(3);
+            Command.Get(0x10).GetSubcommand(3);
 
         /// <summary>
         /// The outer sequence across the three downloads and the device reboots between them.
@@ -288,8 +290,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
                 {
                     // The device must accept this production test command before the switch to
                     // update mode. Any failure here aborts the start.
-                    await device.ReadAsync(GnProtocol.Address.BASE, DECT_TEST_PRODUCTION,
-                        new GnProtocol.DataTypes.Raw(new byte[] { 0x30, 0x00, 0x00 }));
+                    await device.ReadAsync(Address.BASE, DECT_TEST_PRODUCTION,
+                        new Raw(new byte[] { 0x30, 0x00, 0x00 }));
 
                     logger.LogDebug("GNP_DECT_TEST_PRODUCTION.GN_TEST_BANDGAP.0.0 command sent to device");
                 }
@@ -418,7 +420,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
             bootloaderLoaderPid = this.bootloaderLoaderPid ?? new ProductId(BuildVectorInfo.BootloaderLoaderPid ?? 0);
             bootloaderLoaderHexFilename =
                 bootloaderLoaderHexFilename ?? this.BuildVectorInfo.GetBootloaderLoaders().First().Filename;
-            bootloaderHexFilename = bootloaderHexFilename ?? this.BuildVectorInfo.GetBootloaderLoaders().First().Filename;
+            bootloaderHexFilename = bootloaderHexFilename ?? this.BuildVectorInfo.GetBootloaders().First().Filename;
         }
 
         /// <summary>

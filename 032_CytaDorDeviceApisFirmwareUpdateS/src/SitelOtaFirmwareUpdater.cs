@@ -161,7 +161,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
 				buildVector = BuildVectorReader.Load(firmwareFile);
 				if (buildVector.HasRegionSpecificFirmwareFiles)
 				{
-					Region defaultRegion = buildVector.RegionCollections.GetDefaultRegion(RegionCollectionType.TunePacks);
+					Region defaultRegion = buildVector.RegionCollections.GetDefaultRegion(RegionCollectionType.TunePack);
 					if (defaultRegion != null)
 					{
 						_tunePackRegion = defaultRegion.Id;

@@ -2,6 +2,7 @@ using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.FirmwareUpdate.FirmwareUpdaterUtilities;
 using CytaDor.DeviceApis.FwBuildVectorReader;
 using CytaDor.DeviceApis.LanvaRen;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DfuEngineWrapper;
 
-using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate.CsrOtaPartitionUpdater;
 using CytaDor.DeviceApis.FirmwareUpdate.Dfu;
 using CytaDor.DeviceApis.FwBuildVectorReader;
@@ -661,7 +661,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOta
                 {
                     // The partition number is sent as one byte, so numbers above 255 are
                     // truncated.
-                    await targetDevice.SelectPartitionAsync(new GnProtocol.DataTypes.Raw(new byte[] {(byte) partitionFile.Partition.Value}));
+                    await targetDevice.SelectPartitionAsync(new LanvaRen.DataTypes.Raw(new byte[] {(byte) partitionFile.Partition.Value}));
                     var version = await targetDevice.ReadSoftwareVersionAsync();
 
                     if (partitionFile.Version != version.FirmwareVersion ||

@@ -8,6 +8,7 @@ using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.FirmwareUpdate.FirmwareUpdaterUtilities;
 using CytaDor.DeviceApis.FwBuildVectorReader;
 using CytaDor.DeviceApis.LanvaRen;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using Microsoft.Extensions.Logging;
 using MxUvcFwuWrapper;
 

@@ -4,6 +4,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
 
     using System;
     using System.Collections.Generic;
+    using System.Threading.Tasks;
 
     using CytaDor.DeviceApis.LanvaRen;
     using CytaDor.DeviceApis.LanvaRen.UsbHid;
@@ -44,7 +45,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
 
             // This instance creates the protocol handler and owns it, and Dispose releases it. The
             // HID device itself is passed in and is not disposed here.
-            this.gnpHandler = new GnProtocolOverUsbHid(logger, hidDevice, new RawPacketDataReader());
+            this.gnpHandler = new GnProtocolOverUsbHid(logger, hidDevice, new RawPacketDataReader(), new GnpMutexOptions());
+            this.gnpHandler.GnProtocolEventPacketReceived += OnGnProtocolEventPacketReceived;
         }
 
         #region IFirmwareUpdateableDevice implementation
@@ -53,6 +55,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
 
         public ProductId NormalModeProductId { get; private set; }
 
+        public ProductId ProductId => NormalModeProductId;
+
         public UsbDeviceInstanceId DeviceInstanceId { get; private set; }
         
         public ProductId FirmwareUpdateModeProductId { get; private set; }
@@ -60,6 +64,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
         public string Name { get; private set; }
 
         public FirmwareVersion FirmwareVersion { get; private set; }
+
+        public Task<FirmwareVersion> GetFirmwareVersionAsync() => Task.FromResult(this.FirmwareVersion);
 
         public FirmwareUpdateProtocolId FirmwareUpdateProtocolId { get; private set; }
 
@@ -116,26 +122,25 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
             throw new NotSupportedException();
         }
 
-        public void GetDeviceType(out int majorType, out int identifier, int targetGnpAddress)
+        public async Task<(int majorType, int identifier)> GetDeviceTypeAsync(int targetGnpAddress)
         {
             // The caller's integer address is converted by Address.Get, while the other queries
             // take an Address directly.
             var packet = GnpPacket.CreateReadPacket(IDENTSubcommand.TYPE, Address.Get(targetGnpAddress));
-            var response = this.gnpHandler.SendGnProtocolPacketAndWaitForResponse(packet);
+            var response = await this.gnpHandler.SendGnProtocolPacketAndWaitForResponseAsync(packet);
             // The first byte of the TYPE response is not read; the major type and identifier are
             // taken from the second and third bytes. A response shorter than three bytes would
             // fail here on indexing.
-            majorType = response.Data[1];
-            identifier = response.Data[2];
+            return (response.Data[1], response.Data[2]);
         }
 
-        public void EnterFwUpdateMode()
+        public async Task EnterFwUpdateModeAsync()
         {
             // The mode switch is a write with an empty payload, always sent to PrimaryGnpAddress
             // and not to a caller-chosen address. The method waits only for the acknowledgement;
             // once that returns, the device may enumerate again under another product id.
-            var packet = GnpPacket.CreateWritePacket(DFUSubcommand.FIRMWARE_UPDATE_OVER_DFU, this.PrimaryGnpAddress, new GnProtocol.DataTypes.Raw(Array.Empty<byte>()));
-            this.gnpHandler.SendGnProtocolPacketAndWaitForResponse(packet);
+            var packet = GnpPacket.CreateWritePacket(DFUSubcommand.FIRMWARE_UPDATE_OVER_DFU, this.PrimaryGnpAddress, new LanvaRen.DataTypes.Raw(Array.Empty<byte>()));
+            await this.gnpHandler.SendGnProtocolPacketAndWaitForResponseAsync(packet);
         }
 
         public bool HasGnProtocolSupport { get; }
@@ -166,72 +171,24 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
         }
 
         /// <summary>
-        /// Sends a read packet without data to the sub command.
-        /// </summary>
-        /// <param name="targetGnpAddress"></param>
-        /// <param name="command"></param>
-        /// <returns></returns>
-        public PacketData SendGnpReadPacket(Address targetGnpAddress, Subcommand command)
-        {
-            // Delegates with an empty payload; the overload chain ends in the four-argument
-            // version, which does the send.
-            return this.SendGnpReadPacket(targetGnpAddress, command, PacketData.Empty);
-        }
-
-        /// <summary>
-        /// Sends a read packet the specified data to sub command.
-        /// </summary>
-        /// <param name="targetGnpAddress"></param>
-        /// <param name="command"></param>
-        /// <param name="data"></param>
-        /// <returns></returns>
-        public PacketData SendGnpReadPacket(Address targetGnpAddress, Subcommand command, PacketData data)
-        {
-            // Zero selects the handler's default wait; see the four-argument overload.
-            return this.SendGnpReadPacket(targetGnpAddress, command, data, TimeSpan.Zero);
-        }
-
-        /// <summary>
-        /// Sends a read packet the specified data to sub command.
+        /// Sends a read packet with the specified data to the sub command.
         /// </summary>
         /// <param name="targetGnpAddress"></param>
         /// <param name="command"></param>
         /// <param name="data"></param>
         /// <param name="timeout">The timeout of the GNP packet.</param>
         /// <returns></returns>
-        public PacketData SendGnpReadPacket(Address targetGnpAddress, Subcommand command, PacketData data, TimeSpan timeout)
+        public async Task<PacketData> ReadAsync(Address targetGnpAddress, Subcommand command, PacketData data, TimeSpan timeout)
         {
             var packet = GnpPacket.CreateReadPacket(command, targetGnpAddress, data);
             // A timeout of zero or less is never passed to the handler; it selects the overload
             // without a timeout, so TimeSpan.Zero here means "use the handler's own wait" and not
             // "do not wait".
             var response = timeout > TimeSpan.Zero
-                           ? this.gnpHandler.SendGnProtocolPacketAndWaitForResponse(packet, timeout)
-                           : this.gnpHandler.SendGnProtocolPacketAndWaitForResponse(packet);
+                           ? await this.gnpHandler.SendGnProtocolPacketAndWaitForResponseAsync(packet, timeout)
+                           : await this.gnpHandler.SendGnProtocolPacketAndWaitForResponseAsync(packet);
 
             return response.Data;
-        }
-
-        /// <summary>
-        /// Sends a write packet without data to the sub command.
-        /// </summary>
-        /// <param name="targetGnpAddress"></param>
-        /// <param name="command"></param>
-        public void SendGnpWritePacket(Address targetGnpAddress, Subcommand command)
-        {
-            this.SendGnpWritePacket(targetGnpAddress, command, PacketData.Empty);
-        }
-
-        /// <summary>
-        /// Sends a write packet with the specified data to sub command.
-        /// </summary>
-        /// <param name="targetGnpAddress"></param>
-        /// <param name="command"></param>
-        /// <param name="data"></param>
-        public void SendGnpWritePacket(Address targetGnpAddress, Subcommand command, PacketData data)
-        {
-            // Zero selects the handler's default wait; see the four-argument overload.
-            this.SendGnpWritePacket(targetGnpAddress, command, data, TimeSpan.Zero);
         }
 
         /// <summary>
@@ -241,30 +198,40 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
         /// <param name="command"></param>
         /// <param name="data"></param>
         /// <param name="timeout">The timeout of the GNP packet.</param>
-        public void SendGnpWritePacket(Address targetGnpAddress, Subcommand command, PacketData data, TimeSpan timeout)
+        public async Task WriteAsync(Address targetGnpAddress, Subcommand command, PacketData data, TimeSpan timeout)
         {
             var packet = GnpPacket.CreateWritePacket(command, targetGnpAddress, data);
             // Same rule as the read path: only a positive timeout is forwarded, and anything else
             // falls back to the handler's own wait.
             if (timeout > TimeSpan.Zero)
             {
-                this.gnpHandler.SendGnProtocolPacketAndWaitForResponse(packet, timeout);
+                await this.gnpHandler.SendGnProtocolPacketAndWaitForResponseAsync(packet, timeout);
             }
             else
             {
-                this.gnpHandler.SendGnProtocolPacketAndWaitForResponse(packet);
+                await this.gnpHandler.SendGnProtocolPacketAndWaitForResponseAsync(packet);
             }
         }
 
-        public void SendGnpEventPacket(Address targetGnpAddress, Subcommand command, PacketData data)
+        public async Task SendEventAsync(Address targetGnpAddress, Subcommand command, PacketData data)
         {
             var packet = GnpPacket.CreateEventPacket(command, targetGnpAddress, data);
             // Event packets are sent without waiting for a response, so no timeout applies and no
             // reply is returned.
-            this.gnpHandler.SendGnProtocolPacket(packet);
+            await this.gnpHandler.SendGnProtocolPacketAsync(packet);
         }
 
-        public event EventHandler<GnpInputEventArgs> GnpEventDataReceived;
+        public IPacketWaitHandle CreatePacketWaitHandle(Func<GnpPacket, bool> predicate)
+        {
+            return new PacketWaitHandle(this.gnpHandler, predicate);
+        }
+
+        public event EventHandler<GnpInputEventArgs> EventReceived;
+
+        private void OnGnProtocolEventPacketReceived(object sender, GnProtocolPacketInputEventArgs e)
+        {
+            this.EventReceived?.Invoke(this, new GnpInputEventArgs(e.Packet));
+        }
 
         #endregion
 
@@ -280,6 +247,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
         {
             // The null-conditional also makes a second Dispose call pass straight through to the
             // handler.
+            if (this.gnpHandler != null)
+            {
+                this.gnpHandler.GnProtocolEventPacketReceived -= OnGnProtocolEventPacketReceived;
+            }
             this.gnpHandler?.Dispose();
         }
 

@@ -20,6 +20,10 @@
  *   SETFEATURE\t<serial>\t<hex>  -> "OK"
  *   GNP\t<serial>                -> "OK" then raw GN packets both ways, each prefixed by one length
  *                                   byte (for the Bluetooth LE stand-in)
+ *   SET\t<serial>\t<fw|version|serial|dfu>\t<value> -> "OK" (for the vendor-library stand-ins): fw = install
+ *                                   firmware <value> and restart (gone after 1 s, back after 3 s);
+ *                                   version = runs firmware <value> from now on, no restart (as stdin version);
+ *                                   serial = the serial number becomes <value>; dfu = 1 enters, 0 leaves DFU mode
  * stdin commands: list | press <button> [serial] | release <button> [serial] | jack in|out [serial]
  *   | qd in|out [serial] | unplug [serial] | plug [serial] | reboot [serial] | dfu [serial]
  *   | version <ver> [serial] | help | quit    (buttons: hook mute flash redial linebusy reject)
@@ -707,6 +711,29 @@ static void handle_command_line(int ci, char *line)
         hex_of(r, n, hex);
         int m = snprintf(out, sizeof out, "OK\t%s\n", hex);
         write_all(c->fd, out, (size_t)m);
+        close_client(ci);
+        return;
+    }
+    if (strcmp(f[0], "SET") == 0 && d && nf >= 4) {
+        if (strcmp(f[2], "fw") == 0) {
+            say("[%s] firmware %s installed; restarting", d->serial, f[3]);
+            schedule_reboot(d, f[3]);
+        } else if (strcmp(f[2], "version") == 0) {
+            snprintf(d->fw, sizeof d->fw, "%s", f[3]);
+            say("[%s] firmware version %s", d->serial, d->fw);
+        } else if (strcmp(f[2], "serial") == 0) {
+            say("[%s] serial number set to %s", d->serial, f[3]);
+            snprintf(d->serial, sizeof d->serial, "%s", f[3]);
+        } else if (strcmp(f[2], "dfu") == 0) {
+            close_device_clients(d);
+            d->dfu_mode = atoi(f[3]) != 0;
+            say("[%s] %s DFU mode (PID 0x%04X)", d->serial, d->dfu_mode ? "now in" : "left", cur_pid(d));
+        } else {
+            write_all(c->fd, "ERR\n", 4);
+            close_client(ci);
+            return;
+        }
+        write_all(c->fd, "OK\n", 3);
         close_client(ci);
         return;
     }

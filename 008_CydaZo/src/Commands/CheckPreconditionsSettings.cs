@@ -2,6 +2,7 @@ using CytaDor.CommandLineParser;
 using CytaDor.CommandLineParser.ParameterAttributes;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade;
+using FirmwareUpdateInfo = CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo;
 using CydaZo.Configuration;
 using CydaZo.Output;
 using System.IO;
@@ -61,5 +62,10 @@ namespace CydaZo.Commands
         /// </summary>
         [Parameter("protocol", Description = "Request specified firmware update protocol")]
         public FirmwareUpdateProtocolId Protocol { get; set; } = NoProtocolSpecified;
+
+        /// <summary>
+        /// The check takes no constraints file option; null means none is configured.
+        /// </summary>
+        public string FwVersionConstraintsXmlFilename => null;
     }
 }

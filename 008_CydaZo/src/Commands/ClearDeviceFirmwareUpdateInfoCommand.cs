@@ -1,5 +1,6 @@
 using CytaDor.CommandLineParser;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade;
+using FirmwareUpdateInfo = CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo;
 using System;
 
 namespace CydaZo.Commands

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using CytaDor.CommandLineParser;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CydaZo.Matching;
 
 namespace CydaZo.Commands

@@ -86,7 +86,7 @@ namespace CydaZo.FirmwareUpdate
         private FirmwareUpdateResult TransferNotSupportedButReturnOk()
         {
             logger.LogDebug("Return success immediately, as this firmware updater does not support transfer only");
-            progressMonitor.ProgressChanged(percentCompleted: 100, ProgressState.Completed);
+            progressMonitor.ProgressChanged(percentage: 100, ProgressState.Completed);
             return FirmwareUpdateResult.Ok();
         }
 

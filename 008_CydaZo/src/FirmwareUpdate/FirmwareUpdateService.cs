@@ -2,7 +2,6 @@ using System;
 using CytaDor.DeviceApis.DeviceAbstractions;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Progress;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Validation;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching;

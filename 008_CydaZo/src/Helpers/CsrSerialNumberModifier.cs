@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using BluecorePsKeyApi;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using Microsoft.Extensions.Logging;
 

@@ -1,4 +1,5 @@
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CydaZo.Configuration;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching;
 using System.Linq;
@@ -29,9 +30,8 @@ namespace CydaZo.Matching
             
             if (settings.DeviceInstanceId != null)
             {
-                // An instance ID that does not parse throws an ArgumentException carrying only the
-                // type name as message.
-                query.WithInstanceId(DeviceInstanceId.Parse(settings.DeviceInstanceId).SomeOrThrow(() => new System.ArgumentException(nameof(DeviceInstanceId))));
+                // A blank instance ID throws an ArgumentException from Parse.
+                query.WithInstanceId(DeviceInstanceId.Parse(settings.DeviceInstanceId));
             }
             return query;
         }

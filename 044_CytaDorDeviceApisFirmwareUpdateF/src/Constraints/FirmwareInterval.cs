@@ -1,5 +1,6 @@
 using System;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Constraints
 {
@@ -37,7 +38,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Constraints
 
         public bool Includes(FirmwareVersion fwVersion)
         {
-            return fwVersion >= MinVersion && fwVersion <= MaxVersion;
+            return !(fwVersion < MinVersion) && !(fwVersion > MaxVersion);
         }
 
         public override string ToString()

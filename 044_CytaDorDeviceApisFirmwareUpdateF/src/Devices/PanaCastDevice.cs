@@ -1,4 +1,5 @@
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices
 {

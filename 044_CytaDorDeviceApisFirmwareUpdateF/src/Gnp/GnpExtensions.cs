@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.LanvaRen;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Gnp

@@ -63,7 +63,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching
         /// <summary>
         /// There is no real instance id, so the enumerator is Unknown.
         /// </summary>
-        public override DeviceInstanceId DeviceInstanceId => new DeviceInstanceId(DeviceEnumerator.Unknown);
+        public override DeviceInstanceId DeviceInstanceId => new DeviceInstanceId(DeviceEnumerator.Unknown, null);
 
         public override async Task<FirmwareVersion> GetFirmwareVersionAsync()
         {

@@ -2,6 +2,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching
 {
     using System.Collections.Generic;
     using CytaDor.DeviceApis.DeviceAbstractions;
+    using CytaDor.DeviceApis.UsbDeviceInformation;
     using CytaDor.DeviceApis.ModelBase;
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.PanaCast
 {

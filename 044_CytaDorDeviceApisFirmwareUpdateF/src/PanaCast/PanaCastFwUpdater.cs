@@ -1,5 +1,6 @@
 using System;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Validation;
 using CytaDor.DeviceApis.PanaCast;
 using Microsoft.Extensions.Logging;

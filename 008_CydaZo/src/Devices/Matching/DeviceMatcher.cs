@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching.Usb;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Validation;

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching;
 
 namespace CydaZo.Devices.Matching

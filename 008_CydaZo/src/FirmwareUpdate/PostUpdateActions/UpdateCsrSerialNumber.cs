@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching.Usb;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
@@ -111,7 +112,7 @@ internal class WaitForDeviceInNormalMode : IPostUpdateAction
             {
                 await deviceAwaiter.WaitForDeviceInNormalModeAsync(
                     async d => trackedDeviceSerialNumber == await d.GetSerialNumberAsync(gnpDevice.PrimaryGnpAddress),
-                    timeout: TimeSpan.FromSeconds(100));
+                    maxWait: TimeSpan.FromSeconds(100));
             }
             catch (TimeoutException e)
             {

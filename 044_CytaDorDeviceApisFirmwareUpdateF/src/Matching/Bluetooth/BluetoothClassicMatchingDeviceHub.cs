@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.Bluetooth.Classic;
 using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Gnp;
 using CytaDor.DeviceApis.LanvaRen;

@@ -2,6 +2,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching.Usb
 {
     using System;
     using CytaDor.DeviceApis.DeviceAbstractions;
+    using CytaDor.DeviceApis.UsbDeviceInformation;
     using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
 
     /// <summary>
