@@ -323,9 +323,9 @@ namespace GaldeviaOneXV3Integration
         {
             lock (lockObject)
             {
-                // Dials the work number stored in the headset. Nothing happens when the headset
+                // Dials the fire alarm number stored in the headset. Nothing happens when the headset
                 // returns no number.
-                var telephone = headset.GetPhoneNumber(PhoneNumberId.Work);
+                var telephone = headset.GetPhoneNumber(PhoneNumberId.FIRE_ALARM_NUMBER);
                 if (!String.IsNullOrEmpty(telephone))
                 {
                     softphone.Dial(telephone);

@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using Autofac;
 using ValmeRen;
 using System.Linq;
+using CytaDor.DeviceApis.UsbDeviceScanning;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace GaldeviaOneXV3Integration
 {
@@ -24,9 +26,9 @@ namespace GaldeviaOneXV3Integration
         private readonly List<ITelephonyDevice> availableDevices;
 
         /// <summary>
-        /// Created on the first attach and dropped on Dispose.
+        /// Looks up the attached headset by its path; created on the first attach and dropped on Dispose.
         /// </summary>
-        private TelephonyDeviceFactory telephonyDeviceFactory = null; 
+        private IUsbHidDeviceInfoService usbHidDeviceInfoService = null; 
         /// <summary>
         /// Singleton logger
         /// </summary>
@@ -142,11 +144,13 @@ namespace GaldeviaOneXV3Integration
                     }
                 }
 
-                if (telephonyDeviceFactory == null)
+                if (usbHidDeviceInfoService == null)
                 {
-                    telephonyDeviceFactory = new TelephonyDeviceFactory();
+                    usbHidDeviceInfoService = new ServiceCollection().AddLogging().AddUsbDeviceScanner().BuildServiceProvider().GetRequiredService<IUsbHidDeviceInfoService>();
                 }
-                var newDevice = telephonyDeviceFactory.CreateInstance(firstPathElement, otherPathElements.ToArray(), null);
+                // The attached headset that has the main path is handed to the factory.
+                var deviceInfo = usbHidDeviceInfoService.GetAttachedHidDevices().FirstOrDefault(d => d.TopLevelCollections.Any(c => c.DevicePath.Value == firstPathElement));
+                var newDevice = deviceInfo == null ? null : TelephonyDeviceFactory.CreateInstance(deviceInfo);
                 if (newDevice == null)
                 {
                     // Thrown inside the lock. The lock is released, nothing is added and the
@@ -258,10 +262,10 @@ namespace GaldeviaOneXV3Integration
             // Runs without deviceLock and for any subscribed device, not only the control device.
             switch (state.State)
             {
-                case StateId.Line: // Offhook/onhook on headset, device side also
+                case StateId.LineBusy: // Offhook/onhook on headset, device side also
                     CallManager.FromHeadsetLineBusyChanged(state.Value);
                     break;
-                case StateId.Idle:
+                case StateId.IdleBusy:
                     CallManager.FromHeadsetIdleBusyChanged(state.Value);
                     break;
                 default:
@@ -329,18 +333,18 @@ namespace GaldeviaOneXV3Integration
                         // Direct call action
                         switch (args.Button)
                         {
-                            case ButtonId.Hook:
+                            case ButtonId.HookSwitch:
                                 // Hook and key events pass on the press state, and a missing Value
                                 // counts as pressed.
                                 CallManager.FromHeadsetHookSwitch(args.Value ?? true);
                                 break;
-                            case ButtonId.Mute:
+                            case ButtonId.MicMute:
                                 CallManager.FromHeadsetMicrophoneMute();
                                 break;
                             case ButtonId.Redial:
                                 CallManager.FromHeadsetRedial();
                                 break;
-                            case ButtonId.Reject:
+                            case ButtonId.RejectCall:
                                 CallManager.FromHeadsetRejectCall();
                                 break;
                             case ButtonId.Flash:
@@ -350,47 +354,47 @@ namespace GaldeviaOneXV3Integration
                                 CallManager.FromHeadsetFireAlarm();
                                 break;
 
-                            case ButtonId.Key0:
+                            case ButtonId.PhoneKey0:
                                 CallManager.FromHeadsetPhoneKeyNumber('0', args.Value ?? true);
                                 break;
-                            case ButtonId.Key1:
+                            case ButtonId.PhoneKey1:
                                 CallManager.FromHeadsetPhoneKeyNumber('1', args.Value ?? true);
                                 break;
-                            case ButtonId.Key2:
+                            case ButtonId.PhoneKey2:
                                 CallManager.FromHeadsetPhoneKeyNumber('2', args.Value ?? true);
                                 break;
-                            case ButtonId.Key3:
+                            case ButtonId.PhoneKey3:
                                 CallManager.FromHeadsetPhoneKeyNumber('3', args.Value ?? true);
                                 break;
-                            case ButtonId.Key4:
+                            case ButtonId.PhoneKey4:
                                 CallManager.FromHeadsetPhoneKeyNumber('4', args.Value ?? true);
                                 break;
-                            case ButtonId.Key5:
+                            case ButtonId.PhoneKey5:
                                 CallManager.FromHeadsetPhoneKeyNumber('5', args.Value ?? true);
                                 break;
-                            case ButtonId.Key6:
+                            case ButtonId.PhoneKey6:
                                 CallManager.FromHeadsetPhoneKeyNumber('6', args.Value ?? true);
                                 break;
-                            case ButtonId.Key7:
+                            case ButtonId.PhoneKey7:
                                 CallManager.FromHeadsetPhoneKeyNumber('7', args.Value ?? true);
                                 break;
-                            case ButtonId.Key8:
+                            case ButtonId.PhoneKey8:
                                 CallManager.FromHeadsetPhoneKeyNumber('8', args.Value ?? true);
                                 break;
-                            case ButtonId.Key9:
+                            case ButtonId.PhoneKey9:
                                 CallManager.FromHeadsetPhoneKeyNumber('9', args.Value ?? true);
                                 break;
-                            case ButtonId.KeyStar:
+                            case ButtonId.PhoneKeyStar:
                                 CallManager.FromHeadsetPhoneKeyNumber('*', args.Value ?? true);
                                 break;
-                            case ButtonId.KeyPound:
+                            case ButtonId.PhoneKeyPound:
                                 CallManager.FromHeadsetPhoneKeyNumber('#', args.Value ?? true);
                                 break;
-                            case ButtonId.Plus:
+                            case ButtonId.SpeedDial:
                                 // Plus is always sent with false, whatever the event value is.
                                 CallManager.FromHeadsetPhoneKeyNumber('+', false);
                                 break;
-                            case ButtonId.KeyClear:
+                            case ButtonId.PhoneKeyClear:
                                 CallManager.FromHeadsetPhoneKeyClear(args.Value ?? true);
                                 break;
 
@@ -446,7 +450,7 @@ namespace GaldeviaOneXV3Integration
                         // provider.
                         currentDevice = null;
                     }
-                    telephonyDeviceFactory = null;
+                    usbHidDeviceInfoService = null;
                 }
                 // Note disposing has been done.
                 disposed = true;

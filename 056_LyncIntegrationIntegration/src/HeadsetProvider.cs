@@ -51,7 +51,7 @@ namespace LyncIntegration.Integration
         /// Throws if the factory returns null, and the device is then not added. The softphone's
         /// active device is preferred; otherwise the first attached device is used.
         /// </summary>
-        public void DeviceAdded(UsbDeviceInfo.UsbHidDeviceInfo deviceinfo)
+        public void DeviceAdded(CytaDor.DeviceApis.UsbDeviceInformation.UsbHidDeviceInfo deviceinfo)
         {
             lock (deviceLock)
             {
@@ -101,11 +101,11 @@ namespace LyncIntegration.Integration
         /// reselecting, so presence does not stay busy from the removed device. When no devices are
         /// left, null goes to SetHeadset, which cancels the presence poll.
         /// </summary>
-        public void DeviceRemoved(UsbDeviceInfo.UsbHidDeviceInfo deviceinfo)
+        public void DeviceRemoved(CytaDor.DeviceApis.UsbDeviceInformation.UsbHidDeviceInfo deviceinfo)
         {
             lock (deviceLock)
             {
-                ITelephonyDevice removedDevice = availableDevices.FirstOrDefault(device => device.DeviceInstanceId == deviceinfo.DeviceInstanceId);
+                ITelephonyDevice removedDevice = availableDevices.FirstOrDefault(device => device.DeviceInstanceId == deviceinfo.DeviceInstanceId.Value);
                 if (removedDevice != null)
                 {
                     Logger.Write("LYNC Device detached: " + removedDevice.Name + ", device path: " +
@@ -157,7 +157,7 @@ namespace LyncIntegration.Integration
         }
 
         /// <summary>
-        /// Only LineBusy, Busylight and IntelligentCallTransfer are forwarded; other states are
+        /// Only LineBusy, IdleBusy and HeadsetJackConnected are forwarded; other states are
         /// dropped. The work is queued on workQueue instead of running inside the event handler.
         /// </summary>
         private void OnDeviceStateEvent(object sender, StateChangeEventArgs state)
@@ -169,11 +169,11 @@ namespace LyncIntegration.Integration
                     {
                         CallManager.Instance.FromHeadsetLineBusyChanged(state.Value);
                     }
-                    else if (state.State == StateId.Busylight)
+                    else if (state.State == StateId.IdleBusy)
                     {
                         CallManager.Instance.FromHeadsetIdleBusyChanged(state.Value);
                     }
-                    else if (state.State == StateId.IntelligentCallTransfer)
+                    else if (state.State == StateId.HeadsetJackConnected)
                     {
                         CallManager.Instance.FromHeadsetJackConnected(state.Value);
                     }

@@ -1,5 +1,5 @@
 using System.Security.Principal;
-using UsbDeviceInfo;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 
 namespace LyncIntegration.Integration

@@ -1,5 +1,5 @@
 using System;
-using UsbDeviceInfo;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace LyncIntegration.Integration
 {

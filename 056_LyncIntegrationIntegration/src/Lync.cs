@@ -5,7 +5,6 @@ using Microsoft.Lync.Controls;
 using Microsoft.Lync.Model;
 using Microsoft.Lync.Model.Conversation;
 using Microsoft.Lync.Model.Conversation.AudioVideo;
-using Microsoft.Lync.Model.Extensibility;
 using Microsoft.Win32;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using System.Collections.Generic;
@@ -234,6 +233,12 @@ namespace LyncIntegration.Integration
 
             SystemEvents.SessionSwitch -= SystemEventsSessionSwitch;
             SystemEvents.PowerModeChanged -= SystemEventPowerModeChanged;
+
+            // The SDK's client outlives this object, so its events are unhooked before Dispose.
+            if (lyncClient != null)
+            {
+                LyncDisconnected();
+            }
         }
         #endregion
 

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using UsbDeviceInfo;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using SoftphoneIntegrationPartInterface;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 
@@ -37,10 +37,7 @@ namespace LyncIntegration.Integration
 
             // Start with skype integration
             this.lyncClient = new Lync(UpdateSoftphoneStatus);
-            // The client connects here and again in ConnectToSoftphone; both calls go to the same
-            // Lync instance.
-            lyncClient.Connect();
-            
+
             // create and start the headset provider
             this.headsetProvider = new HeadsetProvider();
             headsetProvider.Start();

@@ -54,6 +54,7 @@ namespace SoftphoneHost
             foreach (var part in Parts)
             {
                 Call(part, "SoftphoneInFocus", () => part.SoftphoneInFocus = focusId);
+                Call(part, "SetPresenceEnabled", () => part.SetPresenceEnabled = part.IsSetPresenceSupported);
                 Call(part, "Start", part.Start);
                 Print("Part '{0}' started: {1}", part.Name, part.IsStarted);
             }

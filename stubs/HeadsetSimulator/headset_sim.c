@@ -26,7 +26,7 @@
  *                                   serial = the serial number becomes <value>; dfu = 1 enters, 0 leaves DFU mode
  * stdin commands: list | press <button> [serial] | release <button> [serial] | jack in|out [serial]
  *   | qd in|out [serial] | unplug [serial] | plug [serial] | reboot [serial] | dfu [serial]
- *   | version <ver> [serial] | help | quit    (buttons: hook mute flash redial linebusy reject)
+ *   | version <ver> [serial] | nack file|off [serial] | help | quit    (buttons: hook mute flash redial linebusy reject)
  */
 #define _GNU_SOURCE
 #include <ctype.h>
@@ -95,7 +95,7 @@ typedef struct {
     int nfwu;
     int battery;
     /* state */
-    int present, dfu_mode;
+    int present, dfu_mode, busy;
     uint8_t buttons1, buttons2; /* input report 2 bytes 1 and 2 */
     uint8_t leds1, leds2;       /* output report 3 bytes 1 and 2 */
     uint8_t feature1;
@@ -422,10 +422,32 @@ static void delete_file(device_t *d, const char *name)
     if (f) { free(f->data); memset(f, 0, sizeof *f); }
 }
 
+/* "nack file [serial]" (stdin): from then on the device answers every FILE write of a data block
+ * that awaits a reply with NACK NO_SPACE and drops the transfer, until "nack off [serial]". */
+static int nack_file_writes[MAX_DEV];
+static device_t *pick_device(const char *serial);
+
+static int file_write_nacked(device_t *d, const gnp_t *rq)
+{
+    if (!nack_file_writes[d - devs] || rq->sub != 0 || rq->type != PT_WRITE || rq->dlen < 1 || (rq->data[0] & 0xC0) != 0x40) return 0;
+    d->xfer_active = 0;
+    nack(d, rq, NACK_NO_SPACE);
+    return 1;
+}
+
+static void nack_command(const char *what, const char *serial)
+{
+    device_t *d = pick_device(serial);
+    if (!d) return;
+    nack_file_writes[d - devs] = strcmp(what, "file") == 0;
+    say("[%s] FILE data writes %s", d->serial, nack_file_writes[d - devs] ? "NACKed" : "accepted");
+}
+
 static void handle_file(device_t *d, const gnp_t *rq)
 {
     const uint8_t *x = rq->data;
     size_t n = rq->dlen;
+    if (file_write_nacked(d, rq)) return;
     switch (rq->sub) {
     case 0: /* WRITE: start (name + size), continuation (0x40|len, seq, data), cancel (0x80) */
         if (n < 1) { nack(d, rq, NACK_ILLEGAL_PARAM); return; }
@@ -575,7 +597,7 @@ static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
         switch (rq.sub) {
         case 0x00: reply_str(d, &rq, d->name, 0); return;             /* NAME */
         case 0x01: reply_str(d, &rq, d->serial, 1); return;           /* ID (serial) */
-        case 0x02: b[0] = 0x01; reply(d, &rq, b, 1); return;          /* TYPE: headset */
+        case 0x02: b[0] = 0x01; b[1] = 0; b[2] = 0; reply(d, &rq, b, 3); return; /* TYPE: headset; group, identifier (product type) 0 */
         case 0x03: case 0x0E: reply_str(d, &rq, d->fw, 1); return;    /* VERSION, VERSION1 */
         case 0x11: b[0] = (uint8_t)cur_pid(d); b[1] = (uint8_t)(cur_pid(d) >> 8); reply(d, &rq, b, 2); return; /* PID */
         case 0x12: b[0] = 1; b[1] = 1; reply(d, &rq, b, 2); return;   /* VERSION_REQ: hardware 1, configuration 1 */
@@ -586,11 +608,17 @@ static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
         }
         break;
     case CMD_STATUS:
+        if (!rd && rq.sub == 8 && rq.dlen >= 1) {                              /* BUSY_STATE write: busylight */
+            d->busy = rq.data[0] != 0;
+            say("[%s] busylight %s", d->serial, d->busy ? "on" : "off");
+            ack(d, &rq);
+            return;
+        }
         if (!rd) break;
         switch (rq.sub) {
         case 0: b[0] = 0; reply(d, &rq, b, 1); return;                         /* USB_STATE: not busy */
         case 2: b[0] = (uint8_t)d->battery; b[1] = 0; reply(d, &rq, b, 2); return; /* HS_BATTERY: level, not charging */
-        case 8: b[0] = 0; reply(d, &rq, b, 1); return;                         /* BUSY_STATE */
+        case 8: b[0] = (uint8_t)d->busy; reply(d, &rq, b, 1); return;          /* BUSY_STATE */
         }
         break;
     case CMD_VIDEO:
@@ -856,7 +884,7 @@ static void stdin_command(char *line)
     if (strcmp(w[0], "quit") == 0 || strcmp(w[0], "exit") == 0) { running = 0; return; }
     if (strcmp(w[0], "help") == 0) {
         say("commands: list | press <button> [serial] | release <button> [serial] | jack in|out [serial] | qd in|out [serial]");
-        say("          unplug [serial] | plug [serial] | reboot [serial] | dfu [serial] | version <ver> [serial] | verbose | quit");
+        say("          unplug [serial] | plug [serial] | reboot [serial] | dfu [serial] | version <ver> [serial] | nack file|off [serial] | verbose | quit");
         say("buttons: hook mute flash redial linebusy reject");
         return;
     }
@@ -912,6 +940,7 @@ static void stdin_command(char *line)
         say("[%s] now in DFU mode (PID 0x%04X)", d->serial, cur_pid(d));
         return;
     }
+    if (strcmp(w[0], "nack") == 0 && nw >= 2) { nack_command(w[1], w[2]); return; }
     if (strcmp(w[0], "version") == 0 && nw >= 2) {
         device_t *d = pick_device(w[2]);
         if (d) { snprintf(d->fw, sizeof d->fw, "%s", w[1]); say("[%s] firmware version %s", d->serial, d->fw); }

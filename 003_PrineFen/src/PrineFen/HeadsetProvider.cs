@@ -4,6 +4,8 @@ using System.Linq;
 using System.Windows.Forms;
 using ValmeRen;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
+using CytaDor.DeviceApis.UsbDeviceScanning;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace PrineFen
 {
@@ -16,7 +18,7 @@ namespace PrineFen
 
         private readonly UpdateStatusMessageDelegate statusMessageDelegate;
         public readonly List<ITelephonyDevice> availableDevices;
-        private TelephonyDeviceFactory telephonyDeviceFactory;
+        private IUsbHidDeviceInfoService usbHidDeviceInfoService;
         private ITelephonyDevice currentDevice;
         public bool IsInFocus { get; set; }
         private readonly object deviceLock = new object();
@@ -85,16 +87,17 @@ namespace PrineFen
                         deviceInterfacePaths.Add(devicePath);
                     }
                 }
-                if (telephonyDeviceFactory == null)
+                if (usbHidDeviceInfoService == null)
                 {
-                    telephonyDeviceFactory = new TelephonyDeviceFactory();
+                    usbHidDeviceInfoService = new ServiceCollection().AddUsbDeviceScanner().BuildServiceProvider().GetRequiredService<IUsbHidDeviceInfoService>();
                 }
 
 
-                // The first non-empty path is the HID path and becomes the device's identity;
-                // every later path goes into the interface array. An empty list leaves the path
-                // empty.
-                ITelephonyDevice device = telephonyDeviceFactory.CreateInstance(path, deviceInterfacePaths.ToArray(), null);
+                // The first non-empty path is the HID path and becomes the device's identity: the
+                // attached headset with that path is handed to the factory. An empty list leaves the
+                // path empty.
+                var deviceInfo = usbHidDeviceInfoService.GetAttachedHidDevices().FirstOrDefault(d => d.TopLevelCollections.Any(c => c.DevicePath.Value == path));
+                ITelephonyDevice device = deviceInfo == null ? null : TelephonyDeviceFactory.CreateInstance(deviceInfo);
                 if (device == null)
                 {
                     throw new Exception("Unable to create instance");
@@ -239,65 +242,65 @@ namespace PrineFen
                     {
                         switch (args.Button)
                         {                            
-                            case ButtonId.Headset_Off_Hook:
+                            case ButtonId.HookSwitch:
                                 // A missing press value counts as true, so an event without a
                                 // value is treated as off-hook.
                                 CallManager.Instance.FromHeadsetHookSwitch(args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Telephony_Mute:
+                            case ButtonId.MicMute:
                                 CallManager.Instance.FromHeadsetMicrophoneMute();
                                 break;
-                            case ButtonId.Base_Redial:
+                            case ButtonId.Redial:
                                 CallManager.Instance.FromHeadsetRedial();
                                 break;
-                            case ButtonId.Base_End:
+                            case ButtonId.RejectCall:
                                 CallManager.Instance.FromHeadsetRejectCall();
                                 break;
-                            case ButtonId.Telephony_Hold:
+                            case ButtonId.Flash:
                                 CallManager.Instance.FromHeadsetFlash();
                                 break;
-                            case ButtonId.Base_A0:
+                            case ButtonId.PhoneKey0:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('0', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A1:
+                            case ButtonId.PhoneKey1:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('1', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A2:
+                            case ButtonId.PhoneKey2:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('2', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A3:
+                            case ButtonId.PhoneKey3:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('3', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A4:
+                            case ButtonId.PhoneKey4:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('4', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A5:
+                            case ButtonId.PhoneKey5:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('5', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A6:
+                            case ButtonId.PhoneKey6:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('6', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A7:
+                            case ButtonId.PhoneKey7:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('7', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A8:
+                            case ButtonId.PhoneKey8:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('8', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_A9:
+                            case ButtonId.PhoneKey9:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('9', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_Star:
+                            case ButtonId.PhoneKeyStar:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('*', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_Pound:
+                            case ButtonId.PhoneKeyPound:
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('#', args.Value.GetValueOrDefault(true));
                                 break;
-                            case ButtonId.Base_Plus:
+                            case ButtonId.SpeedDial:
                                 // The plus key is always passed with false, whatever the event's
                                 // value.
                                 CallManager.Instance.FromHeadsetPhoneKeyNumber('+', false);
                                 break;    
-                            case ButtonId.Base_Clr:
+                            case ButtonId.PhoneKeyClear:
                                 CallManager.Instance.FromHeadsetPhoneKeyClear(args.Value.GetValueOrDefault(true));
                                 break;
                         }

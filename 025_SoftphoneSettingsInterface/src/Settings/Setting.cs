@@ -6,14 +6,14 @@ namespace SoftphoneSettingsInterface.Settings {
     /// applied through ISoftphoneSettings.ChangeSetting, and an action through Invoke.
     /// </summary>
     public class Setting {
-        public Setting(Guid id, string name, string helpText, bool enabled, bool isProtected, bool canInvoke, IBaseSettingValue value) {
+        public Setting(Guid id, string name, string helpText, bool enabled, bool isDisableable, bool supportsAutoMode, IBaseSettingValue settingValue) {
             Id = id;
             Name = name;
             HelpText = helpText;
             Enabled = enabled;
-            IsProtected = isProtected;
-            Value = value;
-            CanInvoke = canInvoke;
+            IsProtected = isDisableable;
+            Value = settingValue;
+            CanInvoke = supportsAutoMode;
         }
 
         public Guid Id { get; private set; }

@@ -150,7 +150,12 @@ namespace GaldeviaOneXV3Integration.GaldeviaSDK
         private string ExtractMessage(NamedPipeClientStream sReader)
         {
             var readByte = new byte[sReader.InBufferSize];
-            sReader.Read(readByte, 0, sReader.InBufferSize);
+            // No bytes read means the softphone closed its end; Mono's pipe stays IsConnected then, so
+            // it is reported here as the broken pipe it is.
+            if (sReader.Read(readByte, 0, sReader.InBufferSize) == 0)
+            {
+                throw new IOException("The softphone closed the pipe.");
+            }
             return Encoding.UTF8.GetString(readByte, 0, readByte.Length);
         }
 

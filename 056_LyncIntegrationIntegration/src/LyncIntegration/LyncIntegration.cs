@@ -5,6 +5,7 @@ using Microsoft.Practices.EnterpriseLibrary.Logging;
 using Microsoft.Win32;
 using SoftphoneAddRemoveExFeatureInterface;
 using SoftphoneIntegrationPartInterface;
+using SoftphoneSettingsInterface;
 using SoftphoneSettingsInterface.Settings;
 using System;
 using System.Collections.Generic;
@@ -74,7 +75,7 @@ namespace LyncIntegration
         /// Blocking Invoke onto the form's UI thread, so Start must have created mainForm first.
         /// Exceptions from the form are logged and not passed back to the caller.
         /// </summary>
-        public void DeviceAdded(UsbDeviceInfo.UsbHidDeviceInfo deviceinfo)
+        public void DeviceAdded(CytaDor.DeviceApis.UsbDeviceInformation.UsbHidDeviceInfo deviceinfo)
         {
             mainForm.Invoke(new Action(() =>
             {
@@ -89,7 +90,7 @@ namespace LyncIntegration
             }));
         }
 
-        public void DeviceRemoved(UsbDeviceInfo.UsbHidDeviceInfo deviceinfo)
+        public void DeviceRemoved(CytaDor.DeviceApis.UsbDeviceInformation.UsbHidDeviceInfo deviceinfo)
         {
             mainForm.Invoke(new Action(() =>
             {
@@ -102,6 +103,20 @@ namespace LyncIntegration
                     Logger.Write("LYNC DeviceRemoved Exception: " + ex.Message);
                 }
             }));
+        }
+
+        /// <summary>
+        /// The host hands the same headset to the UsbHidDeviceInfo overloads above, which open and
+        /// close it; its paths alone open nothing, so here they are only logged.
+        /// </summary>
+        public void DeviceAdded(List<string> usbDevicePaths)
+        {
+            Logger.Write("LYNC DeviceAdded: " + string.Join(", ", usbDevicePaths));
+        }
+
+        public void DeviceRemoved(List<string> usbDevicePaths)
+        {
+            Logger.Write("LYNC DeviceRemoved: " + string.Join(", ", usbDevicePaths));
         }
 
         public event ChangedHandler<Exception> ExceptionFromWorkerThread;

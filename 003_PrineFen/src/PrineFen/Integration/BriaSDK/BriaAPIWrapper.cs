@@ -1352,6 +1352,7 @@ namespace PrineFen.Integration.BriaSDK
         public enum CallStates : int
         {
             Ringing = 0,
+            Initiating = Ringing,
             Connecting,
             Connected,
             Failed,

@@ -1,0 +1,20 @@
+namespace PrineFen
+{
+    /// <summary>
+    /// State of a call as CallManager tracks it.
+    /// </summary>
+    internal enum CallState
+    {
+        OutgoingRing,
+        IncomingRing,
+        InProgress,
+        OnLocalHold,
+        /// <summary>
+        /// Pending states mark a request sent to the softphone that it has not yet confirmed.
+        /// </summary>
+        FinishPending,
+        InProgressPending,
+        OnHoldPending,
+        IncomingRingInProgressPending,
+    }
+}
