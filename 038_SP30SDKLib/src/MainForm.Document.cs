@@ -14,7 +14,7 @@ namespace SP30SDKLib
     [ClassInterface(ClassInterfaceType.None)]
     [ComSourceInterfaces("SP30SDKLib._ISp30InterfaceEvents\0\0")]
     [Guid("7B5A6CAF-E962-4884-9DD6-EFDE770D30C4")]
-    public class Sp30InterfaceClass : ISp30Interface, Sp30Interface, _ISp30InterfaceEvents_Event, ISP350_R5_Interface
+    public partial class Sp30InterfaceClass : ISp30Interface, Sp30Interface, _ISp30InterfaceEvents_Event, ISP350_R5_Interface
     {
         /// <summary>
         /// Every extern here uses InternalCall with no managed body. Adding code or changing a

@@ -13,10 +13,10 @@ internal sealed partial class DeviceManager
     private ITelephonyDevice _telephonyDevice = null;
     private LogMessageHandler _telephonyDeviceAction;
     private List<ITelephonyDevice> _telephonyDevices;
-	private TelephonyDeviceFactory _telephonyDeviceFactory = null;
     
     /// <summary>
-    /// Tracks whether the factory has been set up, so it is initialized only once.
+    /// Tracks whether the USB scanner, which finds the devices for TelephonyDeviceFactory, has been
+    /// set up, so it is initialized only once.
     /// </summary>
     private bool _telephonyDeviceFactoryInitialized = false;
 

@@ -5,6 +5,7 @@ using System.ComponentModel.Composition;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using SoftphoneIntegrationPartInterface;
 
@@ -179,7 +180,7 @@ namespace SametimeIntegration_Part
             get { return false; }
         }
 
-        public int VeldazoPreferredSoftphoneId
+        public int GnpPreferredSoftphoneId
         {
             get
             {
@@ -376,7 +377,13 @@ namespace SametimeIntegration_Part
         /// <param name="startedEvent"></param>
         private void Initialize(EventWaitHandle startedEvent)
         {
+            // The form is the worker: device and focus events are invoked on this thread, whose
+            // message loop runs until Shutdown. Reading Handle creates the window without showing it.
+            var mainForm = new MainForm(this);
+            var handle = mainForm.Handle;
+            this._queueFenlarioDevicesChanged = mainForm;
             startedEvent.Set();
+            Application.Run();
         }
 
         //Cleanup when the Sametime part exits
@@ -384,8 +391,10 @@ namespace SametimeIntegration_Part
         {
             // After this, device and focus events are no longer passed on, because each checks the
             // field for null.
+            this._queueFenlarioDevicesChanged.StopAndClose();
             this._queueFenlarioDevicesChanged = null;
             shutdownEvent.Set();
+            Application.ExitThread();
         }
 
         private void InitializeFailed(Task initializeTask)
