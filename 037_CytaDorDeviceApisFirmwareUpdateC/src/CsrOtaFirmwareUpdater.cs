@@ -657,6 +657,11 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOta
         {
             foreach (var partitionFile in filesToDownload)
             {
+                if (!partitionFile.Partition.HasValue)
+                {
+                    return false; // a file without a partition (a single .dfu file) cannot be selected and read back
+                }
+
                 try
                 {
                     // The partition number is sent as one byte, so numbers above 255 are

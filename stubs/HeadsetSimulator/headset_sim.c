@@ -24,9 +24,12 @@
  *                                   firmware <value> and restart (gone after 1 s, back after 3 s);
  *                                   version = runs firmware <value> from now on, no restart (as stdin version);
  *                                   serial = the serial number becomes <value>; dfu = 1 enters, 0 leaves DFU mode
+ *   BULK\t<serial>               -> "OK" then the WinUSB bulk pipes both ways: 2-byte LE length + one pipe
+ *                                   transfer (BulkUsb update, see the BulkUsb block)
  * stdin commands: list | press <button> [serial] | release <button> [serial] | jack in|out [serial]
  *   | qd in|out [serial] | unplug [serial] | plug [serial] | reboot [serial] | dfu [serial]
- *   | version <ver> [serial] | nack file|off [serial] | help | quit    (buttons: hook mute flash redial linebusy reject)
+ *   | version <ver> [serial] | nack file|off [serial] | fail bulk|ota [serial] | help | quit
+ *   (buttons: hook mute flash redial linebusy reject)
  */
 #define _GNU_SOURCE
 #include <ctype.h>
@@ -112,7 +115,7 @@ typedef struct {
     char next_fw[32];
 } device_t;
 
-enum { C_CMD, C_HID, C_GNP };
+enum { C_CMD, C_HID, C_GNP, C_BULK };
 
 typedef struct {
     int fd;
@@ -361,45 +364,14 @@ static int find_version_in(const uint8_t *b, size_t n, char *out, size_t cap)
     return 0;
 }
 
-static int find_version(const simfile_t *f, char *out, size_t cap)
-{
-    if (find_version_in(f->data, f->size, out, cap)) return 1;
-    if (f->size > 4 && memcmp(f->data, "PK\3\4", 4) == 0) {
-        char tmp[] = "/tmp/headset-sim-XXXXXX";
-        int fd = mkstemp(tmp);
-        if (fd < 0) return 0;
-        int ok = write_all(fd, f->data, f->size) == 0;
-        close(fd);
-        int found = 0;
-        if (ok) {
-            char cmd[128];
-            snprintf(cmd, sizeof cmd, "unzip -p '%s' 2>/dev/null", tmp);
-            FILE *p = popen(cmd, "r");
-            if (p) {
-                size_t capb = 1 << 20, len = 0;
-                uint8_t *buf = malloc(capb);
-                size_t r;
-                while (buf && (r = fread(buf + len, 1, capb - len, p)) > 0) {
-                    len += r;
-                    if (len == capb) { capb *= 2; buf = realloc(buf, capb); }
-                }
-                pclose(p);
-                if (buf) found = find_version_in(buf, len, out, cap);
-                free(buf);
-            }
-        }
-        unlink(tmp);
-        return found;
-    }
-    return 0;
-}
-
 static void bump_version(const char *v, char *out, size_t cap)
 {
     unsigned a = 0, b = 0, c = 0;
     sscanf(v, "%u.%u.%u", &a, &b, &c);
     snprintf(out, cap, "%u.%u.%u", a, b, c + 1);
 }
+
+static void build_vector_version(device_t *d, const uint8_t *b, size_t n, char *out, size_t cap);
 
 static void schedule_reboot(device_t *d, const char *new_fw)
 {
@@ -555,6 +527,441 @@ static void handle_file(device_t *d, const gnp_t *rq)
     }
 }
 
+/* ---------------------------------------------------------------- BulkUsb, CSR OTA, enter DFU */
+/* The update engines 011 (BulkUsb), 037 (CSR over-the-air) and the "enter firmware update mode"
+ * command of 042's FwuDevice.
+ *
+ * BulkUsb (011): "BULK\t<serial>" opens the device's WinUSB bulk pipes; both directions then carry
+ * frames of a 2-byte LE length and one pipe transfer. A command is 512 bytes: 0xAA, id, data length
+ * (LE16), CRC-16/CCITT (0x1021, init 0xFFFF, over id, the two length bytes and the data, LE16), data.
+ * Ids: 1 start (LE32 file size) -> MsgStartSuccess, 2 data (no reply; an error found in a data
+ * packet is the reply to end), 3 end -> MsgFileTransferSuccess, 4 md5 -> MsgMd5Sum + 16 bytes.
+ * Messages use the same 6-byte header (magic, id, length, CRC). Then, over the GN protocol: DFU
+ * FIRMWARE_UPDATE_FROM_FILE starts the system update (STATUS FWU_PROGRESS events, FWU_STATE 0x1A,
+ * reboot with the version of the build vector); the attach event after that reboot answers
+ * FWU_STATE 0x10 (done).
+ *
+ * CSR OTA (037): FWU BC_OTA_SELECT_PARTITION, BC_OTA_START (-> event FLASH_ERASE_DONE),
+ * BC_OTA_WRITE_CRC, BC_OTA_WRITE_BLOCK events (-> WRITE_BLOCK_PRELOAD event with the chunk number
+ * after chunk 0, after every preload-count chunks and after the last; then VERIFY_STATUS 0 when the
+ * CRC fits), BC_OTA_SOFTWARE_VERSION write/read, BC_OTA_DFU_FROM_SQIF (-> reboot with the version
+ * written).
+ *
+ * stdin "fail bulk|ota [serial]": the next bulk transfer ends with MsgFileSaveFailed, or the next
+ * BC_OTA_WRITE_CRC is NACKed (no space), so that tests can see an update fail. */
+#define CMD_STATUS_FWU_STATE 18
+#define CMD_STATUS_FWU_PROGRESS 39
+#define BULK_MAGIC 0xAA
+enum { MSG_WRONG_MAGIC = 0x10, MSG_CRC_FAILED, MSG_FILE_OPEN_FAILED, MSG_FILE_SAVE_FAILED, MSG_MISSING_START,
+       MSG_FILE_SIZE_MISMATCH, MSG_MD5_SUM, MSG_START_SUCCESS, MSG_FILE_TRANSFER_SUCCESS, MSG_FWU_IN_PROGRESS };
+
+typedef struct {
+    /* GN addresses seen last, for the device's own events */
+    uint8_t host_addr, self_addr, event_id;
+    /* BulkUsb */
+    int bulk_active, bulk_error, bulk_ready, bulk_merge, fail_bulk;
+    uint8_t *bulk_data;
+    uint32_t bulk_size, bulk_got;
+    uint8_t bulk_md5[16];
+    /* CSR OTA */
+    int ota_erased, fail_ota;
+    uint32_t ota_crc, ota_total, ota_preload, ota_next;
+    uint8_t *ota_data;
+    size_t ota_len, ota_cap;
+    char ota_version[32];
+} fwu_ext_t;
+
+static fwu_ext_t fwu_ext[MAX_DEV];
+
+static fwu_ext_t *ext_of(device_t *d) { return &fwu_ext[d - devs]; }
+
+static void send_event(device_t *d, uint8_t cmd, uint8_t sub, const uint8_t *data, size_t dlen)
+{
+    fwu_ext_t *x = ext_of(d);
+    uint8_t p[64];
+    if (dlen > 57) dlen = 57;
+    p[0] = x->host_addr;
+    p[1] = x->self_addr;
+    p[2] = x->event_id++;
+    p[3] = (uint8_t)(PT_EVENT | (6 + dlen));
+    p[4] = cmd;
+    p[5] = sub;
+    if (dlen) memcpy(p + 6, data, dlen);
+    send_packet(d, p, 6 + dlen);
+}
+
+static uint16_t crc16_ccitt(uint16_t crc, const uint8_t *b, size_t n)
+{
+    for (size_t i = 0; i < n; i++) {
+        crc ^= (uint16_t)(b[i] << 8);
+        for (int k = 0; k < 8; k++) crc = (crc & 0x8000) ? (uint16_t)((crc << 1) ^ 0x1021) : (uint16_t)(crc << 1);
+    }
+    return crc;
+}
+
+static void bulk_message(int fd, uint8_t id, const uint8_t *data, size_t dlen)
+{
+    uint8_t f[2 + 6 + 16];
+    uint8_t *m = f + 2;
+    m[0] = BULK_MAGIC;
+    m[1] = id;
+    m[2] = (uint8_t)dlen;
+    m[3] = (uint8_t)(dlen >> 8);
+    uint16_t crc = crc16_ccitt(crc16_ccitt(0xFFFF, m + 1, 3), data, dlen);
+    m[4] = (uint8_t)crc;
+    m[5] = (uint8_t)(crc >> 8);
+    if (dlen) memcpy(m + 6, data, dlen);
+    f[0] = (uint8_t)(6 + dlen);
+    f[1] = 0;
+    write_all(fd, f, 2 + 6 + dlen);
+}
+
+static int fwrite_all(int fd, const uint8_t *b, size_t n) /* write_all sends, which a file refuses */
+{
+    while (n > 0) {
+        ssize_t w = write(fd, b, n);
+        if (w < 0) { if (errno == EINTR) continue; return 0; }
+        b += w;
+        n -= (size_t)w;
+    }
+    return 1;
+}
+
+/* The firmware version of a build vector: the version attribute of its buildVector element (in the
+ * zip's XML), else any version the file names, else the running one plus one. */
+static void build_vector_version(device_t *d, const uint8_t *b, size_t n, char *out, size_t cap)
+{
+    uint8_t *text = NULL;
+    size_t tlen = 0;
+    if (n > 4 && memcmp(b, "PK\3\4", 4) == 0) {
+        char tmp[] = "/tmp/headset-sim-XXXXXX";
+        int fd = mkstemp(tmp);
+        if (fd >= 0) {
+            int ok = fwrite_all(fd, b, n);
+            close(fd);
+            char cmd[128];
+            snprintf(cmd, sizeof cmd, "unzip -p '%s' 2>/dev/null", tmp);
+            FILE *p = ok ? popen(cmd, "r") : NULL;
+            if (p) {
+                size_t capb = 1 << 20, r;
+                text = malloc(capb + 1);
+                while (text && (r = fread(text + tlen, 1, capb - tlen, p)) > 0) {
+                    tlen += r;
+                    if (tlen == capb) { capb *= 2; text = realloc(text, capb + 1); }
+                }
+                pclose(p);
+            }
+            unlink(tmp);
+        }
+    }
+    const uint8_t *t = text ? text : b;
+    size_t tl = text ? tlen : n;
+    int found = 0;
+    const char *bv = (const char *)memmem(t, tl, "<buildVector", 12);
+    if (bv) {
+        const char *end = (const char *)memchr(bv, '>', tl - (size_t)((const uint8_t *)bv - t));
+        const char *v = (const char *)memmem(bv, end ? (size_t)(end - bv) : tl - (size_t)((const uint8_t *)bv - t), " version=\"", 10);
+        if (v) {
+            v += 10;
+            size_t k = 0;
+            while (k + 1 < cap && (isdigit((unsigned char)v[k]) || v[k] == '.')) { out[k] = v[k]; k++; }
+            out[k] = 0;
+            found = k > 0;
+        }
+    }
+    if (!found) found = find_version_in(t, tl, out, cap);
+    if (!found) bump_version(d->fw, out, cap);
+    free(text);
+}
+
+/* One transfer on the bulk OUT pipe. */
+static void handle_bulk(client_t *c, device_t *d, const uint8_t *m, size_t len)
+{
+    fwu_ext_t *x = ext_of(d);
+    if (len < 6 || m[0] != BULK_MAGIC) { bulk_message(c->fd, MSG_WRONG_MAGIC, NULL, 0); return; }
+    uint8_t id = m[1];
+    size_t dl = (size_t)m[2] | ((size_t)m[3] << 8);
+    uint16_t crc = (uint16_t)(m[4] | (m[5] << 8));
+    int err = 0;
+    if (dl > len - 6 || crc16_ccitt(crc16_ccitt(0xFFFF, m + 1, 3), m + 6, dl) != crc) err = MSG_CRC_FAILED;
+    const uint8_t *data = m + 6;
+    switch (id) {
+    case 1: /* start */
+        if (err || dl < 4) { bulk_message(c->fd, err ? err : MSG_FILE_SIZE_MISMATCH, NULL, 0); return; }
+        if (x->bulk_merge) { bulk_message(c->fd, MSG_FWU_IN_PROGRESS, NULL, 0); return; }
+        free(x->bulk_data);
+        x->bulk_size = (uint32_t)data[0] | ((uint32_t)data[1] << 8) | ((uint32_t)data[2] << 16) | ((uint32_t)data[3] << 24);
+        x->bulk_data = malloc(x->bulk_size ? x->bulk_size : 1);
+        x->bulk_got = 0;
+        x->bulk_active = 1;
+        x->bulk_error = 0;
+        x->bulk_ready = 0;
+        say("[%s] bulk transfer start: %u bytes", d->serial, x->bulk_size);
+        bulk_message(c->fd, MSG_START_SUCCESS, NULL, 0);
+        return;
+    case 2: /* data: no reply */
+        if (!x->bulk_active) { if (!x->bulk_error) x->bulk_error = MSG_MISSING_START; return; }
+        if (err) { if (!x->bulk_error) x->bulk_error = err; return; }
+        if (x->bulk_got + dl > x->bulk_size) { if (!x->bulk_error) x->bulk_error = MSG_FILE_SIZE_MISMATCH; return; }
+        memcpy(x->bulk_data + x->bulk_got, data, dl);
+        x->bulk_got += (uint32_t)dl;
+        return;
+    case 3: { /* end */
+        int e = err ? err : x->bulk_error ? x->bulk_error : !x->bulk_active ? MSG_MISSING_START
+              : x->bulk_got != x->bulk_size ? MSG_FILE_SIZE_MISMATCH : x->fail_bulk ? MSG_FILE_SAVE_FAILED : 0;
+        x->bulk_active = 0;
+        x->bulk_error = 0;
+        if (e) {
+            x->fail_bulk = 0;
+            say("[%s] bulk transfer failed (message 0x%02x)", d->serial, e);
+            bulk_message(c->fd, (uint8_t)e, NULL, 0);
+            return;
+        }
+        md5_digest(x->bulk_data, x->bulk_size, x->bulk_md5);
+        x->bulk_ready = 1;
+        say("[%s] bulk transfer complete: %u bytes", d->serial, x->bulk_size);
+        bulk_message(c->fd, MSG_FILE_TRANSFER_SUCCESS, NULL, 0);
+        return;
+    }
+    case 4: /* md5 */
+        if (err) { bulk_message(c->fd, (uint8_t)err, NULL, 0); return; }
+        if (!x->bulk_ready) { bulk_message(c->fd, MSG_FILE_OPEN_FAILED, NULL, 0); return; }
+        bulk_message(c->fd, MSG_MD5_SUM, x->bulk_md5, 16);
+        return;
+    default:
+        bulk_message(c->fd, (uint8_t)(err ? err : MSG_WRONG_MAGIC), NULL, 0);
+    }
+}
+
+/* CRC of 014's ChecksumCalculator (same table): over 0xFF x4 + data, taken from the last byte
+ * backwards in pairs (the pair's first byte first), halves swapped at the end. */
+static uint32_t ota_crc_of(const uint8_t *data, size_t n)
+{
+    static const uint32_t table[256] = {
+            0u, 3681617473u, 1838353091u, 3068267650u, 3676706182u, 5706695u, 3065323333u, 1841568004u,
+            1832725837u, 3058445068u, 11413390u, 3688833487u, 3055237323u, 1835679370u, 3683136008u, 16331849u,
+            3665451674u, 17521883u, 3085520985u, 1821922840u, 22826780u, 3660400989u, 1825523167u, 3082699678u,
+            3074914263u, 1815507350u, 3671358740u, 27622229u, 1818321489u, 3071304720u, 32663698u, 3666046675u,
+            1871033205u, 3035936052u, 35043766u, 3647455223u, 3030623987u, 1876074674u, 3643845680u, 37857905u,
+            45653560u, 3653867641u, 1865127163u, 3025834682u, 3651046334u, 49253887u, 3020783997u, 1870432060u,
+            3053447663u, 1854861230u, 3631014700u, 52290925u, 1859779689u, 3047750184u, 55244458u, 3627806955u,
+            3636642978u, 62112483u, 3042037345u, 1847642144u, 65327396u, 3633698661u, 1853348839u, 3037126054u,
+            3742066410u, 75129003u, 2996333609u, 1776904808u, 70087532u, 3747378477u, 1774090671u, 2999943150u,
+            2989902759u, 1766280678u, 3752149348u, 81020709u, 1762680353u, 2992724064u, 75715810u, 3757200035u,
+            91307120u, 3724556849u, 1759655603u, 3012767986u, 3730254326u, 86388663u, 3015975733u, 1756702068u,
+            1749815613u, 3007125372u, 98507774u, 3735952831u, 3010069691u, 1746600698u, 3740864120u, 92801081u,
+            2962150815u, 1811928030u, 3709722460u, 107796765u, 1806221337u, 2967062104u, 104581850u, 3712666779u,
+            3719559378u, 113442451u, 2954949137u, 1800533072u, 110488916u, 3722767125u, 1795614615u, 2960646614u,
+            1794412293u, 2978318660u, 124224966u, 3692462983u, 2983369347u, 1789107394u, 3695284288u, 120624641u,
+            130654792u, 3703088137u, 1784326283u, 2972430026u, 3706697678u, 127840655u, 2977742093u, 1779284812u,
+            1701301141u, 3189165524u, 150258006u, 3548759831u, 3191987731u, 1697699922u, 3553809616u, 144954001u,
+            140175064u, 3542868121u, 1707731995u, 3199789658u, 3548181342u, 135132447u, 3203398045u, 1704919004u,
+            3206385935u, 1684838222u, 3532561356u, 167746957u, 1681622153u, 3209331400u, 162041418u, 3537471499u,
+            3525360706u, 156350979u, 3216225921u, 1690480832u, 151431620u, 3531059077u, 1687528199u, 3219432774u,
+            182614240u, 3516104353u, 1735488035u, 3154146402u, 3519311206u, 179661607u, 3159844773u, 1730568676u,
+            1742689709u, 3165541356u, 172777326u, 3510458671u, 3170451499u, 1736984170u, 3513404136u, 169561257u,
+            3499631226u, 199828539u, 3171625145u, 1719283448u, 197015548u, 3503239613u, 1714240831u, 3176938366u,
+            3181711159u, 1725172086u, 3493201396u, 189203381u, 1719868081u, 3186760944u, 185602162u, 3496023603u,
+            3127684479u, 1629334334u, 3623856060u, 210674173u, 1632286969u, 3124477624u, 215593530u, 3618157691u,
+            3612442674u, 203458163u, 3133311729u, 1639156912u, 209163700u, 3607532533u, 1642372983u, 3130366262u,
+            1612117989u, 3144151460u, 226884902u, 3606379367u, 3140543075u, 1614930978u, 3601066144u, 231927521u,
+            220977832u, 3596279017u, 1622724715u, 3150566954u, 3591229230u, 226281839u, 3147744749u, 1626325932u,
+            3588824586u, 244848715u, 3095008457u, 1661670024u, 248449932u, 3586002381u, 1666974031u, 3089958670u,
+            3100914503u, 1671771398u, 3578214788u, 238436293u, 1676814017u, 3095601280u, 241249282u, 3574606403u,
+            261309584u, 3571598033u, 1644187219u, 3111208978u, 3568652566u, 264525655u, 3106298837u, 1649892756u,
+            1655597533u, 3118428060u, 255681310u, 3561776479u, 3112729691u, 1660516890u, 3558569624u, 258633945u
+    };
+    size_t total = n + 4;
+    uint32_t acc = 0;
+#define OTA_BYTE(i) ((i) < 4 ? 0xFFu : (uint32_t)data[(i) - 4])
+#define OTA_UPD(v) (acc = (acc << 8) ^ table[acc >> 24] ^ (v))
+    for (long idx = (long)total - 1; idx >= 0; idx -= 2) {
+        if (idx > 0) OTA_UPD(OTA_BYTE((size_t)idx - 1));
+        OTA_UPD(OTA_BYTE((size_t)idx));
+    }
+#undef OTA_BYTE
+#undef OTA_UPD
+    return (acc << 16) | (acc >> 16);
+}
+
+static int handle_ota(device_t *d, const gnp_t *rq)
+{
+    fwu_ext_t *x = ext_of(d);
+    const uint8_t *p = rq->data;
+    uint8_t b[8];
+    switch (rq->sub) {
+    case 45: /* BC_OTA_SELECT_PARTITION */
+        if (rq->type == PT_WRITE) { say("[%s] OTA partition %u selected", d->serial, rq->dlen ? p[0] : 0); ack(d, rq); }
+        else if (rq->type == PT_READ) { b[0] = 0; reply(d, rq, b, 1); }
+        return 1;
+    case 23: /* BC_OTA_START: erase, then FLASH_ERASE_DONE */
+        if (rq->type != PT_WRITE) return 0;
+        x->ota_erased = 1;
+        x->ota_len = 0;
+        x->ota_next = 0;
+        x->ota_total = 0;
+        ack(d, rq);
+        say("[%s] OTA flash erased", d->serial);
+        send_event(d, CMD_FWU, 24, NULL, 0);
+        return 1;
+    case 25: /* BC_OTA_WRITE_CRC */
+        if (rq->type != PT_WRITE) return 0;
+        if (x->fail_ota) { x->fail_ota = 0; nack(d, rq, NACK_NO_SPACE); return 1; }
+        if (!x->ota_erased) { nack(d, rq, NACK_BAD_STATE); return 1; }
+        if (rq->dlen < 8) { nack(d, rq, NACK_ILLEGAL_PARAM); return 1; }
+        x->ota_crc = (uint32_t)p[0] | ((uint32_t)p[1] << 8) | ((uint32_t)p[2] << 16) | ((uint32_t)p[3] << 24);
+        x->ota_total = (uint32_t)p[4] | ((uint32_t)p[5] << 8);
+        x->ota_preload = (uint32_t)p[6] | ((uint32_t)p[7] << 8);
+        if (x->ota_total == 0 && rq->dlen >= 12) /* extended chunk numbers */
+            x->ota_total = (uint32_t)p[8] | ((uint32_t)p[9] << 8) | ((uint32_t)p[10] << 16) | ((uint32_t)p[11] << 24);
+        if (!x->ota_preload) x->ota_preload = 1;
+        x->ota_next = 0;
+        x->ota_len = 0;
+        say("[%s] OTA transfer: %u chunks, preload %u, CRC %08x", d->serial, x->ota_total, x->ota_preload, x->ota_crc);
+        ack(d, rq);
+        return 1;
+    case 26: { /* BC_OTA_WRITE_BLOCK (event): seq LE16, length, 0, data */
+        if (rq->dlen < 4 || !x->ota_erased || !x->ota_total) return 1;
+        uint32_t seq = (uint32_t)p[0] | ((uint32_t)p[1] << 8);
+        size_t n = p[2];
+        if (n > rq->dlen - 4) n = rq->dlen - 4;
+        if (seq != (x->ota_next & 0xFFFF)) {
+            say("[%s] OTA chunk %u out of sequence (expected %u)", d->serial, seq, x->ota_next);
+            return 1;
+        }
+        if (x->ota_len + n > x->ota_cap) {
+            x->ota_cap = (x->ota_len + n) * 2 + 4096;
+            x->ota_data = realloc(x->ota_data, x->ota_cap);
+        }
+        memcpy(x->ota_data + x->ota_len, p + 4, n);
+        x->ota_len += n;
+        uint32_t nr = x->ota_next++;
+        if (nr == 0 || nr % x->ota_preload == 0 || x->ota_next == x->ota_total) {
+            uint8_t a[4] = {(uint8_t)nr, (uint8_t)(nr >> 8), (uint8_t)(nr >> 16), (uint8_t)(nr >> 24)};
+            send_event(d, CMD_FWU, 27, a, 4);
+        }
+        if (x->ota_next == x->ota_total) {
+            uint32_t crc = ota_crc_of(x->ota_data, x->ota_len);
+            b[0] = crc == x->ota_crc ? 0 : 1;
+            say("[%s] OTA image received: %zu bytes, CRC %s", d->serial, x->ota_len, b[0] ? "wrong" : "verified");
+            send_event(d, CMD_FWU, 28, b, 1);
+        }
+        return 1;
+    }
+    case 30: /* BC_OTA_SOFTWARE_VERSION */
+        if (rq->type == PT_WRITE && rq->dlen >= 3) {
+            snprintf(x->ota_version, sizeof x->ota_version, "%u.%u.%u", rq->data[0], rq->data[1], rq->data[2]);
+            say("[%s] OTA software version %s written", d->serial, x->ota_version);
+            ack(d, rq);
+        } else if (rq->type == PT_READ) {
+            unsigned a = 0, bb = 0, c = 0;
+            sscanf(d->fw, "%u.%u.%u", &a, &bb, &c);
+            b[0] = (uint8_t)a; b[1] = (uint8_t)bb; b[2] = (uint8_t)c;
+            reply(d, rq, b, 3);
+        } else {
+            nack(d, rq, NACK_ILLEGAL_PARAM);
+        }
+        return 1;
+    case 29: /* BC_OTA_DFU_FROM_SQIF: flash the received image and restart */
+        if (rq->type == PT_READ) return 0;
+        if (!x->ota_total || x->ota_next != x->ota_total) { if (rq->type == PT_WRITE) nack(d, rq, NACK_BAD_STATE); return 1; }
+        if (rq->type == PT_WRITE) ack(d, rq);
+        say("[%s] OTA flashing; will reboot with version %s", d->serial, x->ota_version[0] ? x->ota_version : d->fw);
+        schedule_reboot(d, x->ota_version[0] ? x->ota_version : NULL);
+        x->ota_erased = 0;
+        x->ota_total = 0;
+        x->ota_version[0] = 0;
+        return 1;
+    }
+    return 0;
+}
+
+/* Returns 1 when the packet was one of these blocks'. */
+static int handle_fwu_ext(device_t *d, const gnp_t *rq)
+{
+    fwu_ext_t *x = ext_of(d);
+    x->host_addr = rq->src;
+    x->self_addr = rq->dst;
+    if (rq->cmd == CMD_DFU && rq->sub == 0x00 && (rq->type == PT_WRITE || rq->type == PT_EVENT)) {
+        /* FIRMWARE_UPDATE_OVER_DFU: re-enumerate with the DFU PID, as stdin "dfu" */
+        if (rq->type == PT_WRITE) ack(d, rq);
+        if (!d->dfupid) { say("[%s] has no DFU PID", d->serial); return 1; }
+        close_device_clients(d);
+        d->dfu_mode = 1;
+        say("[%s] now in DFU mode (PID 0x%04X)", d->serial, cur_pid(d));
+        return 1;
+    }
+    if (rq->cmd == CMD_DEVICE && rq->sub == 0x01 && rq->type == PT_EVENT) { /* ATTACH_EVENT */
+        if (x->bulk_merge) {
+            x->bulk_merge = 0;
+            uint8_t s[1] = {0x10}; /* FWU_STATE done */
+            say("[%s] library merge done", d->serial);
+            send_event(d, CMD_STATUS, CMD_STATUS_FWU_STATE, s, 1);
+        }
+        return 1;
+    }
+    if (rq->cmd == CMD_DFU && rq->sub == 0x03 && rq->type == PT_WRITE && x->bulk_ready) {
+        /* FIRMWARE_UPDATE_FROM_FILE after a bulk transfer: system update, then reboot */
+        char v[32];
+        build_vector_version(d, x->bulk_data, x->bulk_size, v, sizeof v);
+        ack(d, rq);
+        for (int pct = 0; pct <= 100; pct += 25) {
+            uint8_t pr[4] = {0x01, 0, 0, (uint8_t)pct};
+            send_event(d, CMD_STATUS, CMD_STATUS_FWU_PROGRESS, pr, 4);
+        }
+        uint8_t s[1] = {0x1A}; /* FWU_STATE: rebooting */
+        send_event(d, CMD_STATUS, CMD_STATUS_FWU_STATE, s, 1);
+        say("[%s] system update from the bulk transfer; will reboot with version %s", d->serial, v);
+        x->bulk_ready = 0;
+        x->bulk_merge = 1;
+        schedule_reboot(d, v);
+        return 1;
+    }
+    if (rq->cmd == CMD_FWU) return handle_ota(d, rq);
+    return 0;
+}
+
+/* ---------------------------------------------------------------- Qualcomm HID */
+/* The Qualcomm HID update (031) of a device whose IDENT FWU_PROTOCOL lists 10: DFU
+ * FIRMWARE_UPDATE_FROM_FILE carries one step byte. PRE_CHECK_PACKAGE (3) is acknowledged.
+ * ACCEPT_FILE (0) is acknowledged, then the device re-enumerates with its DFU PID, where the real
+ * device also presents a USB mass storage drive for the package; that drive is not simulated (the
+ * updater finds drives as the operating system mounts them). FILE_TRANSFER_DONE (1) makes the device
+ * install the package from its drive: none can be on it here, so it answers NACK FILE_NOT_FOUND. */
+static int is_qualcomm_hid(const device_t *d)
+{
+    for (int i = 0; i < d->nfwu; i++)
+        if (d->fwu[i] == 10) return 1;
+    return 0;
+}
+
+/* Returns 1 when the packet was this block's. */
+static int handle_qualcomm(device_t *d, const gnp_t *rq)
+{
+    if (rq->cmd != CMD_DFU || rq->sub != 0x03 || rq->type != PT_WRITE || !is_qualcomm_hid(d)) return 0;
+    if (rq->dlen < 1) { nack(d, rq, NACK_ILLEGAL_PARAM); return 1; }
+    switch (rq->data[0]) {
+    case 3: /* PRE_CHECK_PACKAGE */
+        ack(d, rq);
+        say("[%s] ready to accept a firmware package", d->serial);
+        return 1;
+    case 0: /* ACCEPT_FILE */
+        if (d->dfu_mode || !d->dfupid) { nack(d, rq, NACK_BAD_STATE); return 1; }
+        ack(d, rq);
+        close_device_clients(d);
+        d->dfu_mode = 1;
+        say("[%s] accepting a firmware package: now in DFU mode (PID 0x%04X)", d->serial, cur_pid(d));
+        return 1;
+    case 1: /* FILE_TRANSFER_DONE */
+        if (!d->dfu_mode) { nack(d, rq, NACK_BAD_STATE); return 1; }
+        say("[%s] no firmware package on its drive", d->serial);
+        nack(d, rq, NACK_FILE_NOT_FOUND);
+        return 1;
+    }
+    nack(d, rq, NACK_ILLEGAL_PARAM);
+    return 1;
+}
+
 static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
 {
     if (len < 5) return;
@@ -581,6 +988,9 @@ static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
         return;
     }
     if (rq.type == PT_REPLY) return;
+    /* No simulated headset sits in a desk hub: requests to the desk hub address (48) get NACK
+     * ILLEGAL_ADDR, so the host finds no hub device behind the headset. */
+    if (rq.dst == 48) { if (rq.type != PT_EVENT) nack(d, &rq, 0xF5); return; }
     if (rq.cmd == CMD_ECHO) {
         if (rq.type == PT_READ) reply(d, &rq, rq.data, rq.dlen);
         else if (rq.type == PT_WRITE) ack(d, &rq);
@@ -588,6 +998,8 @@ static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
     }
     if (!rq.has_sub) { if (rq.type != PT_EVENT) nack(d, &rq, NACK_UNKNOWN_SUB_CMD); return; }
     if (rq.cmd == CMD_FILE) { handle_file(d, &rq); return; }
+    if (handle_fwu_ext(d, &rq)) return;
+    if (handle_qualcomm(d, &rq)) return;
     if (rq.type == PT_EVENT) return;
     int rd = rq.type == PT_READ;
     uint8_t b[8];
@@ -617,7 +1029,7 @@ static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
         if (!rd) break;
         switch (rq.sub) {
         case 0: b[0] = 0; reply(d, &rq, b, 1); return;                         /* USB_STATE: not busy */
-        case 2: b[0] = (uint8_t)d->battery; b[1] = 0; reply(d, &rq, b, 2); return; /* HS_BATTERY: level, not charging */
+        case 2: b[0] = 0; b[1] = (uint8_t)d->battery; reply(d, &rq, b, 2); return; /* HS_BATTERY: flags (not charging), level */
         case 8: b[0] = (uint8_t)d->busy; reply(d, &rq, b, 1); return;          /* BUSY_STATE */
         }
         break;
@@ -638,7 +1050,7 @@ static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
             if (!f) for (int i = 0; i < MAX_FILES && !f; i++) if (d->files[i].data) f = &d->files[i];
             if (!f) { nack(d, &rq, NACK_FILE_NOT_FOUND); return; }
             char v[32];
-            if (!find_version(f, v, sizeof v)) bump_version(d->fw, v, sizeof v);
+            build_vector_version(d, f->data, f->size, v, sizeof v);
             ack(d, &rq);
             say("[%s] firmware update from file %s started; will reboot with version %s", d->serial, f->name, v);
             schedule_reboot(d, v);
@@ -719,6 +1131,14 @@ static void handle_command_line(int ci, char *line)
         c->dev = (int)(d - devs);
         c->pktlen = 0;
         if (verbose) say("[%s] %s opened", d->serial, hid ? "HID handle" : "GNP channel");
+        return;
+    }
+    if (strcmp(f[0], "BULK") == 0) {
+        if (!d || !d->usb || !d->gnp) { write_all(c->fd, "ERR\n", 4); close_client(ci); return; }
+        write_all(c->fd, "OK\n", 3);
+        c->state = C_BULK;
+        c->dev = (int)(d - devs);
+        if (verbose) say("[%s] bulk pipes opened", d->serial);
         return;
     }
     if (strcmp(f[0], "GETREPORT") == 0 && d && nf >= 4) {
@@ -820,6 +1240,15 @@ static int client_data(int ci)
             memmove(c->in, c->in + 2 + fl, c->inlen - 2 - fl);
             c->inlen -= 2 + fl;
             handle_output_report(c, d, rep, fl);
+        } else if (c->state == C_BULK) {
+            if (c->inlen < 2) return 0;
+            size_t fl = (size_t)c->in[0] | ((size_t)c->in[1] << 8);
+            if (c->inlen < 2 + fl) return 0;
+            uint8_t m[4096];
+            memcpy(m, c->in + 2, fl);
+            memmove(c->in, c->in + 2 + fl, c->inlen - 2 - fl);
+            c->inlen -= 2 + fl;
+            handle_bulk(c, d, m, fl);
         } else {
             if (c->inlen < 1) return 0;
             size_t fl = c->in[0];
@@ -941,6 +1370,15 @@ static void stdin_command(char *line)
         return;
     }
     if (strcmp(w[0], "nack") == 0 && nw >= 2) { nack_command(w[1], w[2]); return; }
+    if (strcmp(w[0], "fail") == 0 && nw >= 2) {
+        device_t *d = pick_device(w[2]);
+        if (!d) return;
+        if (strcmp(w[1], "bulk") == 0) ext_of(d)->fail_bulk = 1;
+        else if (strcmp(w[1], "ota") == 0) ext_of(d)->fail_ota = 1;
+        else { say("fail bulk|ota [serial]"); return; }
+        say("[%s] the next %s transfer will fail", d->serial, w[1]);
+        return;
+    }
     if (strcmp(w[0], "version") == 0 && nw >= 2) {
         device_t *d = pick_device(w[2]);
         if (d) { snprintf(d->fw, sizeof d->fw, "%s", w[1]); say("[%s] firmware version %s", d->serial, d->fw); }

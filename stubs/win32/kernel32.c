@@ -471,6 +471,8 @@ static BOOL overlapped_result(HANDLE hFile, OVERLAPPED *ovl, DWORD *bytes, DWORD
     op_t *o = find_op(k, ovl);
     if (!o) {
         pthread_mutex_unlock(&k->mu);
+        BOOL wr;
+        if (winusb_overlapped_result(hFile, ovl, bytes, ms, &wr)) return wr; /* a WinUSB pipe read (winusb.c) */
         /* an operation that completed at once and was already collected */
         if (ovl->Internal != STATUS_PENDING) {
             if (bytes) *bytes = (DWORD)ovl->InternalHigh;

@@ -138,4 +138,11 @@ int kh_is_hid(khandle_t *k);
 uint16_t kh_pid(khandle_t *k);
 void kh_devinfo(khandle_t *k, simdev_t *out);
 
+/* ---- WinUSB (winusb.c) ---- */
+/* GetOverlappedResult on a file handle whose OVERLAPPED belongs to a WinUSB pipe read: returns 1
+ * with *result set (and the last error), 0 when the OVERLAPPED is not one of winusb.c's. */
+int winusb_overlapped_result(HANDLE hFile, void *ovl, DWORD *bytes, DWORD ms, BOOL *result);
+BOOL SetEvent(HANDLE h);
+BOOL ResetEvent(HANDLE h);
+
 #endif

@@ -367,7 +367,7 @@ namespace GaldeviaOneXIntegration_Part.Integration
 
         public void FromHeadsetFireAlarm()
         {
-            string phoneNumber = headset.GetPhoneNumber(PhoneNumberId.EMERGENCY_1);
+            string phoneNumber = headset.GetPhoneNumber(PhoneNumberId.FIRE_ALARM_NUMBER);
             if (!String.IsNullOrEmpty(phoneNumber))
                 softphone.Dial(phoneNumber);
         }

@@ -8,7 +8,7 @@ namespace GaldeviaOneXIntegration_Part.Integration
     using System.Linq;
     using System.Windows.Threading;
 
-    internal class GaldeviaClient : ISoftphone
+    internal partial class GaldeviaClient : ISoftphone
     {
         public const string NOTCONNECTED = "Make sure {0} is running and you are logged in";
         public const string CONNECTED = "Connected";
