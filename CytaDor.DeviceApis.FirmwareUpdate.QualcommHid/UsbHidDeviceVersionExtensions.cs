@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.DeviceAbstractions;
@@ -26,7 +27,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.QualcommHid
         {
             return Task.Run(() =>
             {
-                var buildVector = BuildVectorReader.Load(packageFile);
+                // A folder of its own: the updater unpacks the same package into the shared one.
+                var buildVector = BuildVectorReader.Load(packageFile,
+                    Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
                 try
                 {
                     return buildVector.MainVersion;
