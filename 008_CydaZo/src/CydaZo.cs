@@ -165,6 +165,7 @@ namespace CydaZo
         private System.Threading.Mutex legacyMutex;
         private bool ownsGlobalMutex;
         private bool ownsLegacyMutex;
+        private System.IO.FileStream instanceLockFile;
         private bool disposed;
 
         private SingleInstanceGuard() { }
@@ -185,6 +186,16 @@ namespace CydaZo
                 }
 
                 if (!TryCreateAndAcquireMutex(LegacyMutexName, out guard.legacyMutex, out guard.ownsLegacyMutex))
+                {
+                    guard.Dispose();
+                    guard = null;
+                    return false;
+                }
+
+                // Mono keeps named mutexes inside one process; there a lock on a file in the temp
+                // folder tells a second process that an instance runs, as the global name does on
+                // Windows.
+                if (Type.GetType("Mono.Runtime") != null && !TryLockInstanceFile(out guard.instanceLockFile))
                 {
                     guard.Dispose();
                     guard = null;
@@ -238,6 +249,23 @@ namespace CydaZo
             }
         }
 
+        private static bool TryLockInstanceFile(out System.IO.FileStream file)
+        {
+            file = new System.IO.FileStream(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "CydaZoMutex.lock"),
+                System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+            try
+            {
+                file.Lock(0, 1);
+                return true;
+            }
+            catch (System.IO.IOException)
+            {
+                file.Dispose();
+                file = null;
+                return false;
+            }
+        }
+
         /// <summary>
         /// Grants everyone full control so a mutex created in one user or elevation context can
         /// still be opened from another.
@@ -262,7 +290,9 @@ namespace CydaZo
             // twice.
             disposed = true;
 
-            // Released in the reverse order of acquisition.
+            // Released in the reverse order of acquisition; closing the file releases its lock.
+            instanceLockFile?.Dispose();
+            instanceLockFile = null;
             ReleaseAndDisposeMutex(ref legacyMutex, ref ownsLegacyMutex);
             ReleaseAndDisposeMutex(ref globalMutex, ref ownsGlobalMutex);
         }
