@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.IO;
 using System.Threading;
 using CalranexSoftphone;
+using CytaDor.Tests;
 using DalveRix;
 using Microsoft.Win32;
 using SharedSoftphoneInfo;
@@ -27,7 +27,7 @@ namespace Calranex.Tests
         public void SoftphoneRingerRingsHeadsetAndHeadsetHookReachesSoftphone()
         {
             using (new SharedInfoFolder())
-            using (var simulator = new HeadsetSimulator($"{HeadsetName}, 0x0B0E, 0x24A0, 0x24A1, {Serial}, 1.8.1, usb, yes"))
+            using (var simulator = new SimulatedHeadsets($"{HeadsetName}, 0x0B0E, 0x24A0, 0x24A1, {Serial}, 1.8.1, usb, yes"))
             using (new CommunicatorAudioDevice("Headset Earphone (" + HeadsetName + ")"))
             using (var sharedInfo = new SharedSoftphoneInfoManager())
             {
@@ -55,11 +55,11 @@ namespace Calranex.Tests
                     while (!ringing && stopwatch.Elapsed < Timeout)
                     {
                         handset.SetRingerOn();
-                        ringing = simulator.WaitForOutput($"[{Serial}] ring on", TimeSpan.FromSeconds(1));
+                        ringing = simulator.TryWaitFor($"[{Serial}] ring on", TimeSpan.FromSeconds(1));
                     }
                     Assert.True(ringing, "the headset does not ring");
 
-                    simulator.Command($"press hook {Serial}");
+                    simulator.Type($"press hook {Serial}");
                     string call;
                     Assert.True(calls.TryTake(out call, Timeout), "no call reached the softphone");
                     Assert.Equal("HookSwitchUp()", call);
@@ -119,111 +119,6 @@ namespace Calranex.Tests
                     }
                     key.Flush();
                 }
-            }
-        }
-
-        /// <summary>
-        /// Runs stubs/HeadsetSimulator with the given device list lines on a socket of its own, and
-        /// points the native shim of this process at it through HEADSET_SIM_SOCKET while it runs.
-        /// </summary>
-        private sealed class HeadsetSimulator : IDisposable
-        {
-            private const string SocketVariable = "HEADSET_SIM_SOCKET";
-
-            private readonly Process process;
-            private readonly string directory;
-            private readonly string previousSocket;
-            private readonly BlockingCollection<string> output = new BlockingCollection<string>();
-
-            public HeadsetSimulator(params string[] devices)
-            {
-                directory = Path.Combine(Path.GetTempPath(), "hs-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-                Directory.CreateDirectory(directory);
-                var deviceList = Path.Combine(directory, "devices.txt");
-                File.WriteAllLines(deviceList, devices);
-                var socket = Path.Combine(directory, "sim.sock");
-
-                process = Process.Start(new ProcessStartInfo(SimulatorPath(), $"--devices \"{deviceList}\" --socket \"{socket}\"")
-                {
-                    UseShellExecute = false,
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                });
-
-                var line = process.StandardOutput.ReadLine();
-                if (line == null || !line.Contains("listening"))
-                {
-                    Dispose();
-                    throw new InvalidOperationException($"The headset simulator did not start: {line}");
-                }
-
-                var reader = process.StandardOutput;
-                new Thread(() =>
-                {
-                    string text;
-                    while ((text = reader.ReadLine()) != null)
-                    {
-                        output.Add(text);
-                    }
-                }) { IsBackground = true }.Start();
-
-                previousSocket = Environment.GetEnvironmentVariable(SocketVariable);
-                Environment.SetEnvironmentVariable(SocketVariable, socket);
-            }
-
-            public void Command(string line)
-            {
-                process.StandardInput.WriteLine(line);
-                process.StandardInput.Flush();
-            }
-
-            public bool WaitForOutput(string text, TimeSpan timeout)
-            {
-                var stopwatch = Stopwatch.StartNew();
-                string line;
-                while (output.TryTake(out line, timeout - stopwatch.Elapsed > TimeSpan.Zero ? timeout - stopwatch.Elapsed : TimeSpan.Zero))
-                {
-                    if (line.Contains(text))
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-
-            public void Dispose()
-            {
-                Environment.SetEnvironmentVariable(SocketVariable, previousSocket);
-                try
-                {
-                    if (!process.HasExited)
-                    {
-                        Command("quit");
-                        if (!process.WaitForExit(5000))
-                        {
-                            process.Kill();
-                        }
-                    }
-                }
-                finally
-                {
-                    process.Dispose();
-                    Directory.Delete(directory, true);
-                }
-            }
-
-            private static string SimulatorPath()
-            {
-                for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-                {
-                    var path = Path.Combine(dir.FullName, "stubs", "HeadsetSimulator", "out", "headset-sim");
-                    if (File.Exists(path))
-                    {
-                        return path;
-                    }
-                }
-
-                throw new FileNotFoundException("stubs/HeadsetSimulator/out/headset-sim was not found; building the CytaDor library makes it.");
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using CytaDor.DeviceApis.UsbDeviceScanning;
+using CytaDor.Tests;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using OneXPart = GaldeviaOneXIntegration_Part.GaldeviaOneXIntegration;
@@ -15,23 +16,27 @@ namespace GaldeviaOneXIntegration.Tests
     /// </summary>
     public class OneXCallControlTests
     {
+        private const string Serial = "70BF92C1A2B3";
+        private const string Headset = "Fenlario Test Headset, 0x0B0E, 0x24A0, 0x24A1, " + Serial + ", 1.8.1, usb, yes";
+
         // GaldeviaClient registers on its first retry tick, 10 s after Start.
         private const int ConnectSeconds = 20;
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
         [Fact]
         public void IncomingCallRingsHeadset()
         {
-            using (var headset = HeadsetSimulator.Start())
+            using (var headset = new SimulatedHeadsets(Headset))
             using (var softphone = OneXSoftphone.Start())
             {
                 var part = StartConnected(softphone);
                 try
                 {
-                    softphone.Command("incoming");
-                    Assert.True(headset.WaitFor("ringer on"), "the headset does not ring");
+                    softphone.Type("incoming");
+                    Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
 
-                    softphone.Command("end 1");
-                    Assert.True(headset.WaitFor("ringer off"), "the headset rings on");
+                    softphone.Type("end 1");
+                    Assert.True(headset.TryWaitFor("ringer off", Timeout), "the headset rings on");
                 }
                 finally
                 {
@@ -43,21 +48,21 @@ namespace GaldeviaOneXIntegration.Tests
         [Fact]
         public void HookButtonAnswersCall()
         {
-            using (var headset = HeadsetSimulator.Start())
+            using (var headset = new SimulatedHeadsets(Headset))
             using (var softphone = OneXSoftphone.Start())
             {
                 var part = StartConnected(softphone);
                 try
                 {
-                    softphone.Command("incoming");
-                    Assert.True(headset.WaitFor("ringer on"), "the headset does not ring");
+                    softphone.Type("incoming");
+                    Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
 
-                    headset.Command("press hook");
-                    Assert.True(softphone.WaitFor("received: AnswerCall 1"), "no AnswerCall");
-                    Assert.True(headset.WaitFor("off-hook LED on"), "the headset is not off hook");
+                    headset.Type("press hook");
+                    Assert.True(softphone.TryWaitFor("received: AnswerCall 1", Timeout), "no AnswerCall");
+                    Assert.True(headset.TryWaitFor("off-hook LED on", Timeout), "the headset is not off hook");
 
-                    headset.Command("release hook");
-                    Assert.True(softphone.WaitFor("received: HangupCall 1"), "no HangupCall");
+                    headset.Type("release hook");
+                    Assert.True(softphone.TryWaitFor("received: HangupCall 1", Timeout), "no HangupCall");
                 }
                 finally
                 {
@@ -69,20 +74,20 @@ namespace GaldeviaOneXIntegration.Tests
         [Fact]
         public void SessionEndedReturnsHeadsetToIdle()
         {
-            using (var headset = HeadsetSimulator.Start())
+            using (var headset = new SimulatedHeadsets(Headset))
             using (var softphone = OneXSoftphone.Start())
             {
                 var part = StartConnected(softphone);
                 try
                 {
-                    softphone.Command("incoming");
-                    Assert.True(headset.WaitFor("ringer on"), "the headset does not ring");
-                    headset.Command("press hook");
-                    Assert.True(headset.WaitFor("off-hook LED on"), "the call is not answered on the headset");
+                    softphone.Type("incoming");
+                    Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
+                    headset.Type("press hook");
+                    Assert.True(headset.TryWaitFor("off-hook LED on", Timeout), "the call is not answered on the headset");
 
-                    softphone.Command("end 1");
-                    Assert.True(headset.WaitFor("off-hook LED off"), "the headset stays off hook");
-                    headset.Command("release hook");
+                    softphone.Type("end 1");
+                    Assert.True(headset.TryWaitFor("off-hook LED off", Timeout), "the headset stays off hook");
+                    headset.Type("release hook");
                 }
                 finally
                 {
@@ -113,7 +118,7 @@ namespace GaldeviaOneXIntegration.Tests
             part.DeviceAdded(HeadsetPaths());
 
             Assert.True(connected.TryTake(out _, TimeSpan.FromSeconds(ConnectSeconds)), "the part did not connect to the softphone");
-            Assert.True(softphone.WaitFor("received: Register"));
+            Assert.True(softphone.TryWaitFor("received: Register", Timeout));
             return part;
         }
 
@@ -128,7 +133,7 @@ namespace GaldeviaOneXIntegration.Tests
                 scanner.StartAsync().GetAwaiter().GetResult();
                 try
                 {
-                    var device = scanner.AttachedHidDevices.Single(d => d.SerialNumber.Value == HeadsetSimulator.Serial);
+                    var device = scanner.AttachedHidDevices.Single(d => d.SerialNumber.Value == Serial);
                     return device.TopLevelCollections.Select(c => c.DevicePath.Value).ToList();
                 }
                 finally

@@ -40,7 +40,7 @@ namespace GaldeviaOneXV3Integration.Tests
             part.SoftphoneInFocus = part.Id;
             part.Start();
             Assert.True(Eventually(() => part.CurrentIntegrationState.Connected, ConnectTimeout), "not connected to the softphone");
-            Assert.True(softphone.WaitForLine("GetCalls", Timeout), "the part did not ask for the calls");
+            Assert.True(softphone.TryWaitFor("GetCalls", Timeout), "the part did not ask for the calls");
 
             part.DeviceAdded(HeadsetPaths());
             Assert.True(Eventually(() => callManager.Headset != null, Timeout), "no headset");
@@ -63,7 +63,7 @@ namespace GaldeviaOneXV3Integration.Tests
 
             simulator.Type($"press hook {Serial}");
 
-            Assert.True(softphone.WaitForLine("Accept call 1", Timeout), "the softphone got no Accept");
+            Assert.True(softphone.TryWaitFor("Accept call 1", Timeout), "the softphone got no Accept");
             Assert.True(Eventually(() => callManager.Calls.FindCall(CallState.InProgress) != null, Timeout), "the call is not in progress");
             Assert.False(callManager.Headset.IsRinging);
         }

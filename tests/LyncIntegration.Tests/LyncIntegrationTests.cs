@@ -25,6 +25,7 @@ namespace LyncIntegration.Tests
 
         // The part looks for a signed-in client every 10 s.
         private static readonly TimeSpan ConnectTimeout = TimeSpan.FromSeconds(20);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
 
         [Fact]
         public void LineBusyOnHeadsetPublishesBusyOnThePhoneAndRestoresFreeAfter()
@@ -37,10 +38,10 @@ namespace LyncIntegration.Tests
                 try
                 {
                     headsets.Type("press linebusy " + Serial);
-                    lync.WaitFor("published availability Busy, activity 'on-the-phone'");
+                    lync.WaitFor("published availability Busy, activity 'on-the-phone'", Timeout);
 
                     headsets.Type("release linebusy " + Serial);
-                    lync.WaitFor("published availability Free");
+                    lync.WaitFor("published availability Free", Timeout);
                 }
                 finally
                 {
@@ -66,10 +67,10 @@ namespace LyncIntegration.Tests
 
                     lync.Type("incoming sip:caller@example.invalid");
                     lync.Type("answer");
-                    lync.WaitFor("call 1: Connected");
+                    lync.WaitFor("call 1: Connected", Timeout);
 
                     headsets.Type("jack out " + Serial);
-                    lync.WaitFor("call 1: transferred to tel:+15550100");
+                    lync.WaitFor("call 1: transferred to tel:+15550100", Timeout);
 
                     // The part takes the call's end on the SDK's thread; it is stopped after that.
                     Thread.Sleep(1000);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.UsbDeviceScanning;
+using CytaDor.Tests;
 using Microsoft.Extensions.DependencyInjection;
 using PrineFen;
 using Xunit;
@@ -24,61 +25,44 @@ namespace MeltafenBriaIntegration.Tests
         [Fact]
         public void IncomingCallRingsHeadsetAndHookButtonSendsAnswerRequest()
         {
-            var directory = Path.Combine(Path.GetTempPath(), "bria-" + Guid.NewGuid().ToString("N").Substring(0, 12));
-            Directory.CreateDirectory(directory);
-            var deviceList = Path.Combine(directory, "devices.txt");
-            File.WriteAllLines(deviceList, new[] { $"Fenlario Test Headset, 0x0B0E, 0x24A0, 0x24A1, {Serial}, 1.8.1, usb, yes" });
-            var socket = Path.Combine(directory, "sim.sock");
-            var previousSocket = Environment.GetEnvironmentVariable("HEADSET_SIM_SOCKET");
-
-            try
+            using (var simulator = new SimulatedHeadsets($"Fenlario Test Headset, 0x0B0E, 0x24A0, 0x24A1, {Serial}, 1.8.1, usb, yes"))
+            using (var bria = new ConsoleProcess("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BriaApi.exe")}\" --port 0"))
             {
-                using (var simulator = new ConsoleProcess(SimulatorPath(), $"--devices \"{deviceList}\" --socket \"{socket}\""))
-                using (var bria = new ConsoleProcess("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BriaApi.exe")}\" --port 0"))
+                bria.WaitFor("listening on ws://127.0.0.1:", Timeout);
+
+                var headsetProvider = new HeadsetProvider(msg => { });
+                headsetProvider.IsInFocus = true;
+                headsetProvider.Start();
+                headsetProvider.DeviceAdded(AttachedHeadsetPaths());
+                var devices = headsetProvider.availableDevices.ToList();
+
+                var statuses = new BlockingCollection<string>();
+                var briaClient = new BriaClient(statuses.Add);
+                briaClient.OnAudioDeviceStatusUpdate += (sender, e) => { };
+                briaClient.OnSoftphoneNameUpdate += (sender, e) => { };
+                try
                 {
-                    simulator.WaitFor("listening", Timeout);
-                    Environment.SetEnvironmentVariable("HEADSET_SIM_SOCKET", socket);
-                    bria.WaitFor("listening on ws://127.0.0.1:", Timeout);
-
-                    var headsetProvider = new HeadsetProvider(msg => { });
-                    headsetProvider.IsInFocus = true;
-                    headsetProvider.Start();
-                    headsetProvider.DeviceAdded(AttachedHeadsetPaths());
-                    var devices = headsetProvider.availableDevices.ToList();
-
-                    var statuses = new BlockingCollection<string>();
-                    var briaClient = new BriaClient(statuses.Add);
-                    briaClient.OnAudioDeviceStatusUpdate += (sender, e) => { };
-                    briaClient.OnSoftphoneNameUpdate += (sender, e) => { };
-                    try
+                    briaClient.Connect(IntPtr.Zero);
+                    string status;
+                    do
                     {
-                        briaClient.Connect(IntPtr.Zero);
-                        string status;
-                        do
-                        {
-                            Assert.True(statuses.TryTake(out status, Timeout), "the Bria client did not connect");
-                        } while (status != BriaClient.CONNECTED);
-                        bria.WaitFor("<type>audioDevices</type>", Timeout);
+                        Assert.True(statuses.TryTake(out status, Timeout), "the Bria client did not connect");
+                    } while (status != BriaClient.CONNECTED);
+                    bria.WaitFor("<type>audioDevices</type>", Timeout);
 
-                        bria.Type("incoming 5551234 Alice Example");
-                        simulator.WaitFor("ring on", Timeout);
+                    bria.Type("incoming 5551234 Alice Example");
+                    simulator.WaitFor("ring on", Timeout);
 
-                        simulator.Type($"press hook {Serial}");
-                        bria.WaitFor("GET /answer", Timeout);
-                        bria.WaitFor("<callId>1</callId>", Timeout);
-                    }
-                    finally
-                    {
-                        briaClient.Disconnect();
-                        headsetProvider.Stop(false);
-                        devices.ForEach(device => device.Dispose());
-                    }
+                    simulator.Type($"press hook {Serial}");
+                    bria.WaitFor("GET /answer", Timeout);
+                    bria.WaitFor("<callId>1</callId>", Timeout);
                 }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("HEADSET_SIM_SOCKET", previousSocket);
-                Directory.Delete(directory, true);
+                finally
+                {
+                    briaClient.Disconnect();
+                    headsetProvider.Stop(false);
+                    devices.ForEach(device => device.Dispose());
+                }
             }
         }
 
@@ -102,20 +86,6 @@ namespace MeltafenBriaIntegration.Tests
                     scanner.Stop();
                 }
             }
-        }
-
-        private static string SimulatorPath()
-        {
-            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                var path = Path.Combine(dir.FullName, "stubs", "HeadsetSimulator", "out", "headset-sim");
-                if (File.Exists(path))
-                {
-                    return path;
-                }
-            }
-
-            throw new FileNotFoundException("stubs/HeadsetSimulator/out/headset-sim was not found; building the CytaDor library makes it.");
         }
     }
 }

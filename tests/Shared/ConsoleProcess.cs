@@ -4,35 +4,26 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
-namespace MeltafenBriaIntegration.Tests
+namespace CytaDor.Tests
 {
     /// <summary>
     /// A stand-in run as a console process: its output lines are kept for WaitFor, and commands
     /// are typed on its input. Dispose types "quit" and kills it if it does not end.
     /// </summary>
-    internal sealed class ConsoleProcess : IDisposable
+    public class ConsoleProcess : IDisposable
     {
         private readonly Process process;
         private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
         private readonly List<string> seen = new List<string>();
 
-        public ConsoleProcess(string fileName, string arguments, IDictionary<string, string> environment = null)
+        public ConsoleProcess(string fileName, string arguments)
         {
-            var startInfo = new ProcessStartInfo(fileName, arguments)
+            process = Process.Start(new ProcessStartInfo(fileName, arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
-            };
-            if (environment != null)
-            {
-                foreach (var variable in environment)
-                {
-                    startInfo.EnvironmentVariables[variable.Key] = variable.Value;
-                }
-            }
-
-            process = Process.Start(startInfo);
+            });
             var output = process.StandardOutput;
             new Thread(() =>
             {
@@ -44,6 +35,9 @@ namespace MeltafenBriaIntegration.Tests
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// Types a command into the process, as a person at its console would.
+        /// </summary>
         public void Type(string command)
         {
             process.StandardInput.WriteLine(command);
@@ -55,21 +49,21 @@ namespace MeltafenBriaIntegration.Tests
         /// </summary>
         public string WaitFor(string text, TimeSpan timeout)
         {
-            var deadline = DateTime.UtcNow + timeout;
             string line;
-            while (lines.TryTake(out line, Remaining(deadline)))
+            if (!TryWaitFor(text, timeout, out line))
             {
-                seen.Add(line);
-                if (line.Contains(text))
-                {
-                    return line;
-                }
+                throw new TimeoutException($"'{text}' did not appear; output was:\n{string.Join("\n", seen)}");
             }
 
-            throw new TimeoutException($"'{text}' did not appear; output was:\n{string.Join("\n", seen)}");
+            return line;
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Whether a line from now on contains the text before the timeout; lines before it are passed over.
+        /// </summary>
+        public bool TryWaitFor(string text, TimeSpan timeout) => TryWaitFor(text, timeout, out _);
+
+        public virtual void Dispose()
         {
             try
             {
@@ -86,6 +80,38 @@ namespace MeltafenBriaIntegration.Tests
             {
                 process.Dispose();
             }
+        }
+
+        /// <summary>
+        /// For the constructors of stand-ins: waits for the line that tells the process has started,
+        /// and ends the process if it does not come.
+        /// </summary>
+        protected void WaitUntilStarted(string text, TimeSpan timeout)
+        {
+            try
+            {
+                WaitFor(text, timeout);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        private bool TryWaitFor(string text, TimeSpan timeout, out string line)
+        {
+            var deadline = DateTime.UtcNow + timeout;
+            while (lines.TryTake(out line, Remaining(deadline)))
+            {
+                seen.Add(line);
+                if (line.Contains(text))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private static TimeSpan Remaining(DateTime deadline)
