@@ -1,6 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
+using CytaDor.DeviceApis.DeviceAbstractions;
+using CytaDor.DeviceApis.DeviceDiscovery.Win32;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate.MassStorage
 {
@@ -10,16 +12,39 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MassStorage
     public static class UsbMassStorageDeviceScanner
     {
         /// <summary>
-        /// The ready removable drive whose volume label is the device's serial number, or null
-        /// when none is attached.
+        /// GUID_DEVINTERFACE_VOLUME: the interface every mounted volume exposes.
+        /// </summary>
+        private static readonly DeviceInterfaceClass Volume =
+            new DeviceInterfaceClass(new Guid("53F5630D-B6BF-11D0-94F2-00A0C91EFB8B"));
+
+        /// <summary>
+        /// The mounted volume that belongs to the USB device with the given serial number (the
+        /// device that is an ancestor of the volume in the device tree), or null when none is
+        /// attached.
         /// </summary>
         public static IMassStorageDevice Scan(string serialNumber)
         {
-            var drive = DriveInfo.GetDrives()
-                .Where(d => d.DriveType == DriveType.Removable && d.IsReady)
-                .FirstOrDefault(d => string.Equals(d.VolumeLabel, serialNumber, StringComparison.OrdinalIgnoreCase));
+            using (var volumes = new DeviceInstanceSearcher().FindAll(Volume))
+            {
+                foreach (var volume in volumes.GetInterfacesInSet(Volume))
+                {
+                    if (!volume.DeviceInstance.GetSelfAndAncestors()
+                            .Select(instance => instance.InstanceId)
+                            .OfType<UsbDeviceInstanceId>()
+                            .Any(id => string.Equals(id.SerialNumber?.Value, serialNumber, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        continue;
+                    }
 
-            return drive == null ? null : new UsbMassStorageDevice(drive.RootDirectory.FullName);
+                    var rootDirectory = VolumeNativeMethods.GetMountPoint(volume.DevicePath);
+                    if (rootDirectory != null)
+                    {
+                        return new UsbMassStorageDevice(rootDirectory);
+                    }
+                }
+            }
+
+            return null;
         }
     }
 }

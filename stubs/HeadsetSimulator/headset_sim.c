@@ -10,6 +10,8 @@
  *   name, VID, PID, DFU PID, serial, firmware version, transport usb|ble, GN protocol yes|no
  * optionally followed by key=value fields: fwu=<id>[+<id>...] (IDENT FWU_PROTOCOL answer,
  * default 13 = GnpFile), battery=<percent>.
+ * A device with fwu=10 (Qualcomm HID) in update mode presents its USB drive as the folder
+ * <socket path>.drives/<serial>/ (see the Qualcomm HID block).
  *
  * Socket protocol (one connection per request; a text command line first):
  *   LIST                         -> "DEV\t<name>\t<vid>\t<pid>\t<dfupid>\t<serial>\t<fw>\t<usb|ble>\t<yes|no>" per
@@ -42,7 +44,9 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <dirent.h>
 #include <sys/socket.h>
+#include <sys/stat.h>
 #include <sys/un.h>
 #include <time.h>
 #include <unistd.h>
@@ -924,15 +928,81 @@ static int handle_fwu_ext(device_t *d, const gnp_t *rq)
 /* ---------------------------------------------------------------- Qualcomm HID */
 /* The Qualcomm HID update (031) of a device whose IDENT FWU_PROTOCOL lists 10: DFU
  * FIRMWARE_UPDATE_FROM_FILE carries one step byte. PRE_CHECK_PACKAGE (3) is acknowledged.
- * ACCEPT_FILE (0) is acknowledged, then the device re-enumerates with its DFU PID, where the real
- * device also presents a USB mass storage drive for the package; that drive is not simulated (the
- * updater finds drives as the operating system mounts them). FILE_TRANSFER_DONE (1) makes the device
- * install the package from its drive: none can be on it here, so it answers NACK FILE_NOT_FOUND. */
+ * ACCEPT_FILE (0) is acknowledged, then the device re-enumerates with its DFU PID and presents a
+ * USB mass storage drive for the package: the folder <socket path>.drives/<serial>/, which the
+ * win32 shim shows as the volume of the device while it is in DFU mode. FILE_TRANSFER_DONE (1)
+ * makes the device install the package copied onto its drive (NACK FILE_NOT_FOUND when the drive
+ * holds none): it leaves (the drive with it), comes back in DFU mode while it programs, then
+ * leaves again and comes back in normal mode running the package's version. */
 static int is_qualcomm_hid(const device_t *d)
 {
     for (int i = 0; i < d->nfwu; i++)
         if (d->fwu[i] == 10) return 1;
     return 0;
+}
+
+static char qualcomm_version[MAX_DEV][32]; /* version being installed; "" when none */
+
+static void qualcomm_drive(const device_t *d, char *out, size_t cap)
+{
+    snprintf(out, cap, "%s.drives/%s", sock_path, d->serial);
+}
+
+static void qualcomm_remove_drive(const device_t *d)
+{
+    char dir[512], path[1024];
+    qualcomm_drive(d, dir, sizeof dir);
+    DIR *dp = opendir(dir);
+    if (!dp) return;
+    struct dirent *e;
+    while ((e = readdir(dp)) != NULL) {
+        if (strcmp(e->d_name, ".") == 0 || strcmp(e->d_name, "..") == 0) continue;
+        snprintf(path, sizeof path, "%s/%s", dir, e->d_name);
+        unlink(path);
+    }
+    closedir(dp);
+    rmdir(dir);
+}
+
+/* Reads the first regular file on the device's drive; NULL when there is none. */
+static uint8_t *qualcomm_read_package(const device_t *d, size_t *size, char *name, size_t ncap)
+{
+    char dir[512], path[1024];
+    qualcomm_drive(d, dir, sizeof dir);
+    DIR *dp = opendir(dir);
+    if (!dp) return NULL;
+    uint8_t *data = NULL;
+    struct dirent *e;
+    while (!data && (e = readdir(dp)) != NULL) {
+        snprintf(path, sizeof path, "%s/%s", dir, e->d_name);
+        struct stat st;
+        if (stat(path, &st) != 0 || !S_ISREG(st.st_mode)) continue;
+        FILE *f = fopen(path, "rb");
+        if (!f) continue;
+        data = malloc((size_t)st.st_size + 1);
+        *size = data ? fread(data, 1, (size_t)st.st_size, f) : 0;
+        fclose(f);
+        snprintf(name, ncap, "%s", e->d_name);
+    }
+    closedir(dp);
+    return data;
+}
+
+/* From run_timers: the drive goes whenever the device leaves USB; after the first restart of an
+ * install the device comes back in DFU mode and programs for 10 s before its last restart. */
+static void qualcomm_timers(device_t *d, double t)
+{
+    if (!is_qualcomm_hid(d)) return;
+    if (d->reboot_at > 0 && t >= d->reboot_at) qualcomm_remove_drive(d);
+    char *v = qualcomm_version[d - devs];
+    if (v[0] && d->return_at > 0 && d->reboot_at == 0 && t >= d->return_at) {
+        d->present = 1;
+        d->reboot_at = t + 10.0;
+        d->return_at = t + 12.0;
+        snprintf(d->next_fw, sizeof d->next_fw, "%s", v);
+        say("[%s] back in DFU mode, programming firmware version %s", d->serial, v);
+        v[0] = 0;
+    }
 }
 
 /* Returns 1 when the packet was this block's. */
@@ -945,18 +1015,37 @@ static int handle_qualcomm(device_t *d, const gnp_t *rq)
         ack(d, rq);
         say("[%s] ready to accept a firmware package", d->serial);
         return 1;
-    case 0: /* ACCEPT_FILE */
+    case 0: { /* ACCEPT_FILE */
         if (d->dfu_mode || !d->dfupid) { nack(d, rq, NACK_BAD_STATE); return 1; }
+        char dir[512];
+        snprintf(dir, sizeof dir, "%s.drives", sock_path);
+        mkdir(dir, 0777);
+        qualcomm_drive(d, dir, sizeof dir);
+        mkdir(dir, 0777);
         ack(d, rq);
         close_device_clients(d);
         d->dfu_mode = 1;
-        say("[%s] accepting a firmware package: now in DFU mode (PID 0x%04X)", d->serial, cur_pid(d));
+        say("[%s] accepting a firmware package: now in DFU mode (PID 0x%04X) with drive %s", d->serial, cur_pid(d), dir);
         return 1;
-    case 1: /* FILE_TRANSFER_DONE */
+    }
+    case 1: { /* FILE_TRANSFER_DONE */
         if (!d->dfu_mode) { nack(d, rq, NACK_BAD_STATE); return 1; }
-        say("[%s] no firmware package on its drive", d->serial);
-        nack(d, rq, NACK_FILE_NOT_FOUND);
+        size_t n = 0;
+        char name[256];
+        uint8_t *p = qualcomm_read_package(d, &n, name, sizeof name);
+        if (!p) {
+            say("[%s] no firmware package on its drive", d->serial);
+            nack(d, rq, NACK_FILE_NOT_FOUND);
+            return 1;
+        }
+        char *v = qualcomm_version[d - devs];
+        build_vector_version(d, p, n, v, sizeof qualcomm_version[0]);
+        free(p);
+        ack(d, rq);
+        say("[%s] installing %s from its drive; will reboot with version %s", d->serial, name, v);
+        schedule_reboot(d, NULL);
         return 1;
+    }
     }
     nack(d, rq, NACK_ILLEGAL_PARAM);
     return 1;
@@ -1394,6 +1483,7 @@ static void run_timers(void)
     double t = now_s();
     for (int i = 0; i < ndev; i++) {
         device_t *d = &devs[i];
+        qualcomm_timers(d, t);
         if (d->reboot_at > 0 && t >= d->reboot_at) {
             d->reboot_at = 0;
             d->present = 0;

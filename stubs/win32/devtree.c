@@ -5,7 +5,11 @@
  *   USB\VID_vvvv&PID_pppp\<serial>                 (setup class USB, GUID_DEVINTERFACE_USB_DEVICE)
  *    └ USB\VID_vvvv&PID_pppp&MI_03\7&<h>&0&0003     (setup class HIDClass)
  *       └ HID\VID_vvvv&PID_pppp&MI_03\8&<h>&0&0000  (setup class HIDClass, GUID_DEVINTERFACE_HID)
- * below a root hub, a PCI host controller and the tree root.
+ * below a root hub, a PCI host controller and the tree root. A device in DFU mode whose simulator
+ * folder <socket path>.drives/<serial> exists also presents its update drive as USB mass storage:
+ *    └ USBSTOR\DISK&VEN_FENLARIO&PROD_UPDATE_DRIVE&REV_1.00\<serial>&0   (DiskDrive, GUID_DEVINTERFACE_DISK)
+ *       └ STORAGE\VOLUME\_??_USBSTOR#DISK&...#<serial>&0#{disk}     (Volume, GUID_DEVINTERFACE_VOLUME)
+ * whose volume kernel32 mounts at that folder.
  */
 #include "win32sim.h"
 #include <stdio.h>
@@ -13,12 +17,18 @@
 #include <strings.h>
 #include <stdlib.h>
 #include <ctype.h>
+#include <sys/stat.h>
 
 const GUID GUID_DEVINTERFACE_HID_ = {0x4D1E55B2, 0xF16F, 0x11CF, {0x88, 0xCB, 0x00, 0x11, 0x11, 0x00, 0x00, 0x30}};
 const GUID GUID_DEVINTERFACE_USB_DEVICE_ = {0xA5DCBF10, 0x6530, 0x11D2, {0x90, 0x1F, 0x00, 0xC0, 0x4F, 0xB9, 0x51, 0xED}};
 const GUID GUID_DEVCLASS_USB_ = {0x36FC9E60, 0xC465, 0x11CF, {0x80, 0x56, 0x44, 0x45, 0x53, 0x54, 0x00, 0x00}};
 const GUID GUID_DEVCLASS_HIDCLASS_ = {0x745A17A0, 0x74D3, 0x11D0, {0xB6, 0xFE, 0x00, 0xA0, 0xC9, 0x0F, 0x57, 0xDA}};
 const GUID GUID_DEVCLASS_SYSTEM_ = {0x4D36E97D, 0xE325, 0x11CE, {0xBF, 0xC1, 0x08, 0x00, 0x2B, 0xE1, 0x03, 0x18}};
+static const GUID GUID_DEVINTERFACE_DISK_ = {0x53F56307, 0xB6BF, 0x11D0, {0x94, 0xF2, 0x00, 0xA0, 0xC9, 0x1E, 0xFB, 0x8B}};
+static const GUID GUID_DEVINTERFACE_VOLUME_ = {0x53F5630D, 0xB6BF, 0x11D0, {0x94, 0xF2, 0x00, 0xA0, 0xC9, 0x1E, 0xFB, 0x8B}};
+static const GUID GUID_DEVCLASS_DISKDRIVE_ = {0x4D36E967, 0xE325, 0x11CE, {0xBF, 0xC1, 0x08, 0x00, 0x2B, 0xE1, 0x03, 0x18}};
+static const GUID GUID_DEVCLASS_VOLUME_ = {0x71A27CDD, 0x812A, 0x11D0, {0xBE, 0xC7, 0x00, 0xA0, 0xC9, 0x1E, 0xFB, 0x8B}};
+#define USBSTOR_DISK "DISK&VEN_FENLARIO&PROD_UPDATE_DRIVE&REV_1.00"
 static const GUID GUID_CONTAINER_SYSTEM = {0x00000000, 0x0000, 0x0000, {0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF}};
 
 int guid_eq(const GUID *a, const GUID *b) { return memcmp(a, b, sizeof(GUID)) == 0; }
@@ -38,10 +48,33 @@ static const simdev_t *dev_of(const simlist_t *l, DEVINST di)
 
 static int dev_index(const simlist_t *l, const simdev_t *d) { return (int)(d - l->dev); }
 
+void node_drive_folder(const simdev_t *d, char *out, size_t cap)
+{
+    snprintf(out, cap, "%s.drives/%s", sim_socket_path(), d->serial);
+}
+
+static int has_drive(const simdev_t *d)
+{
+    char dir[512];
+    struct stat st;
+    if (!d->dfupid || d->pid != d->dfupid) return 0;
+    node_drive_folder(d, dir, sizeof dir);
+    return stat(dir, &st) == 0 && S_ISDIR(st.st_mode);
+}
+
 int node_exists(const simlist_t *l, DEVINST di)
 {
     if (DI_HASH(di) == 0) return DI_NODE(di) >= NODE_ROOT && DI_NODE(di) <= NODE_HUB;
-    return dev_of(l, di) && DI_NODE(di) >= NODE_USBDEV && DI_NODE(di) <= NODE_HID;
+    const simdev_t *d = dev_of(l, di);
+    if (d && (DI_NODE(di) == NODE_DISK || DI_NODE(di) == NODE_VOLUME)) return has_drive(d);
+    return d && DI_NODE(di) >= NODE_USBDEV && DI_NODE(di) <= NODE_HID;
+}
+
+int node_volume_name(const simlist_t *l, DEVINST di, char *out, size_t cap)
+{
+    if (DI_NODE(di) != NODE_VOLUME || !node_exists(l, di)) return 0;
+    snprintf(out, cap, "\\\\?\\Volume{%08x-0000-11f0-8000-%012x}\\", 0x5E1D0000u | (DI_HASH(di) >> 8), (unsigned)DI_HASH(di));
+    return 1;
 }
 
 int node_instance_id(const simlist_t *l, DEVINST di, char *out, size_t cap)
@@ -57,6 +90,8 @@ int node_instance_id(const simlist_t *l, DEVINST di, char *out, size_t cap)
     switch (DI_NODE(di)) {
     case NODE_USBDEV: snprintf(out, cap, "USB\\VID_%04X&PID_%04X\\%s", d->vid, d->pid, d->serial); break;
     case NODE_USBIF: snprintf(out, cap, "USB\\VID_%04X&PID_%04X&MI_03\\7&%06X&0&0003", d->vid, d->pid, d->hash); break;
+    case NODE_DISK: snprintf(out, cap, "USBSTOR\\" USBSTOR_DISK "\\%s&0", d->serial); break;
+    case NODE_VOLUME: snprintf(out, cap, "STORAGE\\VOLUME\\_??_USBSTOR#" USBSTOR_DISK "#%s&0#{53f56307-b6bf-11d0-94f2-00a0c91efb8b}", d->serial); break;
     default: snprintf(out, cap, "HID\\VID_%04X&PID_%04X&MI_03\\8&%06X&0&0000", d->vid, d->pid, d->hash); break;
     }
     return 1;
@@ -65,6 +100,8 @@ int node_instance_id(const simlist_t *l, DEVINST di, char *out, size_t cap)
 const GUID *node_setup_class(DEVINST di)
 {
     if (DI_HASH(di) == 0) return DI_NODE(di) == NODE_HUB ? &GUID_DEVCLASS_USB_ : &GUID_DEVCLASS_SYSTEM_;
+    if (DI_NODE(di) == NODE_DISK) return &GUID_DEVCLASS_DISKDRIVE_;
+    if (DI_NODE(di) == NODE_VOLUME) return &GUID_DEVCLASS_VOLUME_;
     return DI_NODE(di) == NODE_USBDEV ? &GUID_DEVCLASS_USB_ : &GUID_DEVCLASS_HIDCLASS_;
 }
 
@@ -73,6 +110,8 @@ const GUID *node_interface_class(DEVINST di)
     if (DI_HASH(di) == 0) return NULL;
     if (DI_NODE(di) == NODE_USBDEV) return &GUID_DEVINTERFACE_USB_DEVICE_;
     if (DI_NODE(di) == NODE_HID) return &GUID_DEVINTERFACE_HID_;
+    if (DI_NODE(di) == NODE_DISK) return &GUID_DEVINTERFACE_DISK_;
+    if (DI_NODE(di) == NODE_VOLUME) return &GUID_DEVINTERFACE_VOLUME_;
     return NULL;
 }
 
@@ -89,6 +128,12 @@ int node_interface_path(const simlist_t *l, DEVINST di, char *out, size_t cap)
         snprintf(out, cap, "\\\\?\\usb#vid_%04x&pid_%04x#%s#{a5dcbf10-6530-11d2-901f-00c04fb951ed}", d->vid, d->pid, d->serial);
         return 1;
     }
+    if (DI_NODE(di) == NODE_DISK || DI_NODE(di) == NODE_VOLUME) {
+        snprintf(out, cap, "\\\\?\\%susbstor#disk&ven_fenlario&prod_update_drive&rev_1.00#%s&0#{53f56307-b6bf-11d0-94f2-00a0c91efb8b}%s",
+                 DI_NODE(di) == NODE_VOLUME ? "storage#volume#_??_" : "", d->serial,
+                 DI_NODE(di) == NODE_VOLUME ? "#{53f5630d-b6bf-11d0-94f2-00a0c91efb8b}" : "");
+        return 1;
+    }
     return 0;
 }
 
@@ -97,6 +142,7 @@ DEVINST node_parent(const simlist_t *l, DEVINST di)
     if (!node_exists(l, di)) return 0;
     if (DI_HASH(di) == 0) return DI_NODE(di) == NODE_ROOT ? 0 : di - 1;
     if (DI_NODE(di) == NODE_USBDEV) return MKDEVINST(0, NODE_HUB);
+    if (DI_NODE(di) == NODE_DISK) return MKDEVINST(DI_HASH(di), NODE_USBDEV);
     return di - 1;
 }
 
@@ -107,11 +153,13 @@ DEVINST node_child(const simlist_t *l, DEVINST di)
         if (DI_NODE(di) != NODE_HUB) return di + 1;
         return l->count > 0 ? MKDEVINST(l->dev[0].hash, NODE_USBDEV) : 0;
     }
-    return DI_NODE(di) == NODE_HID ? 0 : di + 1;
+    return DI_NODE(di) == NODE_HID || DI_NODE(di) == NODE_VOLUME ? 0 : di + 1;
 }
 
 DEVINST node_sibling(const simlist_t *l, DEVINST di)
 {
+    if (node_exists(l, di) && DI_HASH(di) != 0 && DI_NODE(di) == NODE_USBIF)
+        return node_exists(l, MKDEVINST(DI_HASH(di), NODE_DISK)) ? MKDEVINST(DI_HASH(di), NODE_DISK) : 0;
     if (!node_exists(l, di) || DI_HASH(di) == 0 || DI_NODE(di) != NODE_USBDEV) return 0;
     int i = dev_index(l, dev_of(l, di));
     return i + 1 < l->count ? MKDEVINST(l->dev[i + 1].hash, NODE_USBDEV) : 0;
@@ -122,13 +170,14 @@ int node_all(const simlist_t *l, DEVINST *out, int cap)
     int n = 0;
     for (int k = NODE_ROOT; k <= NODE_HUB && n < cap; k++) out[n++] = MKDEVINST(0, k);
     for (int i = 0; i < l->count; i++)
-        for (int k = NODE_USBDEV; k <= NODE_HID && n < cap; k++) out[n++] = MKDEVINST(l->dev[i].hash, k);
+        for (int k = NODE_USBDEV; k <= NODE_VOLUME && n < cap; k++)
+            if (node_exists(l, MKDEVINST(l->dev[i].hash, k))) out[n++] = MKDEVINST(l->dev[i].hash, k);
     return n;
 }
 
 DEVINST node_from_instance_id(const simlist_t *l, const char *id)
 {
-    DEVINST all[8 + 3 * SIM_MAX_DEVICES];
+    DEVINST all[NODE_MAX];
     int n = node_all(l, all, (int)(sizeof all / sizeof all[0]));
     char buf[512];
     for (int i = 0; i < n; i++)
@@ -202,6 +251,21 @@ int node_registry_property(const simlist_t *l, DEVINST di, uint32_t prop, char *
     int node = DI_NODE(di), machine = DI_HASH(di) == 0;
     char tmp[256];
     out[0] = 0;
+    if (!machine && (node == NODE_DISK || node == NODE_VOLUME)) {
+        int disk = node == NODE_DISK;
+        switch (prop) {
+        case 1: snprintf(out, cap, "%s", disk ? "Disk drive" : "Generic volume"); break;         /* DEVICEDESC */
+        case 5: snprintf(out, cap, "%s", disk ? "disk" : "volume"); break;                       /* SERVICE */
+        case 8: snprintf(out, cap, "%s", disk ? "DiskDrive" : "Volume"); break;                  /* CLASS */
+        case 9: guid_str(node_setup_class(di), out, 0); break;                                   /* CLASSGUID */
+        case 13: if (!disk) return 0; snprintf(out, cap, "Fenlario Update Drive USB Device"); break; /* FRIENDLYNAME */
+        case 23: snprintf(out, cap, "%s", disk ? "USBSTOR" : "STORAGE"); break;                  /* ENUMERATOR_NAME */
+        case 37: { GUID g; node_container_id(l, di, &g); guid_str(&g, out, 0); break; }          /* BASE_CONTAINERID */
+        default: return 0;
+        }
+        *outlen = strlen(out) + 1;
+        return 1;
+    }
     switch (prop) {
     case 1: /* CM_DRP_DEVICEDESC */
         if (machine) snprintf(out, cap, "%s", node == NODE_ROOT ? "Root" : node == NODE_PCI ? "USB xHCI Compliant Host Controller" : "USB Root Hub (USB 3.0)");

@@ -2,7 +2,9 @@
  * Stand-in for the kernel32.dll calls used for device I/O on Linux/Mono: CreateFileW/A on the
  * device paths of the simulated headsets, ReadFile/WriteFile of HID reports (synchronous or
  * OVERLAPPED), GetOverlappedResult(Ex), CancelIo/CancelIoEx, CloseHandle, events
- * (CreateEventW/A, SetEvent, ResetEvent, WaitForSingleObject) and SetThreadExecutionState.
+ * (CreateEventW/A, SetEvent, ResetEvent, WaitForSingleObject), SetThreadExecutionState, and the
+ * volume calls GetVolumeNameForVolumeMountPointW / GetVolumePathNamesForVolumeNameW for the update
+ * drive of a device in DFU mode (devtree.c), mounted at the folder the simulator makes for it.
  * Report I/O goes to stubs/HeadsetSimulator over its Unix socket: after "OPEN\t<serial>" both
  * directions carry frames of a 2-byte little-endian length and one report (report id first).
  *
@@ -571,4 +573,70 @@ EXPORT DWORD SetThreadExecutionState(DWORD esFlags)
     if (esFlags & 0x80000000u) state = esFlags;
     SET_LAST_ERROR(0);
     return prev;
+}
+
+#define ERROR_MORE_DATA 234
+
+/* The volume node whose interface path ("\\?\STORAGE#Volume#...\"), volume name
+ * ("\\?\Volume{...}\") or mount folder is given; 0 when none. */
+static DEVINST volume_of(const simlist_t *l, const WCHAR *name)
+{
+    char want[1024], have[1024];
+    utf16_to_utf8(name, want, sizeof want);
+    size_t n = strlen(want);
+    while (n > 0 && (want[n - 1] == '\\' || want[n - 1] == '/')) want[--n] = 0;
+    for (int i = 0; i < l->count; i++) {
+        DEVINST di = MKDEVINST(l->dev[i].hash, NODE_VOLUME);
+        if (!node_exists(l, di)) continue;
+        for (int f = 0; f < 3; f++) {
+            if (f == 0) node_interface_path(l, di, have, sizeof have);
+            else if (f == 1) node_volume_name(l, di, have, sizeof have);
+            else node_drive_folder(&l->dev[i], have, sizeof have);
+            size_t m = strlen(have);
+            while (m > 0 && (have[m - 1] == '\\' || have[m - 1] == '/')) have[--m] = 0;
+            if (strcasecmp(have, want) == 0) return di;
+        }
+    }
+    return 0;
+}
+
+EXPORT BOOL GetVolumeNameForVolumeMountPointW(const WCHAR *lpszVolumeMountPoint, WCHAR *lpszVolumeName, DWORD cchBufferLength)
+{
+    simlist_t l;
+    char name[128];
+    sim_list(&l, 1);
+    DEVINST di = lpszVolumeMountPoint ? volume_of(&l, lpszVolumeMountPoint) : 0;
+    if (!di || !node_volume_name(&l, di, name, sizeof name)) { SET_LAST_ERROR(ERROR_FILE_NOT_FOUND); return 0; }
+    if (!lpszVolumeName || cchBufferLength < strlen(name) + 1) { SET_LAST_ERROR(ERROR_INSUFFICIENT_BUFFER); return 0; }
+    size_t u = utf8_to_utf16(name, strlen(name), lpszVolumeName, cchBufferLength - 1);
+    lpszVolumeName[u] = 0;
+    SET_LAST_ERROR(0);
+    return 1;
+}
+
+/* The one mount point of the volume (its folder, with a trailing '/'), as a MULTI_SZ. */
+EXPORT BOOL GetVolumePathNamesForVolumeNameW(const WCHAR *lpszVolumeName, WCHAR *lpszVolumePathNames, DWORD cchBufferLength,
+                                             DWORD *lpcchReturnLength)
+{
+    simlist_t l;
+    char name[128], folder[1024];
+    sim_list(&l, 1);
+    DEVINST di = lpszVolumeName ? volume_of(&l, lpszVolumeName) : 0;
+    WCHAR given[128];
+    if (di && node_volume_name(&l, di, name, sizeof name)) {
+        size_t u = utf8_to_utf16(name, strlen(name), given, 127);
+        given[u] = 0;
+        if (utf16_len(lpszVolumeName) != u || memcmp(given, lpszVolumeName, u * 2) != 0) di = 0; /* only by volume name */
+    }
+    if (!di) { SET_LAST_ERROR(ERROR_FILE_NOT_FOUND); return 0; }
+    node_drive_folder(sim_find_hash(&l, DI_HASH(di)), folder, sizeof folder - 1);
+    strcat(folder, "/");
+    size_t need = strlen(folder) + 2;
+    if (lpcchReturnLength) *lpcchReturnLength = (DWORD)need;
+    if (!lpszVolumePathNames || cchBufferLength < need) { SET_LAST_ERROR(ERROR_MORE_DATA); return 0; }
+    size_t u = utf8_to_utf16(folder, strlen(folder), lpszVolumePathNames, cchBufferLength - 2);
+    lpszVolumePathNames[u] = 0;
+    lpszVolumePathNames[u + 1] = 0;
+    SET_LAST_ERROR(0);
+    return 1;
 }

@@ -33,7 +33,7 @@ typedef struct {
     uint32_t magic;
     simlist_t list;           /* snapshot taken when the set was made */
     int count;
-    DEVINST nodes[8 + 3 * SIM_MAX_DEVICES];
+    DEVINST nodes[NODE_MAX];
 } devset_t;
 
 static devset_t *set_of(HANDLE h)
@@ -49,7 +49,7 @@ static HANDLE make_set(const GUID *cls, const char *enumerator, DWORD flags)
     if (!s) { SET_LAST_ERROR(ERROR_NOT_ENOUGH_MEMORY); return INVALID_HANDLE_VALUE; }
     s->magic = DEVSET_MAGIC;
     sim_list(&s->list, 1);
-    DEVINST all[8 + 3 * SIM_MAX_DEVICES];
+    DEVINST all[NODE_MAX];
     int n = node_all(&s->list, all, (int)(sizeof all / sizeof all[0]));
     int single = enumerator && strchr(enumerator, '\\') != NULL;
     char id[512];

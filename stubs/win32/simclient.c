@@ -11,7 +11,7 @@
 #include <sys/socket.h>
 #include <sys/un.h>
 
-static const char *sim_socket_path(void)
+const char *sim_socket_path(void)
 {
     const char *p = getenv("HEADSET_SIM_SOCKET");
     return (p && *p) ? p : "/tmp/headset-sim.sock";

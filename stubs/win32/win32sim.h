@@ -81,14 +81,17 @@ int sim_connect_cmd(const char *line);
 /* Reads one '\n'-terminated line from a socket (without the '\n'); returns length or -1. */
 int sim_readline(int fd, char *buf, int cap);
 int sim_write_all(int fd, const void *buf, size_t len);
+const char *sim_socket_path(void);
 int sim_read_all(int fd, void *buf, size_t len);
 
 /* ---- device nodes (devtree.c) ---- */
 /* DEVINST = (hash << 8) | node; hash 0 is the machine part of the tree. */
 enum {
     NODE_ROOT = 1, NODE_PCI = 2, NODE_HUB = 3,     /* with hash 0 */
-    NODE_USBDEV = 1, NODE_USBIF = 2, NODE_HID = 3  /* with a device hash */
+    NODE_USBDEV = 1, NODE_USBIF = 2, NODE_HID = 3, /* with a device hash */
+    NODE_DISK = 4, NODE_VOLUME = 5                 /* the update drive, while the device presents one */
 };
+#define NODE_MAX (8 + 5 * SIM_MAX_DEVICES)
 #define MKDEVINST(h, n) (((uint32_t)(h) << 8) | (uint32_t)(n))
 #define DI_HASH(d) ((d) >> 8)
 #define DI_NODE(d) ((d) & 0xFF)
@@ -121,6 +124,11 @@ int node_from_path(const simlist_t *l, const char *path, DEVINST *di);
  * when the property is absent. */
 int node_registry_property(const simlist_t *l, DEVINST di, uint32_t cm_drp, char *out, size_t cap, size_t *outlen);
 void node_container_id(const simlist_t *l, DEVINST di, GUID *out);
+/* The update drive of a device in DFU mode: the folder <socket path>.drives/<serial> that the
+ * simulator makes; its volume node exists while that folder does. */
+void node_drive_folder(const simdev_t *d, char *out, size_t cap);
+/* "\\?\Volume{guid}\" of a volume node; 0 when di is none. */
+int node_volume_name(const simlist_t *l, DEVINST di, char *out, size_t cap);
 
 /* ---- strings ---- */
 size_t utf8_to_utf16(const char *s, size_t slen, WCHAR *out, size_t cap); /* returns units written (no NUL) */

@@ -18,10 +18,10 @@ using static CytaDor.Tests.Engines.CsrSitelMxUvcTestSupport;
 namespace CytaDor.Tests.Engines
 {
     /// <summary>
-    /// The Qualcomm HID engine (031) on a simulated headset that speaks its update steps. The real
-    /// device takes the package as a USB mass storage drive; the updater finds that drive among the
-    /// drives the operating system has mounted (DriveInfo), which no test can add without mounting a
-    /// file system, so the update is followed up to the search for the drive.
+    /// The Qualcomm HID engine (031) on a simulated headset that speaks its update steps. In update
+    /// mode the headset presents a USB mass storage drive (a folder the simulator makes, shown by the
+    /// native stand-in as the volume of the device); the updater finds it through the device tree,
+    /// copies the package onto it, and the headset installs the package from there.
     /// </summary>
     [Collection("Headset simulator")]
     public class QualcommFirmwareUpdaterTests : IDisposable
@@ -75,8 +75,14 @@ namespace CytaDor.Tests.Engines
             return new FwuDevice(NullLogger.Instance, info, entry);
         }
 
+        /// <summary>
+        /// The folder the simulator presents as the headset's update drive.
+        /// </summary>
+        private static string UpdateDrive() =>
+            Path.Combine(Environment.GetEnvironmentVariable("HEADSET_SIM_SOCKET") + ".drives", Serial);
+
         [Fact]
-        public async Task The_headset_accepts_the_package_in_update_mode_and_a_missing_drive_ends_the_update()
+        public async Task The_headset_installs_the_package_copied_onto_its_drive_and_comes_back_with_the_new_version()
         {
             using (SimulateQualcommHeadset())
             using (var services = CreateServices())
@@ -94,8 +100,44 @@ namespace CytaDor.Tests.Engines
                     var end = EndOf(updater);
                     await updater.StartUpdateAsync();
 
-                    // ACCEPT_FILE: the headset leaves and comes back with its update-mode PID.
+                    var (status, message) = await Within(end, TimeSpan.FromSeconds(120));
+                    Assert.Equal(FirmwareUpdateProgressStatus.Ended, status);
+                    Assert.True(usb.IsAttached(VendorId.Fenlario, NormalPid), message);
+
+                    // The drive went with the update mode.
+                    Assert.False(Directory.Exists(UpdateDrive()));
+                }
+
+                using (var fresh = CreateServices())
+                using (var again = await OpenHeadsetAsync(fresh))
+                {
+                    Assert.Equal("1.3.0", (await again.GetFirmwareVersionAsync()).ToString());
+                }
+            }
+        }
+
+        [Fact]
+        public async Task A_drive_that_is_gone_before_the_copy_ends_the_update_with_the_firmware_unchanged()
+        {
+            using (SimulateQualcommHeadset())
+            using (var services = CreateServices())
+            using (var device = await OpenHeadsetAsync(services))
+            {
+                var usb = CreateUsbService(services);
+                using (var updater = CreateEngine<QualcommHidFirmwareUpdater>((ILogger)NullLogger.Instance, usb,
+                           services.GetRequiredService<IUsbDeviceScannerFactory>(), device, MakePackage()))
+                {
+                    await updater.InitializeAsync();
+
+                    var end = EndOf(updater);
+                    await updater.StartUpdateAsync();
+
+                    // ACCEPT_FILE: the headset leaves and comes back with its update-mode PID and
+                    // its drive, which is taken away (as an eject would) before the updater looks
+                    // for it.
                     WaitUntil(() => usb.IsAttached(VendorId.Fenlario, DfuPid), TimeSpan.FromSeconds(20));
+                    Assert.True(Directory.Exists(UpdateDrive()));
+                    Directory.Delete(UpdateDrive(), true);
 
                     var (status, message) = await Within(end, TimeSpan.FromSeconds(60));
                     Assert.Equal(FirmwareUpdateProgressStatus.FailedToDetectUsbMassStorageDevice, status);
