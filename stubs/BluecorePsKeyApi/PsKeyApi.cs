@@ -18,7 +18,7 @@ namespace BluecorePsKeyApi
         /// </summary>
         public ReturnCode UpdateSerialNumber(string serialNumberAppendix)
         {
-            var inDfuMode = HeadsetSimulatorClient.List().Where(d => d.InDfuMode).ToList();
+            var inDfuMode = HeadsetSimulatorClient.List().Where(d => d.InFirmwareUpdateMode).ToList();
             if (inDfuMode.Count != 1)
             {
                 return ReturnCode.OPEN_FAILED;

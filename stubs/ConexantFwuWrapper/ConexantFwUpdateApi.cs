@@ -87,7 +87,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Conexant
                     progress?.Invoke((int)(100L * done / image.Length));
                 }
 
-                return HeadsetSimulatorClient.Set(serialNumber, "fw", version) ? ConexantResult.Success : ConexantResult.WriteFailed;
+                return HeadsetSimulatorClient.InstallFirmware(serialNumber, version) ? ConexantResult.Success : ConexantResult.WriteFailed;
             }
             finally
             {

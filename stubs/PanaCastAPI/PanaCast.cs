@@ -113,7 +113,7 @@ namespace PanaCastAPI
                 }
             }
 
-            if (!HeadsetSimulatorClient.Set(camera.SerialNumber, "fw", match.Value))
+            if (!HeadsetSimulatorClient.InstallFirmware(camera.SerialNumber, match.Value))
             {
                 throw new DeviceNotFoundManagedException("Device not found: " + serialNumber);
             }

@@ -1,5 +1,5 @@
-// Shared by the vendor wrapper stand-ins (stubs/DfuEngineWrapper, stubs/SitelHidFwuWrapper,
-// stubs/MxUvcFwuWrapper): what they ask the headset simulator (stubs/HeadsetSimulator) in place of
+// Shared by the vendor wrapper stand-ins (DfuEngineWrapper, SitelHidFwuWrapper, MxUvcFwuWrapper,
+// ConexantFwuWrapper, PanaCastAPI, BluecorePsKeyApi) and VcpSdkCmd: what they ask the headset simulator (stubs/HeadsetSimulator) in place of
 // the USB device the vendor library drives, over the Unix socket that HEADSET_SIM_SOCKET names.
 // LIST finds the device by its USB ids; SET gives it the firmware an update wrote.
 using System;
@@ -109,7 +109,7 @@ namespace HeadsetSimulation
         /// </summary>
         public static bool SetFirmwareVersion(string serialNumber, string version) => Set(serialNumber, "version", version);
 
-        private static bool Set(string serialNumber, string what, string value)
+        public static bool Set(string serialNumber, string what, string value)
         {
             try
             {

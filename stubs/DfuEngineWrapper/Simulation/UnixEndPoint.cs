@@ -1,5 +1,5 @@
-// Shared by the vendor wrapper stand-ins (stubs/DfuEngineWrapper, stubs/SitelHidFwuWrapper,
-// stubs/MxUvcFwuWrapper): the Unix socket address of the headset simulator (stubs/HeadsetSimulator).
+// Shared by the stand-ins that reach the headset simulator (the vendor wrappers, VcpSdkCmd and the
+// Windows Runtime stand-in): the Unix socket address of the headset simulator (stubs/HeadsetSimulator).
 // The .NET Framework has no Unix domain socket end point; Mono connects any end point of the Unix
 // family whose address holds the path.
 using System;

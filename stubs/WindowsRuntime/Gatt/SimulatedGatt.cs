@@ -1,5 +1,6 @@
 // Part of the Windows Runtime stand-in: the GATT table of a simulated Bluetooth LE headset, and
 // the channel to the headset simulator behind its GN protocol characteristic.
+using HeadsetSimulation;
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;

@@ -1,6 +1,7 @@
 // Part of the Windows Runtime stand-in: asks the headset simulator (stubs/HeadsetSimulator), over
 // the Unix socket that HEADSET_SIM_SOCKET names, which devices are present. The same LIST request
 // serves the native shim of stubs/win32.
+using HeadsetSimulation;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
