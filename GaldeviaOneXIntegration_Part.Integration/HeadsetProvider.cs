@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CytaDor.DeviceApis.UsbDeviceInformation;
-using CytaDor.DeviceApis.UsbDeviceScanning;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using ValmeRen;
 
@@ -27,7 +24,6 @@ namespace GaldeviaOneXIntegration_Part.Integration
         /// The USB scanner's services, through which the device paths the host hands over are
         /// matched to the attached HID devices. Made on Start, disposed on Stop.
         /// </summary>
-        private ServiceProvider usbServices;
 
         public bool IsInFocus { get; set; }
 
@@ -42,7 +38,6 @@ namespace GaldeviaOneXIntegration_Part.Integration
             lock (deviceLock)
             {
                 Logger.Write("AVAYAONEX HeadsetProvider started");
-                usbServices = new ServiceCollection().AddLogging().AddUsbDeviceScanner().BuildServiceProvider();
                 // No status here: MainForm starts the provider before its controls exist.
                 currentDevice = null;
                 availableDevices.Clear();
@@ -63,11 +58,6 @@ namespace GaldeviaOneXIntegration_Part.Integration
 
                 availableDevices.ForEach(device => device.Dispose());
                 availableDevices.Clear();
-                if (usbServices != null)
-                {
-                    usbServices.Dispose();
-                    usbServices = null;
-                }
                 statusMessageDelegate(NOT_CONNECTED);
                 Logger.Write("AVAYAONEX Disconnected from Fenlario Device Service");
             }
@@ -82,11 +72,7 @@ namespace GaldeviaOneXIntegration_Part.Integration
             lock (deviceLock)
             {
                 string path = usbDevicePaths.FirstOrDefault(p => !string.IsNullOrEmpty(p)) ?? string.Empty;
-                UsbHidDeviceInfo deviceInfo = usbServices.GetRequiredService<IUsbHidDeviceInfoService>()
-                    .GetAttachedHidDevices()
-                    .FirstOrDefault(d => d.TopLevelCollections.Any(c => string.Equals(c.DevicePath.Value, path, StringComparison.OrdinalIgnoreCase)));
-
-                ITelephonyDevice device = deviceInfo == null ? null : TelephonyDeviceFactory.CreateInstance(deviceInfo);
+                ITelephonyDevice device = TelephonyDeviceFactory.CreateInstance(path);
                 if (device == null)
                 {
                     throw new Exception("Unable to create instance");

@@ -1,3 +1,8 @@
+using System;
+using System.Linq;
+using CytaDor.DeviceApis.UsbDeviceScanning;
+using Microsoft.Extensions.DependencyInjection;
+
 namespace ValmeRen
 {
   public static class TelephonyDeviceFactory
@@ -29,5 +34,18 @@ namespace ValmeRen
       return device;
     }
 
+    /// <summary>
+    /// The attached headset that has a HID interface at this device path, as the USB scanner (026,
+    /// registered as 015 registers it) reports it; null when none has.
+    /// </summary>
+    public static ITelephonyDevice CreateInstance(string usbDevicePath)
+    {
+      using (var services = new ServiceCollection().AddUsbDeviceScanner().BuildServiceProvider())
+      {
+        var deviceInfo = services.GetRequiredService<IUsbHidDeviceInfoService>().GetAttachedHidDevices()
+          .FirstOrDefault(d => d.TopLevelCollections.Any(c => string.Equals(c.DevicePath.Value, usbDevicePath, StringComparison.OrdinalIgnoreCase)));
+        return deviceInfo == null ? null : CreateInstance(deviceInfo);
+      }
+    }
   }
 }

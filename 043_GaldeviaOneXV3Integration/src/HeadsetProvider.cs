@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using Autofac;
 using ValmeRen;
 using System.Linq;
-using CytaDor.DeviceApis.UsbDeviceScanning;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace GaldeviaOneXV3Integration
 {
@@ -28,7 +26,6 @@ namespace GaldeviaOneXV3Integration
         /// <summary>
         /// Looks up the attached headset by its path; created on the first attach and dropped on Dispose.
         /// </summary>
-        private IUsbHidDeviceInfoService usbHidDeviceInfoService = null; 
         /// <summary>
         /// Singleton logger
         /// </summary>
@@ -144,13 +141,8 @@ namespace GaldeviaOneXV3Integration
                     }
                 }
 
-                if (usbHidDeviceInfoService == null)
-                {
-                    usbHidDeviceInfoService = new ServiceCollection().AddLogging().AddUsbDeviceScanner().BuildServiceProvider().GetRequiredService<IUsbHidDeviceInfoService>();
-                }
                 // The attached headset that has the main path is handed to the factory.
-                var deviceInfo = usbHidDeviceInfoService.GetAttachedHidDevices().FirstOrDefault(d => d.TopLevelCollections.Any(c => c.DevicePath.Value == firstPathElement));
-                var newDevice = deviceInfo == null ? null : TelephonyDeviceFactory.CreateInstance(deviceInfo);
+                var newDevice = TelephonyDeviceFactory.CreateInstance(firstPathElement);
                 if (newDevice == null)
                 {
                     // Thrown inside the lock. The lock is released, nothing is added and the
@@ -450,7 +442,6 @@ namespace GaldeviaOneXV3Integration
                         // provider.
                         currentDevice = null;
                     }
-                    usbHidDeviceInfoService = null;
                 }
                 // Note disposing has been done.
                 disposed = true;

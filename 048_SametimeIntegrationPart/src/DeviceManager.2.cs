@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CytaDor.DeviceApis.UsbDeviceInformation;
-using CytaDor.DeviceApis.UsbDeviceScanning;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
 using ValmeRen;
 
@@ -17,17 +14,10 @@ internal sealed partial class DeviceManager
     /// The USB scanner's services, through which the device paths the host hands over are matched
     /// to the attached HID devices.
     /// </summary>
-    private ServiceProvider _usbServices;
-
     public void Start()
     {
         lock (key)
         {
-            if (!_telephonyDeviceFactoryInitialized)
-            {
-                _usbServices = new ServiceCollection().AddLogging().AddUsbDeviceScanner().BuildServiceProvider();
-                _telephonyDeviceFactoryInitialized = true;
-            }
             _telephonyDevices.Clear();
             SetTelephonyDevice(null);
         }
@@ -40,12 +30,6 @@ internal sealed partial class DeviceManager
             SetTelephonyDevice(null);
             _telephonyDevices.ForEach(device => device.Dispose());
             _telephonyDevices.Clear();
-            if (_usbServices != null)
-            {
-                _usbServices.Dispose();
-                _usbServices = null;
-            }
-            _telephonyDeviceFactoryInitialized = false;
         }
     }
 
@@ -58,10 +42,7 @@ internal sealed partial class DeviceManager
         lock (key)
         {
             string path = usbDevicePaths.FirstOrDefault(p => !string.IsNullOrEmpty(p)) ?? string.Empty;
-            UsbHidDeviceInfo deviceInfo = _usbServices.GetRequiredService<IUsbHidDeviceInfoService>()
-                .GetAttachedHidDevices()
-                .FirstOrDefault(d => d.TopLevelCollections.Any(c => string.Equals(c.DevicePath.Value, path, StringComparison.OrdinalIgnoreCase)));
-            ITelephonyDevice device = deviceInfo == null ? null : TelephonyDeviceFactory.CreateInstance(deviceInfo);
+            ITelephonyDevice device = TelephonyDeviceFactory.CreateInstance(path);
             if (device == null)
             {
                 Logger.Write("Sametime: no telephony device at " + path);

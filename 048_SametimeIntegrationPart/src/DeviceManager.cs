@@ -14,11 +14,6 @@ internal sealed partial class DeviceManager
     private LogMessageHandler _telephonyDeviceAction;
     private List<ITelephonyDevice> _telephonyDevices;
     
-    /// <summary>
-    /// Tracks whether the USB scanner, which finds the devices for TelephonyDeviceFactory, has been
-    /// set up, so it is initialized only once.
-    /// </summary>
-    private bool _telephonyDeviceFactoryInitialized = false;
 
     /// <summary>
     /// Initializes the Start Up manager which manages Fenlario devices.

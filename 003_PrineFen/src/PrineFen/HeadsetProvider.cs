@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using ValmeRen;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
-using CytaDor.DeviceApis.UsbDeviceScanning;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace PrineFen
 {
@@ -18,7 +16,6 @@ namespace PrineFen
 
         private readonly UpdateStatusMessageDelegate statusMessageDelegate;
         public readonly List<ITelephonyDevice> availableDevices;
-        private IUsbHidDeviceInfoService usbHidDeviceInfoService;
         private ITelephonyDevice currentDevice;
         public bool IsInFocus { get; set; }
         private readonly object deviceLock = new object();
@@ -87,17 +84,10 @@ namespace PrineFen
                         deviceInterfacePaths.Add(devicePath);
                     }
                 }
-                if (usbHidDeviceInfoService == null)
-                {
-                    usbHidDeviceInfoService = new ServiceCollection().AddUsbDeviceScanner().BuildServiceProvider().GetRequiredService<IUsbHidDeviceInfoService>();
-                }
-
-
                 // The first non-empty path is the HID path and becomes the device's identity: the
                 // attached headset with that path is handed to the factory. An empty list leaves the
                 // path empty.
-                var deviceInfo = usbHidDeviceInfoService.GetAttachedHidDevices().FirstOrDefault(d => d.TopLevelCollections.Any(c => c.DevicePath.Value == path));
-                ITelephonyDevice device = deviceInfo == null ? null : TelephonyDeviceFactory.CreateInstance(deviceInfo);
+                ITelephonyDevice device = TelephonyDeviceFactory.CreateInstance(path);
                 if (device == null)
                 {
                     throw new Exception("Unable to create instance");
