@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.FirmwareUpdate;
@@ -34,52 +33,6 @@ namespace CytaDor.Tests.Engines
 
         public void Dispose() => Directory.Delete(folder, true);
 
-        /// <summary>
-        /// A .dfu file: the CSR header with its comment ("1 &lt;version&gt; ..."), the image, and the
-        /// DFU suffix for the update-mode PID with its CRC.
-        /// </summary>
-        private string MakeDfuFile(string comment)
-        {
-            var header = new byte[16 + 64];
-            Encoding.ASCII.GetBytes("CSR-dfu2").CopyTo(header, 0);
-            BitConverter.GetBytes((ushort)2).CopyTo(header, 8);
-            BitConverter.GetBytes((ushort)header.Length).CopyTo(header, 14);
-            Encoding.ASCII.GetBytes(comment).CopyTo(header, 16);
-            var image = new byte[6000];
-            new Random(5).NextBytes(image);
-
-            using (var file = new MemoryStream())
-            {
-                file.Write(header, 0, header.Length);
-                file.Write(image, 0, image.Length);
-                foreach (var value in new[] { 0x0190, DfuPid.Value, 0x0B0E, 0x0100 })
-                {
-                    file.Write(BitConverter.GetBytes((ushort)value), 0, 2);
-                }
-
-                file.Write(new byte[] { (byte)'U', (byte)'F', (byte)'D', 16 }, 0, 4);
-                var bytes = file.ToArray();
-                BitConverter.GetBytes((uint)bytes.Length + 4).CopyTo(bytes, 10);
-                var crc = 0xFFFFFFFFu;
-                foreach (var b in bytes)
-                {
-                    crc ^= b;
-                    for (var bit = 0; bit < 8; bit++)
-                    {
-                        crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-                    }
-                }
-
-                var path = Path.Combine(folder, "firmware.dfu");
-                using (var output = File.Create(path))
-                {
-                    output.Write(bytes, 0, bytes.Length);
-                    output.Write(BitConverter.GetBytes(crc), 0, 4);
-                }
-
-                return path;
-            }
-        }
 
         private static CsrOtaFirmwareUpdater CreateUpdater(FwuDevice usbDevice, string file)
         {
@@ -97,7 +50,7 @@ namespace CytaDor.Tests.Engines
             using (SimulateTestHeadset())
             using (var services = CreateServices())
             using (var device = await OpenTestHeadsetAsync(services, UpdateProtocol.CsrOta))
-            using (var updater = CreateUpdater(device, MakeDfuFile("1 1.9.0 test build")))
+            using (var updater = CreateUpdater(device, MakeDfuFile(folder, "1 1.9.0 test build", 0x0B0E, DfuPid.Value, imageSize: 6000)))
             {
                 await updater.InitializeAsync();
                 Assert.Equal(PreconditionStatusCode.Ok, await updater.GetPreconditionStatusAsync());
@@ -119,7 +72,7 @@ namespace CytaDor.Tests.Engines
             using (var simulator = SimulateTestHeadset())
             using (var services = CreateServices())
             using (var device = await OpenTestHeadsetAsync(services, UpdateProtocol.CsrOta))
-            using (var updater = CreateUpdater(device, MakeDfuFile("1 1.9.0 test build")))
+            using (var updater = CreateUpdater(device, MakeDfuFile(folder, "1 1.9.0 test build", 0x0B0E, DfuPid.Value, imageSize: 6000)))
             {
                 await updater.InitializeAsync();
                 simulator.Type("fail ota " + Serial);

@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Text;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -125,6 +127,54 @@ namespace CytaDor.Tests.Engines
             using (var device = await OpenTestHeadsetAsync(services, UpdateProtocol.GnpFile))
             {
                 return (await device.GetFirmwareVersionAsync()).ToString();
+            }
+        }
+
+        /// <summary>
+        /// A .dfu file in the folder: the CSR header with its comment, an image of the given size, and
+        /// the DFU suffix for the ids with its CRC (broken on request).
+        /// </summary>
+        public static string MakeDfuFile(string folder, string comment, int vendorId, int productId,
+            bool breakCrc = false, int imageSize = 3000)
+        {
+            var header = new byte[16 + 64];
+            Encoding.ASCII.GetBytes("CSR-dfu2").CopyTo(header, 0);
+            BitConverter.GetBytes((ushort)2).CopyTo(header, 8);
+            BitConverter.GetBytes((ushort)header.Length).CopyTo(header, 14);
+            Encoding.ASCII.GetBytes(comment).CopyTo(header, 16);
+            var image = new byte[imageSize];
+            new Random(7).NextBytes(image);
+
+            using (var file = new MemoryStream())
+            {
+                file.Write(header, 0, header.Length);
+                file.Write(image, 0, image.Length);
+                foreach (var value in new[] { 0x0190, productId, vendorId, 0x0100 })
+                {
+                    file.Write(BitConverter.GetBytes((ushort)value), 0, 2);
+                }
+
+                file.Write(new byte[] { (byte)'U', (byte)'F', (byte)'D', 16 }, 0, 4);
+                var bytes = file.ToArray();
+                BitConverter.GetBytes((uint)bytes.Length + 4).CopyTo(bytes, 10);
+                var crc = 0xFFFFFFFFu;
+                foreach (var b in bytes)
+                {
+                    crc ^= b;
+                    for (var bit = 0; bit < 8; bit++)
+                    {
+                        crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
+                    }
+                }
+
+                var path = Path.Combine(folder, "firmware.dfu");
+                using (var output = File.Create(path))
+                {
+                    output.Write(bytes, 0, bytes.Length);
+                    output.Write(BitConverter.GetBytes(breakCrc ? ~crc : crc), 0, 4);
+                }
+
+                return path;
             }
         }
     }
