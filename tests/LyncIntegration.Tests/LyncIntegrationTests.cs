@@ -6,6 +6,8 @@ using System.Threading;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.UsbDeviceScanning;
 using CytaDor.Tests;
+using Microsoft.Lync.Model;
+using Microsoft.Lync.Model.Conversation;
 using Microsoft.Extensions.DependencyInjection;
 using SoftphoneIntegrationPartInterface;
 using SoftphoneSettingsInterface.Settings;
@@ -68,6 +70,9 @@ namespace LyncIntegration.Tests
                     lync.Type("incoming sip:caller@example.invalid");
                     lync.Type("answer");
                     lync.WaitFor("call 1: Connected", Timeout);
+
+                    // The stand-in client prints the state before the SDK in this process has taken it.
+                    Assert.True(SpinWait.SpinUntil(() => LyncClient.GetClient().ConversationManager.Conversations.Any(c => c.State == ConversationState.Active), Timeout));
 
                     headsets.Type("jack out " + Serial);
                     lync.WaitFor("call 1: transferred to tel:+15550100", Timeout);
