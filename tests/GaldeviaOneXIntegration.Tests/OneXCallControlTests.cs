@@ -26,100 +26,84 @@ namespace GaldeviaOneXIntegration.Tests
         [Fact]
         public void IncomingCallRingsHeadset()
         {
-            using (var headset = new SimulatedHeadsets(Headset))
-            using (var softphone = OneXSoftphone.Start())
+            WithConnectedPart((headset, softphone) =>
             {
-                var part = StartConnected(softphone);
-                try
-                {
-                    softphone.Type("incoming");
-                    Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
+                softphone.Type("incoming");
+                Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
 
-                    softphone.Type("end 1");
-                    Assert.True(headset.TryWaitFor("ringer off", Timeout), "the headset rings on");
-                }
-                finally
-                {
-                    part.Stop();
-                }
-            }
+                softphone.Type("end 1");
+                Assert.True(headset.TryWaitFor("ringer off", Timeout), "the headset rings on");
+            });
         }
 
         [Fact]
         public void HookButtonAnswersCall()
         {
-            using (var headset = new SimulatedHeadsets(Headset))
-            using (var softphone = OneXSoftphone.Start())
+            WithConnectedPart((headset, softphone) =>
             {
-                var part = StartConnected(softphone);
-                try
-                {
-                    softphone.Type("incoming");
-                    Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
+                softphone.Type("incoming");
+                Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
 
-                    headset.Type("press hook");
-                    Assert.True(softphone.TryWaitFor("received: AnswerCall 1", Timeout), "no AnswerCall");
-                    Assert.True(headset.TryWaitFor("off-hook LED on", Timeout), "the headset is not off hook");
+                headset.Type("press hook");
+                Assert.True(softphone.TryWaitFor("received: AnswerCall 1", Timeout), "no AnswerCall");
+                Assert.True(headset.TryWaitFor("off-hook LED on", Timeout), "the headset is not off hook");
 
-                    headset.Type("release hook");
-                    Assert.True(softphone.TryWaitFor("received: HangupCall 1", Timeout), "no HangupCall");
-                }
-                finally
-                {
-                    part.Stop();
-                }
-            }
+                headset.Type("release hook");
+                Assert.True(softphone.TryWaitFor("received: HangupCall 1", Timeout), "no HangupCall");
+            });
         }
 
         [Fact]
         public void SessionEndedReturnsHeadsetToIdle()
         {
+            WithConnectedPart((headset, softphone) =>
+            {
+                softphone.Type("incoming");
+                Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
+                headset.Type("press hook");
+                Assert.True(headset.TryWaitFor("off-hook LED on", Timeout), "the call is not answered on the headset");
+
+                softphone.Type("end 1");
+                Assert.True(headset.TryWaitFor("off-hook LED off", Timeout), "the headset stays off hook");
+                headset.Type("release hook");
+            });
+        }
+
+        /// <summary>
+        /// Runs the steps with the simulated headset and the stand-in softphone, the part in focus,
+        /// started, handed the headset and registered with the softphone; stops the part after.
+        /// </summary>
+        private static void WithConnectedPart(Action<SimulatedHeadsets, OneXSoftphone> steps)
+        {
             using (var headset = new SimulatedHeadsets(Headset))
             using (var softphone = OneXSoftphone.Start())
             {
-                var part = StartConnected(softphone);
+                var part = new OneXPart();
+                var connected = new BlockingCollection<bool>();
+                part.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == "CurrentIntegrationState" && part.CurrentIntegrationState.Connected)
+                    {
+                        connected.Add(true);
+                    }
+                };
+
+                part.SoftphoneInFocus = part.Id;
+                part.Start();
                 try
                 {
-                    softphone.Type("incoming");
-                    Assert.True(headset.TryWaitFor("ringer on", Timeout), "the headset does not ring");
-                    headset.Type("press hook");
-                    Assert.True(headset.TryWaitFor("off-hook LED on", Timeout), "the call is not answered on the headset");
+                    Assert.True(part.IsStarted);
+                    part.DeviceAdded(HeadsetPaths());
 
-                    softphone.Type("end 1");
-                    Assert.True(headset.TryWaitFor("off-hook LED off", Timeout), "the headset stays off hook");
-                    headset.Type("release hook");
+                    Assert.True(connected.TryTake(out _, TimeSpan.FromSeconds(ConnectSeconds)), "the part did not connect to the softphone");
+                    Assert.True(softphone.TryWaitFor("received: Register", Timeout));
+                    steps(headset, softphone);
                 }
                 finally
                 {
                     part.Stop();
                 }
             }
-        }
-
-        /// <summary>
-        /// Sets the part in focus, starts it, hands it the simulated headset and waits until it has
-        /// registered with the softphone.
-        /// </summary>
-        private static OneXPart StartConnected(OneXSoftphone softphone)
-        {
-            var part = new OneXPart();
-            var connected = new BlockingCollection<bool>();
-            part.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == "CurrentIntegrationState" && part.CurrentIntegrationState.Connected)
-                {
-                    connected.Add(true);
-                }
-            };
-
-            part.SoftphoneInFocus = part.Id;
-            part.Start();
-            Assert.True(part.IsStarted);
-            part.DeviceAdded(HeadsetPaths());
-
-            Assert.True(connected.TryTake(out _, TimeSpan.FromSeconds(ConnectSeconds)), "the part did not connect to the softphone");
-            Assert.True(softphone.TryWaitFor("received: Register", Timeout));
-            return part;
         }
 
         /// <summary>
