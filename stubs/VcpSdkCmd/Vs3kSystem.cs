@@ -66,9 +66,6 @@ namespace VcpSdkCmd
         public const int FirmwareBankNumber = 1;
         public const int UptBankNumber = 2;
 
-        private const string SocketVariable = "HEADSET_SIM_SOCKET";
-        private const string DefaultSocketPath = "/tmp/headset-sim.sock";
-
         private Vs3kSystem(string serialNumber)
         {
             SerialNumber = serialNumber;
@@ -277,13 +274,7 @@ namespace VcpSdkCmd
 
         private static string StatePath(string serialNumber)
         {
-            var socket = Environment.GetEnvironmentVariable(SocketVariable);
-            if (string.IsNullOrEmpty(socket))
-            {
-                socket = DefaultSocketPath;
-            }
-
-            return Path.Combine(socket + ".vs3k", serialNumber + ".txt");
+            return Path.Combine(HeadsetSimulatorClient.SocketPath + ".vs3k", serialNumber + ".txt");
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 // Shared by the vendor wrapper stand-ins (DfuEngineWrapper, SitelHidFwuWrapper, MxUvcFwuWrapper,
-// ConexantFwuWrapper, PanaCastAPI, BluecorePsKeyApi) and VcpSdkCmd: what they ask the headset simulator (stubs/HeadsetSimulator) in place of
+// ConexantFwuWrapper, PanaCastAPI, BluecorePsKeyApi), VcpSdkCmd and the Windows Runtime stand-in
+// (its Bluetooth devices): what they ask the headset simulator (stubs/HeadsetSimulator) in place of
 // the USB device the vendor library drives, over the Unix socket that HEADSET_SIM_SOCKET names.
 // LIST finds the device by its USB ids; SET gives it the firmware an update wrote.
 using System;
@@ -32,7 +33,14 @@ namespace HeadsetSimulation
 
         public string FirmwareVersion { get; set; }
 
-        public bool IsUsb { get; set; }
+        /// <summary>
+        /// "usb", "ble" (Bluetooth LE) or "bt" (Bluetooth Classic).
+        /// </summary>
+        public string Transport { get; set; }
+
+        public bool SupportsGnProtocol { get; set; }
+
+        public bool IsUsb => Transport == "usb";
 
         public bool InFirmwareUpdateMode => DfuProductId != 0 && ProductId == DfuProductId;
     }
@@ -42,7 +50,7 @@ namespace HeadsetSimulation
         private const string SocketVariable = "HEADSET_SIM_SOCKET";
         private const string DefaultSocketPath = "/tmp/headset-sim.sock";
 
-        private static string SocketPath
+        public static string SocketPath
         {
             get
             {
@@ -59,7 +67,7 @@ namespace HeadsetSimulation
             var devices = new List<SimulatedDevice>();
             try
             {
-                // Reply: "DEV\t<name>\t<vid>\t<pid>\t<dfupid>\t<serial>\t<fw>\t<usb|ble>\t<yes|no>" lines, then "END".
+                // Reply: "DEV\t<name>\t<vid>\t<pid>\t<dfupid>\t<serial>\t<fw>\t<transport>\t<yes|no>" lines, then "END".
                 foreach (var line in Request("LIST"))
                 {
                     var fields = line.Split('\t');
@@ -76,7 +84,8 @@ namespace HeadsetSimulation
                         DfuProductId = ParseId(fields[4]),
                         SerialNumber = fields[5],
                         FirmwareVersion = fields[6],
-                        IsUsb = fields[7] == "usb",
+                        Transport = fields[7],
+                        SupportsGnProtocol = fields.Length < 9 || fields[8] != "no",
                     });
                 }
             }

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using HeadsetSimulation;
 using Windows.Devices.Enumeration;
 
 namespace Windows.Simulation
@@ -105,8 +106,8 @@ namespace Windows.Simulation
             if (!IsLowEnergy)
             {
                 // The device id record of a Classic device.
-                endpoint["System.DeviceInterface.Bluetooth.VendorId"] = Device.VendorId;
-                endpoint["System.DeviceInterface.Bluetooth.ProductId"] = Device.ProductId;
+                endpoint["System.DeviceInterface.Bluetooth.VendorId"] = (ushort)Device.VendorId;
+                endpoint["System.DeviceInterface.Bluetooth.ProductId"] = (ushort)Device.ProductId;
             }
 
             yield return new DeviceObject(EndpointId, Device.Name, DeviceInformationKind.AssociationEndpoint, endpoint);
