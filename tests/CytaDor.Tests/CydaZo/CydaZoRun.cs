@@ -27,11 +27,6 @@ namespace CytaDor.Tests.CydaZo
             // AppSettings reads LocalApplicationData once.
             GC.KeepAlive(AppSettings.UserDataPath);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
-
-            // Each run leaves its device's HID reads blocked on pool threads, which a process of its
-            // own would end with it; enough threads keep later runs from waiting for new ones.
-            ThreadPool.GetMinThreads(out _, out var completionPortThreads);
-            ThreadPool.SetMinThreads(200, completionPortThreads);
         }
 
         public static Result Main(params string[] args)
