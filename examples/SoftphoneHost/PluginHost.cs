@@ -7,6 +7,8 @@ using System.Linq;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using SoftphoneAddRemoveExFeatureInterface;
 using SoftphoneIntegrationPartInterface;
+using SoftphoneSettingsInterface;
+using SoftphoneSettingsInterface.Settings;
 
 namespace SoftphoneHost
 {
@@ -14,12 +16,18 @@ namespace SoftphoneHost
     /// Does the host's part for the softphone integration parts: composes every
     /// [Export(typeof(ISoftphoneIntegrationPart))] in a folder, reports their state changes and
     /// worker-thread exceptions, sets the softphone in focus, starts and stops them, and hands them
-    /// attached and removed headsets.
+    /// attached and removed headsets. Parts with settings get the host's data folder, their settings
+    /// are printed, and a boolean setting can be changed by name.
     /// </summary>
     public sealed class PluginHost : IDisposable
     {
         private readonly TextWriter output;
         private readonly CompositionContainer container;
+
+        /// <summary>
+        /// The host's data folder, where the parts keep their settings files.
+        /// </summary>
+        private readonly string dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Fenlario", "Direct");
 
         public PluginHost(string pluginFolder, TextWriter output)
         {
@@ -34,13 +42,20 @@ namespace SoftphoneHost
                 PrintState(part);
                 part.PropertyChanged += OnPartPropertyChanged;
                 part.ExceptionFromWorkerThread += OnExceptionFromWorkerThread;
+                if (part is ISoftphoneSettings settings)
+                {
+                    Directory.CreateDirectory(dataFolder);
+                    Call(part, "DataFolderPath", () => settings.DataFolderPath = dataFolder);
+                    PrintSettings(part);
+                }
             }
         }
 
         public IReadOnlyList<ISoftphoneIntegrationPart> Parts { get; }
 
         /// <summary>
-        /// The softphone in focus is the first part whose softphone is installed, else the first part.
+        /// The softphone in focus is the first part whose softphone is installed, else the first part;
+        /// it is set once the parts have started.
         /// </summary>
         public void Start()
         {
@@ -53,10 +68,16 @@ namespace SoftphoneHost
 
             foreach (var part in Parts)
             {
-                Call(part, "SoftphoneInFocus", () => part.SoftphoneInFocus = focusId);
                 Call(part, "SetPresenceEnabled", () => part.SetPresenceEnabled = part.IsSetPresenceSupported);
                 Call(part, "Start", part.Start);
                 Print("Part '{0}' started: {1}", part.Name, part.IsStarted);
+            }
+
+            // Once the parts have started: a part that shares the focus with its softphone (029)
+            // pushes it only after Start.
+            foreach (var part in Parts)
+            {
+                Call(part, "SoftphoneInFocus", () => part.SoftphoneInFocus = focusId);
             }
         }
 
@@ -101,6 +122,31 @@ namespace SoftphoneHost
             }
         }
 
+        /// <summary>
+        /// Changes the boolean setting of that name in every part that has it; a name that no part
+        /// has is reported.
+        /// </summary>
+        public void ChangeSetting(string name, bool value)
+        {
+            var found = false;
+            foreach (var part in Parts)
+            {
+                var settings = part as ISoftphoneSettings;
+                var setting = settings?.Settings.SelectMany(g => g.Settings)
+                    .FirstOrDefault(s => s.Value is BoolSettingValue && string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (setting != null)
+                {
+                    found = true;
+                    Call(part, "ChangeSetting", () => settings.ChangeSetting(setting.Id, new BoolSettingValue(value)));
+                }
+            }
+
+            if (!found)
+            {
+                Print("No part has a setting named '{0}'.", name);
+            }
+        }
+
         public void Dispose()
         {
             foreach (var part in Parts)
@@ -123,6 +169,10 @@ namespace SoftphoneHost
             {
                 PrintState((ISoftphoneIntegrationPart)sender);
             }
+            else if (e.PropertyName == "Settings")
+            {
+                PrintSettings((ISoftphoneIntegrationPart)sender);
+            }
         }
 
         private void OnExceptionFromWorkerThread(ISoftphoneIntegrationPart sender, Exception exception)
@@ -135,6 +185,21 @@ namespace SoftphoneHost
             var state = part.CurrentIntegrationState;
             Print("Part '{0}' state: {1}{2}", part.Name, state.Connected ? "connected" : "disconnected",
                 string.IsNullOrEmpty(state.Information) ? string.Empty : " (" + state.Information + ")");
+        }
+
+        private void PrintSettings(ISoftphoneIntegrationPart part)
+        {
+            Call(part, "Settings", () =>
+            {
+                foreach (var group in ((ISoftphoneSettings)part).Settings)
+                {
+                    foreach (var setting in group.Settings)
+                    {
+                        var value = setting.Value is BoolSettingValue boolValue ? (boolValue.Value ? "on" : "off") : setting.Value?.ToString();
+                        Print("Part '{0}' setting '{1}' / '{2}': {3}", part.Name, group.Name, setting.Name, value);
+                    }
+                }
+            });
         }
 
         /// <summary>

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using CalranexSoftphone;
 using CytaDor.Tests;
 using DalveRix;
 using Microsoft.Win32;
 using SharedSoftphoneInfo;
+using SoftphoneHost;
 using Xunit;
 
 namespace Calranex.Tests
@@ -21,6 +23,7 @@ namespace Calranex.Tests
         private const string HeadsetName = "Fenlario Test Headset";
         private const string VendorKey = @"Software\Calranex Systems, Inc.";
         private const string CommunicatorKey = VendorKey + @"\Communicator";
+        private const string DeviceBridgeClassKey = @"SYSTEM\CurrentControlSet\Control\Class\{AAEE170C-293B-45E8-B17C-49299052AC23}";
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
 
         [Fact]
@@ -68,6 +71,80 @@ namespace Calranex.Tests
                 {
                     handset.StopDevice();
                     DalveRix.Marshal.RevokeActiveObject(HidDeviceManager.ProgId);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The host (examples/SoftphoneHost) with 029 puts the Calranex IP Communicator in focus
+        /// once the part has started, so the driver takes the headset's hook without a call.
+        /// </summary>
+        [Fact]
+        public void HostPutsCalranexIPCommunicatorInFocusAndTheHeadsetHookReachesSoftphone()
+        {
+            using (new SharedInfoFolder())
+            using (var simulator = new SimulatedHeadsets($"{HeadsetName}, 0x0B0E, 0x24A0, 0x24A1, {Serial}, 1.8.1, usb, yes"))
+            using (new CommunicatorAudioDevice("Headset Earphone (" + HeadsetName + ")"))
+            using (new DeviceBridgeInstallation())
+            using (var host = new PluginHost(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins"), new StringWriter()))
+            {
+                var calls = new BlockingCollection<string>();
+                var deviceManager = new HidDeviceManager(calls.Add);
+                DalveRix.Marshal.RegisterActiveObject(deviceManager.GetTransparentProxy(), HidDeviceManager.ProgId);
+                IHidHandset handset = new JalteRiaHandset();
+                try
+                {
+                    handset.InitDevice();
+                    handset.StartDevice();
+                    host.Start();
+
+                    // The driver opens the headset a while after it starts, so the hook is lifted
+                    // again until the softphone hears of it.
+                    string call = null;
+                    var stopwatch = Stopwatch.StartNew();
+                    while (call == null && stopwatch.Elapsed < Timeout)
+                    {
+                        simulator.Type($"press hook {Serial}");
+                        simulator.Type($"release hook {Serial}");
+                        calls.TryTake(out call, TimeSpan.FromSeconds(1));
+                    }
+                    Assert.Equal("HookSwitchUp()", call);
+                }
+                finally
+                {
+                    host.Stop();
+                    handset.StopDevice();
+                    DalveRix.Marshal.RevokeActiveObject(HidDeviceManager.ProgId);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The device bridge driver class that the softphone's installation leaves (029 starts only
+        /// when it is there); removed again if it was not there before.
+        /// </summary>
+        private sealed class DeviceBridgeInstallation : IDisposable
+        {
+            private readonly bool keyExisted;
+
+            public DeviceBridgeInstallation()
+            {
+                using (var existing = Registry.LocalMachine.OpenSubKey(DeviceBridgeClassKey))
+                {
+                    keyExisted = existing != null;
+                }
+                using (var key = Registry.LocalMachine.CreateSubKey(DeviceBridgeClassKey))
+                {
+                    key.SetValue("EnumeratorName", "DeviceBridge");
+                    key.Flush();
+                }
+            }
+
+            public void Dispose()
+            {
+                if (!keyExisted)
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(DeviceBridgeClassKey, false);
                 }
             }
         }

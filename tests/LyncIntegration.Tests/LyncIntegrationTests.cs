@@ -9,6 +9,7 @@ using CytaDor.Tests;
 using Microsoft.Lync.Model;
 using Microsoft.Lync.Model.Conversation;
 using Microsoft.Extensions.DependencyInjection;
+using SoftphoneHost;
 using SoftphoneIntegrationPartInterface;
 using SoftphoneSettingsInterface.Settings;
 using Xunit;
@@ -83,6 +84,36 @@ namespace LyncIntegration.Tests
                 finally
                 {
                     part.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void HostGivesThePartItsDataFolderAndChangesTheSettingByName()
+        {
+            using (var folder = new TemporaryFolder())
+            {
+                // The host's data folder lies in the user's application data (XDG_CONFIG_HOME under Mono).
+                var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder.Path);
+                var output = new StringWriter();
+                try
+                {
+                    using (var host = new PluginHost(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins"), output))
+                    {
+                        host.ChangeSetting("Intelligent Call Transfer", true);
+                        Assert.EndsWith("'Intelligent Call Transfer': on", output.ToString().TrimEnd());
+                        var settingsFile = string.Format(@"{0}\{1}", Path.Combine(folder.Path, "Fenlario", "Direct"), SettingsFileName);
+                        Assert.Contains("id=\"IntelligentCallTransfer\" value=\"true\"", File.ReadAllText(settingsFile));
+
+                        host.ChangeSetting("No Such Setting", false);
+                        Assert.EndsWith("No part has a setting named 'No Such Setting'.", output.ToString().TrimEnd());
+                        Assert.Contains("value=\"true\"", File.ReadAllText(settingsFile));
+                    }
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
                 }
             }
         }
