@@ -10,9 +10,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Conexant
     using Microsoft.Extensions.Logging;
 
     /// <summary>
-    /// Updates a Conexant HID device from a single image file. The device is addressed by its USB
-    /// ids and serial number (normal mode) or its update-mode ids (recovery); after the download it
-    /// restarts by itself.
+    /// Updates a Conexant HID device from a single image file, bare or the base firmware file of a
+    /// build vector package. The device is addressed by its USB ids and serial number (normal
+    /// mode) or its update-mode ids (recovery); after the download it restarts by itself.
     /// </summary>
     public class ConexantFirmwareUpdater : IFirmwareUpdater, IInitializable
     {
@@ -21,7 +21,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Conexant
         private readonly FileDataHandler fileDataHandler;
         private readonly IDevice device;
         private readonly IFwuDevice fwuDevice;
-        private readonly string firmwareFile;
+        private string firmwareFile;
         private byte[] image;
         private string serialNumber;
         private PreconditionStatusCode preconditionStatus = PreconditionStatusCode.InitializeNotCalled;
@@ -56,9 +56,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Conexant
         public RegionId TunePackRegion { get; set; }
 
         /// <summary>
-        /// An image file carries no build vector.
+        /// The package the image was taken from; null for a bare image file.
         /// </summary>
-        public FirmwareBuildVector BuildVectorInfo => null;
+        public FirmwareBuildVector BuildVectorInfo { get; private set; }
 
         public bool IsFirmwareUpToDate => DeviceFirmwareVersion != null && DeviceFirmwareVersion == FirmwareFileVersion;
         public bool SkipSubtargetUpdateIfUpToDate { get; set; }
@@ -79,6 +79,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Conexant
 
         public async Task InitializeAsync()
         {
+            if (firmwareFile.EndsWith(".zip", StringComparison.InvariantCultureIgnoreCase))
+            {
+                BuildVectorInfo = BuildVectorReader.Load(firmwareFile);
+                firmwareFile = BuildVectorInfo.FindFirmwareFile(TargetID.Base)?.Filename;
+            }
+
             image = fileDataHandler.Read(firmwareFile);
             if (image == null)
             {
@@ -155,6 +161,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Conexant
 
         public void Dispose()
         {
+            BuildVectorInfo?.Delete();
         }
     }
 }

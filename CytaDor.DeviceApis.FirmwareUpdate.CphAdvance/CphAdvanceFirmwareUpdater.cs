@@ -19,8 +19,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
     /// <summary>
     /// Updates the BlueCore of a CphAdvance base: the base is switched to DFU mode over GN protocol
     /// on its HID interface (InternalDevice), then CSR's DFU engine reconfigures, downloads the
-    /// .dfu file and manifests it. The base does not return to normal mode by itself, so the update
-    /// ends when the manifest step completes.
+    /// .dfu file (bare or the base firmware file of a build vector package) and manifests it. The
+    /// base does not return to normal mode by itself, so the update ends when the manifest step
+    /// completes.
     /// </summary>
     public class CphAdvanceFirmwareUpdater : IFirmwareUpdater, IInitializable
     {
@@ -31,7 +32,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
         private readonly IUsbService usbService;
         private readonly IUsbDeviceScannerFactory deviceScannerFactory;
         private readonly IDevice device;
-        private readonly string firmwareFile;
+        private string firmwareFile;
         private readonly Action dfuModeAction;
         private readonly ProductId fwUpdateModePid;
 
@@ -82,9 +83,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
         public RegionId TunePackRegion { get; set; }
 
         /// <summary>
-        /// A .dfu file carries no build vector.
+        /// The package the .dfu file was taken from; null for a bare .dfu file.
         /// </summary>
-        public FirmwareBuildVector BuildVectorInfo => null;
+        public FirmwareBuildVector BuildVectorInfo { get; private set; }
 
         public bool IsFirmwareUpToDate => DeviceFirmwareVersion != null && DeviceFirmwareVersion == FirmwareFileVersion;
         public bool SkipSubtargetUpdateIfUpToDate { get; set; }
@@ -106,6 +107,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
             dfuApi = new DfuApi();
             dfuApi.SetProgressDelegate(OnProgress);
             dfuApi.SetCompletedDelegate(OnCompleted);
+
+            if (firmwareFile.EndsWith(".zip", StringComparison.InvariantCultureIgnoreCase))
+            {
+                BuildVectorInfo = BuildVectorReader.Load(firmwareFile);
+                firmwareFile = BuildVectorInfo.FindFirmwareFile(TargetID.Base)?.Filename;
+            }
 
             preconditionStatus = ValidateDfuFile();
             if (device != null)
@@ -311,6 +318,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CphAdvance
         {
             dfuApi?.Dispose();
             dfuApi = null;
+            BuildVectorInfo?.Delete();
         }
     }
 }

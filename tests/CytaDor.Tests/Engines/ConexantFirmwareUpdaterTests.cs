@@ -57,12 +57,12 @@ namespace CytaDor.Tests.Engines
         }
 
         [Fact]
-        public async Task Downloads_the_image_and_the_headset_returns_with_its_version()
+        public async Task Downloads_the_image_of_the_package_and_the_headset_returns_with_its_version()
         {
             using (SimulateTestHeadset())
             using (var services = CreateServices())
             using (var device = await OpenTestHeadsetAsync(services, UpdateProtocol.ConexantHid))
-            using (var updater = CreateFactory().Create(device, MakeImage("1.9.5")))
+            using (var updater = CreateFactory().Create(device, MakePackage(MakeImage("1.9.5"), "1.9.5")))
             {
                 await ((IInitializable)updater).InitializeAsync();
                 Assert.Equal(PreconditionStatusCode.Ok, await updater.GetPreconditionStatusAsync());
@@ -78,12 +78,12 @@ namespace CytaDor.Tests.Engines
         }
 
         [Fact]
-        public async Task A_file_that_is_no_conexant_image_is_refused()
+        public async Task A_package_whose_image_is_no_conexant_image_is_refused()
         {
             using (SimulateTestHeadset())
             using (var services = CreateServices())
             using (var device = await OpenTestHeadsetAsync(services, UpdateProtocol.ConexantHid))
-            using (var updater = CreateFactory().Create(device, MakeImage(Encoding.ASCII.GetBytes("not an image"))))
+            using (var updater = CreateFactory().Create(device, MakePackage(MakeImage(Encoding.ASCII.GetBytes("not an image")), "1.9.5")))
             {
                 await ((IInitializable)updater).InitializeAsync();
 

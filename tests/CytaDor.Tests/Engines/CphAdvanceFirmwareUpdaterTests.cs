@@ -29,7 +29,7 @@ namespace CytaDor.Tests.Engines
 
 
         [Fact]
-        public async Task Downloads_and_manifests_the_dfu_file_and_the_update_ends()
+        public async Task Downloads_and_manifests_the_dfu_file_of_the_package_and_the_update_ends()
         {
             using (var simulator = SimulateTestHeadset())
             using (var services = CreateServices())
@@ -37,7 +37,7 @@ namespace CytaDor.Tests.Engines
             {
                 var usb = CreateUsbService(services);
                 var updater = new CphAdvanceFirmwareUpdater(NullLogger.Instance, usb, services.GetRequiredService<IUsbDeviceScannerFactory>(),
-                    device, MakeDfuFile(folder, "1 1.9.2 base", 0x0B0E, DfuPid.Value));
+                    device, MakePackage(MakeDfuFile(folder, "1 1.9.2 base", 0x0B0E, DfuPid.Value), "1.9.2"));
                 using (updater)
                 {
                     await updater.InitializeAsync();
@@ -55,14 +55,14 @@ namespace CytaDor.Tests.Engines
         }
 
         [Fact]
-        public async Task A_dfu_file_with_a_broken_crc_is_refused()
+        public async Task A_package_whose_dfu_file_has_a_broken_crc_is_refused()
         {
             using (SimulateTestHeadset())
             using (var services = CreateServices())
             using (var device = await OpenTestHeadsetAsync(services, UpdateProtocol.CsrStmHid))
             {
                 var updater = new CphAdvanceFirmwareUpdater(NullLogger.Instance, CreateUsbService(services),
-                    services.GetRequiredService<IUsbDeviceScannerFactory>(), device, MakeDfuFile(folder, "1 1.9.2 base", 0x0B0E, DfuPid.Value, breakCrc: true));
+                    services.GetRequiredService<IUsbDeviceScannerFactory>(), device, MakePackage(MakeDfuFile(folder, "1 1.9.2 base", 0x0B0E, DfuPid.Value, breakCrc: true), "1.9.2"));
                 using (updater)
                 {
                     await updater.InitializeAsync();

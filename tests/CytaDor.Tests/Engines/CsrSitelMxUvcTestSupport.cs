@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Text;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -128,6 +129,30 @@ namespace CytaDor.Tests.Engines
             {
                 return (await device.GetFirmwareVersionAsync()).ToString();
             }
+        }
+
+        /// <summary>
+        /// A build vector package for the test headset beside the image file, holding that file as
+        /// its base firmware.
+        /// </summary>
+        public static string MakePackage(string imageFile, string version)
+        {
+            var source = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(imageFile), "package")).FullName;
+            File.Copy(imageFile, Path.Combine(source, Path.GetFileName(imageFile)));
+            File.WriteAllText(Path.Combine(source, "info.xml"), $@"<?xml version=""1.0"" encoding=""utf-8""?>
+<buildVector productName=""Fenlario Test Headset"" releaseDate=""2024-05-01"" version=""{version}"">
+  <targetUsbPids><usbPid>0x{NormalPid.Value:X4}</usbPid><usbPid>0x{DfuPid.Value:X4}</usbPid></targetUsbPids>
+  <files>
+    <file name=""{Path.GetFileName(imageFile)}"">
+      <content>firmware</content>
+      <target>base</target>
+      <version>{version}</version>
+    </file>
+  </files>
+</buildVector>");
+            var package = Path.ChangeExtension(imageFile, ".zip");
+            ZipFile.CreateFromDirectory(source, package);
+            return package;
         }
 
         /// <summary>
