@@ -17,7 +17,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
     /// hashing all come from the wrapped HidDevice, so two instances over the same HID device
     /// compare equal.
     /// </summary>
-    public class FwuDevice : IDevice, IFwuGnpDevice
+    public class FwuDevice : IDevice, IFwuGnpDevice, IOtaDevice
     {
         private readonly ILogger logger;
         private IGnProtocol gnpHandler;
@@ -66,6 +66,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
             IsSelfPowered = device.IsSelfPowered;
             MustBePowerCycledAfterFirmwareUpdate = device.MustBePowerCycledAfterFwUpdate;
             MustBeDockedInCradleAfterFirmwareUpdate = device.MustBeDockedInCradleAfterFwUpdate;
+            MustBeDockedInCradleAfterFwUpdate = device.MustBeDockedInCradleAfterFwUpdate;
             HasGnpAddress2 = device.HasGnpAddress2;
             HasDockableHeadset = device.HasDockableHeadset;
         }
@@ -107,6 +108,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
         public bool MustBePowerCycledAfterFirmwareUpdate { get; }
 
         public bool MustBeDockedInCradleAfterFirmwareUpdate { get; }
+
+        public bool MustBeDockedInCradleAfterFwUpdate { get; }
 
         public string FirmwareUpdateModeCommandType { get; }
 

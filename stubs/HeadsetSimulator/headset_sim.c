@@ -7,11 +7,13 @@
  *   (defaults: $HEADSET_SIM_DEVICES, $HEADSET_SIM_SOCKET or /tmp/headset-sim.sock)
  *
  * Device list file, one device a line (# starts a comment), comma separated:
- *   name, VID, PID, DFU PID, serial, firmware version, transport usb|ble, GN protocol yes|no
+ *   name, VID, PID, DFU PID, serial, firmware version, transport usb|ble|dongle, GN protocol yes|no
  * optionally followed by key=value fields: fwu=<id>[+<id>...] (IDENT FWU_PROTOCOL answer,
  * default 13 = GnpFile), battery=<percent>.
  * A device with fwu=10 (Qualcomm HID) in update mode presents its USB drive as the folder
  * <socket path>.drives/<serial>/ (see the Qualcomm HID block).
+ * Transport dongle: a headset on no bus of its own, carried at GN address HS1 by the usb device
+ * of the line above (see the dongle block).
  *
  * Socket protocol (one connection per request; a text command line first):
  *   LIST                         -> "DEV\t<name>\t<vid>\t<pid>\t<dfupid>\t<serial>\t<fw>\t<usb|ble>\t<yes|no>" per
@@ -169,6 +171,8 @@ static unsigned cur_pid(const device_t *d) { return d->dfu_mode && d->dfupid ? d
 
 /* ---------------------------------------------------------------- device list */
 
+static void dongle_line(int i, const char *transport);
+
 static int load_devices(const char *path)
 {
     FILE *f = fopen(path, "r");
@@ -203,6 +207,7 @@ static int load_devices(const char *path)
         snprintf(d->serial, sizeof d->serial, "%s", fields[4]);
         snprintf(d->fw, sizeof d->fw, "%s", fields[5]);
         d->usb = strcasecmp(fields[6], "ble") != 0;
+        dongle_line(ndev, fields[6]);
         d->gnp = strcasecmp(fields[7], "no") != 0;
         d->fwu[0] = 13;
         d->nfwu = 1;
@@ -282,6 +287,8 @@ static void send_button_report(device_t *d)
     send_input_report(d, r);
 }
 
+static device_t *carrier_of(device_t *d);
+
 /* Sends a GN packet from the device: as input report 1 to HID handles (chunked into 63-byte
  * pieces), and length-prefixed to raw GNP connections. */
 static void send_packet(device_t *d, const uint8_t *pkt, size_t len)
@@ -292,6 +299,7 @@ static void send_packet(device_t *d, const uint8_t *pkt, size_t len)
         printf("\n");
         fflush(stdout);
     }
+    d = carrier_of(d);
     int idx = (int)(d - devs);
     for (size_t off = 0; off < len; off += 63) {
         uint8_t r[REPORT_LEN] = {0};
@@ -1051,6 +1059,36 @@ static int handle_qualcomm(device_t *d, const gnp_t *rq)
     return 1;
 }
 
+/* ---------------------------------------------------------------- dongle */
+/* A USB dongle that carries one headset at GN address HS1: the line after the dongle's own line
+ * has transport "dongle". The dongle passes the GN requests addressed to HS1 to that headset,
+ * which answers (and sends its events) through the dongle; while the headset is away (rebooting)
+ * the dongle answers them with NACK ILLEGAL_ADDR. The headset is on no bus of its own. */
+#define ADDR_HS1 4
+static int carried_by[MAX_DEV]; /* 1 + index of the dongle that carries the device; 0 for none */
+
+static void dongle_line(int i, const char *transport)
+{
+    if (strcasecmp(transport, "dongle") == 0 && i > 0) carried_by[i] = i; /* the line above */
+}
+
+static device_t *carrier_of(device_t *d) { return carried_by[d - devs] ? &devs[carried_by[d - devs] - 1] : d; }
+
+static void handle_gnp(device_t *d, const uint8_t *p, size_t len);
+
+/* Returns 1 when the request was for the headset the dongle carries. */
+static int pass_to_hs1(device_t *d, const gnp_t *rq, const uint8_t *p, size_t len)
+{
+    if (rq->dst != ADDR_HS1) return 0;
+    for (int i = 0; i < ndev; i++) {
+        if (carried_by[i] != (int)(d - devs) + 1) continue;
+        if (devs[i].present) handle_gnp(&devs[i], p, len);
+        else if (rq->type != PT_EVENT) nack(d, rq, 0xF5);
+        return 1;
+    }
+    return 0;
+}
+
 static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
 {
     if (len < 5) return;
@@ -1077,6 +1115,7 @@ static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
         return;
     }
     if (rq.type == PT_REPLY) return;
+    if (pass_to_hs1(d, &rq, p, len)) return;
     /* No simulated headset sits in a desk hub: requests to the desk hub address (48) get NACK
      * ILLEGAL_ADDR, so the host finds no hub device behind the headset. */
     if (rq.dst == 48) { if (rq.type != PT_EVENT) nack(d, &rq, 0xF5); return; }
@@ -1202,7 +1241,7 @@ static void handle_command_line(int ci, char *line)
     if (strcmp(f[0], "LIST") == 0) {
         for (int i = 0; i < ndev; i++) {
             device_t *d = &devs[i];
-            if (!d->present) continue;
+            if (!d->present || carrier_of(d) != d) continue;
             int n = snprintf(out, sizeof out, "DEV\t%s\t0x%04X\t0x%04X\t0x%04X\t%s\t%s\t%s\t%s\n", d->name, d->vid, cur_pid(d), d->dfupid,
                              d->serial, d->fw, d->usb ? "usb" : "ble", d->gnp ? "yes" : "no");
             write_all(c->fd, out, (size_t)n);
@@ -1383,7 +1422,7 @@ static void print_devices(void)
     for (int i = 0; i < ndev; i++) {
         device_t *d = &devs[i];
         say("%s | %s | VID 0x%04X PID 0x%04X DFU PID 0x%04X | serial %s | fw %s | %s | GNP %s | %s%s | %s, jack %s",
-            d->present ? "present" : "absent ", d->name, d->vid, cur_pid(d), d->dfupid, d->serial, d->fw, d->usb ? "usb" : "ble",
+            d->present ? "present" : "absent ", d->name, d->vid, cur_pid(d), d->dfupid, d->serial, d->fw, carrier_of(d) != d ? "dongle" : d->usb ? "usb" : "ble",
             d->gnp ? "yes" : "no", d->dfu_mode ? "DFU mode" : "normal", d->reboot_at > 0 ? ", rebooting" : "",
             (d->buttons1 & 1) ? "off-hook" : "on-hook", (d->buttons2 & 2) ? "in" : "out");
     }

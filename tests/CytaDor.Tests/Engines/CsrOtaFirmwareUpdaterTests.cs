@@ -9,6 +9,7 @@ using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.UsbDeviceScanning;
 using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
+using CytaDor.Tests.CydaZo;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -18,8 +19,9 @@ using static CytaDor.Tests.Engines.CsrSitelMxUvcTestSupport;
 namespace CytaDor.Tests.Engines
 {
     /// <summary>
-    /// The CSR over-the-air engine (037) on the simulated headset, over its own GN protocol link:
-    /// erase, CRC, chunked write, verification, version, flashing.
+    /// The CSR over-the-air engine (037) on the simulated headset: erase, CRC, chunked write,
+    /// verification, version, flashing; over the headset's own GN protocol link and, from
+    /// CydaZo's start, through the Bluetooth dongle that carries it.
     /// </summary>
     [Collection("Headset simulator")]
     public class CsrOtaFirmwareUpdaterTests : IDisposable
@@ -34,35 +36,27 @@ namespace CytaDor.Tests.Engines
         public void Dispose() => Directory.Delete(folder, true);
 
 
+        /// <summary>
+        /// As 042's factory makes it for a USB headset, which is its own over-the-air device.
+        /// </summary>
         private static CsrOtaFirmwareUpdater CreateUpdater(FwuDevice usbDevice, string file)
         {
-            var entry = new Device("Fenlario Test Headset", VendorId.Fenlario, NormalPid, VendorId.Fenlario, DfuPid,
-                ProductTypeId.None, 1, UpdateProtocol.CsrOta, Array.Empty<UpdateProtocol>(), UpdateModeCommandType.None);
-            var otaDevice = new FwuOtaDevice(entry, usbDevice.PrimaryGnpAddress, usbDevice);
             var logger = (ILogger)NullLogger.Instance;
-            return CreateEngine<CsrOtaFirmwareUpdater>(logger, new CsrOtaPreconditionChecker(logger, otaDevice), file, otaDevice,
-                new CsrOtaConfiguration(new NoRebootAwaiter(), otaDevice.FirmwareUpdateProtocolId));
+            return CreateEngine<CsrOtaFirmwareUpdater>(logger, new CsrOtaPreconditionChecker(logger, usbDevice), file, usbDevice,
+                new CsrOtaConfiguration(new NoRebootAwaiter(), usbDevice.FirmwareUpdateProtocolId));
         }
 
         [Fact]
-        public async Task Sends_the_image_over_the_air_and_the_headset_returns_with_the_version_of_the_file()
+        public void Sends_the_image_through_the_dongle_and_the_headset_returns_with_the_version_of_the_file()
         {
-            using (SimulateTestHeadset())
-            using (var services = CreateServices())
-            using (var device = await OpenTestHeadsetAsync(services, UpdateProtocol.CsrOta))
-            using (var updater = CreateUpdater(device, MakeDfuFile(folder, "1 1.9.0 test build", 0x0B0E, DfuPid.Value, imageSize: 6000)))
+            using (new SimulatedHeadsets("Fenlario Test Dongle, 0x0B0E, 0x2520, 0x2521, 70BF92C25201, 1.0.0, usb, yes",
+                       "Fenlario OTA Test Headset, 0x0B0E, 0x2530, 0x2531, 70BF92C25301, 1.2.0, dongle, yes, fwu=7"))
             {
-                await updater.InitializeAsync();
-                Assert.Equal(PreconditionStatusCode.Ok, await updater.GetPreconditionStatusAsync());
-                Assert.Equal("1.9.0", updater.FirmwareFileVersion.ToString());
+                var run = CydaZoRun.Main("-p", "2530", "-f", MakeDfuFile(folder, "1 1.9.0 test build", 0x0B0E, 0x2531, imageSize: 6000));
 
-                var end = EndOf(updater);
-                await updater.StartUpdateAsync();
-
-                var (status, message) = await Within(end, TimeSpan.FromSeconds(60));
-                Assert.True(status == FirmwareUpdateProgressStatus.Ended, $"{status}: {message}");
-                var version = "";
-                WaitUntil(() => (version = TryReadFirmwareVersion()) == "1.9.0", TimeSpan.FromSeconds(15));
+                Assert.True(run.ExitCode == 0, run.ToString());
+                Assert.Contains("100%  complete", run.Output);
+                WaitUntil(() => CydaZoRun.Main("-firmwareversion", "-p", "2530").Output.Trim() == "1.9.0", TimeSpan.FromSeconds(15));
             }
         }
 
@@ -108,18 +102,6 @@ namespace CytaDor.Tests.Engines
 
                 var usb = CreateUsbService(services);
                 WaitUntil(() => usb.IsAttached(VendorId.Fenlario, DfuPid), TimeSpan.FromSeconds(10));
-            }
-        }
-
-        private static string TryReadFirmwareVersion()
-        {
-            try
-            {
-                return ReadFirmwareVersionAsync().GetAwaiter().GetResult();
-            }
-            catch (Exception)
-            {
-                return null; // rebooting
             }
         }
 
