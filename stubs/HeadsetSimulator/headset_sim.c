@@ -32,7 +32,7 @@
  *                                   transfer (BulkUsb update, see the BulkUsb block)
  * stdin commands: list | press <button> [serial] | release <button> [serial] | jack in|out [serial]
  *   | qd in|out [serial] | unplug [serial] | plug [serial] | reboot [serial] | dfu [serial]
- *   | version <ver> [serial] | nack file|off [serial] | fail bulk|ota [serial] | help | quit
+ *   | version <ver> [serial] | nack file|off [serial] | fail bulk|ota|fuota [serial] | help | quit
  *   (buttons: hook mute flash redial linebusy reject)
  */
 #define _GNU_SOURCE
@@ -1063,9 +1063,13 @@ static int handle_qualcomm(device_t *d, const gnp_t *rq)
 /* A USB dongle that carries one headset at GN address HS1: the line after the dongle's own line
  * has transport "dongle". The dongle passes the GN requests addressed to HS1 to that headset,
  * which answers (and sends its events) through the dongle; while the headset is away (rebooting)
- * the dongle answers them with NACK ILLEGAL_ADDR. The headset is on no bus of its own. */
+ * the dongle answers them with NACK ILLEGAL_ADDR. The headset is on no bus of its own.
+ * For a Sitel over-the-air update (032) the dongle itself answers FWU CHECK_FUOTA_START_CONDITIONS
+ * (0: ready), DEVICE GET_FUOTA_MODE_PERMISSION (1: granted; 0 after stdin "fail fuota") and
+ * END_FUOTA_MODE. */
 #define ADDR_HS1 4
 static int carried_by[MAX_DEV]; /* 1 + index of the dongle that carries the device; 0 for none */
+static int refuse_fuota[MAX_DEV];
 
 static void dongle_line(int i, const char *transport)
 {
@@ -1076,14 +1080,28 @@ static device_t *carrier_of(device_t *d) { return carried_by[d - devs] ? &devs[c
 
 static void handle_gnp(device_t *d, const uint8_t *p, size_t len);
 
-/* Returns 1 when the request was for the headset the dongle carries. */
+/* Returns 1 when the request was for the headset the dongle carries or one of its FUOTA requests. */
 static int pass_to_hs1(device_t *d, const gnp_t *rq, const uint8_t *p, size_t len)
 {
-    if (rq->dst != ADDR_HS1) return 0;
     for (int i = 0; i < ndev; i++) {
         if (carried_by[i] != (int)(d - devs) + 1) continue;
-        if (devs[i].present) handle_gnp(&devs[i], p, len);
-        else if (rq->type != PT_EVENT) nack(d, rq, 0xF5);
+        if (rq->dst == ADDR_HS1) {
+            if (devs[i].present) handle_gnp(&devs[i], p, len);
+            else if (rq->type != PT_EVENT) nack(d, rq, 0xF5);
+        } else if (rq->cmd == CMD_FWU && rq->sub == 53 && rq->type == PT_READ) {
+            uint8_t b[1] = {0};
+            reply(d, rq, b, 1);
+        } else if (rq->cmd == CMD_DEVICE && rq->sub == 0x69 && rq->type == PT_READ) {
+            uint8_t b[1] = {(uint8_t)!refuse_fuota[d - devs]};
+            refuse_fuota[d - devs] = 0;
+            say("[%s] FUOTA mode %s", d->serial, b[0] ? "granted" : "refused");
+            reply(d, rq, b, 1);
+        } else if (rq->cmd == CMD_DEVICE && rq->sub == 0x6A && rq->type == PT_WRITE) {
+            say("[%s] FUOTA mode ended", d->serial);
+            ack(d, rq);
+        } else {
+            return 0;
+        }
         return 1;
     }
     return 0;
@@ -1503,7 +1521,8 @@ static void stdin_command(char *line)
         if (!d) return;
         if (strcmp(w[1], "bulk") == 0) ext_of(d)->fail_bulk = 1;
         else if (strcmp(w[1], "ota") == 0) ext_of(d)->fail_ota = 1;
-        else { say("fail bulk|ota [serial]"); return; }
+        else if (strcmp(w[1], "fuota") == 0) refuse_fuota[d - devs] = 1;
+        else { say("fail bulk|ota|fuota [serial]"); return; }
         say("[%s] the next %s transfer will fail", d->serial, w[1]);
         return;
     }

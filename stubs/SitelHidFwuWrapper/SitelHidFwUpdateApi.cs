@@ -4,14 +4,17 @@
 // firmware update mode), FirmwareUpdate writes an image to it with the check, erase, write and
 // verify steps reported to the progress handler, and BootNormal restarts it in normal mode with the
 // firmware version the written images name (over the air, the device takes that version as soon
-// as the image is written). While a device is open its presence is watched, and its going away is
-// told to the absent handler.
+// as the image is written). OpenOtaDevice opens a dongle and writes to the headset it carries at GN
+// address HS1, whose serial number it reads through the dongle (IDENT ID). While a device is open
+// its presence is watched, and its going away is told to the absent handler.
 //
 // Image files it accepts: any file that can be read and is not empty; a file ending in .hex must
 // be Intel HEX with correct record checksums.
 using System;
 using System.Globalization;
 using System.IO;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using HeadsetSimulation;
@@ -32,6 +35,7 @@ namespace SitelHidFwuWrapper
         private string logPath;
 
         private SimulatedDevice device;
+        private string target;
         private CancellationTokenSource watch;
         private string writtenVersion;
         private bool bootNormalPending;
@@ -62,7 +66,7 @@ namespace SitelHidFwuWrapper
         /// <summary>
         /// Opens the USB dongle with these ids that relays the update over the air to its headset.
         /// </summary>
-        public bool OpenOtaDevice(int vendorId, int productId) => Open(vendorId, productId);
+        public bool OpenOtaDevice(int vendorId, int productId) => Open(vendorId, productId) && (target = ReadHeadsetSerial(device.SerialNumber)) != null;
 
         /// <summary>
         /// Starts writing an image to a target of the open device; false when no device is open or
@@ -162,6 +166,7 @@ namespace SitelHidFwuWrapper
             {
                 watch?.Cancel();
                 device = found;
+                target = found.SerialNumber;
                 writtenVersion = null;
                 bootNormalPending = false;
                 token = watch = new CancellationTokenSource();
@@ -251,7 +256,7 @@ namespace SitelHidFwuWrapper
                         {
                             // Over the air the headset takes the image while the dongle stays
                             // attached; nothing boots it afterwards.
-                            HeadsetSimulatorClient.SetFirmwareVersion(open.SerialNumber, writtenVersion);
+                            HeadsetSimulatorClient.SetFirmwareVersion(target, writtenVersion);
                         }
 
                         End(status, 100);
@@ -276,6 +281,63 @@ namespace SitelHidFwuWrapper
         {
             Interlocked.Exchange(ref busy, 0);
             Report(status, percent);
+        }
+
+        /// <summary>
+        /// Reads IDENT ID at HS1 through the dongle's GN protocol channel; null when the dongle
+        /// answers with a NACK or not at all.
+        /// </summary>
+        private static string ReadHeadsetSerial(string dongleSerial)
+        {
+            using (var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified) { ReceiveTimeout = 5000 })
+            {
+                socket.Connect(new UnixEndPoint(HeadsetSimulatorClient.SocketPath));
+                using (var stream = new NetworkStream(socket, ownsSocket: false))
+                {
+                    var open = Encoding.ASCII.GetBytes("GNP\t" + dongleSerial + "\n");
+                    stream.Write(open, 0, open.Length);
+                    // Each packet goes with its length byte: HS1 from PC, packet id, a read of 6
+                    // bytes, IDENT ID.
+                    stream.Write(new byte[] { 6, 4, 0, 0xA5, 0x46, 2, 1 }, 0, 7);
+                    try
+                    {
+                        if (Encoding.ASCII.GetString(ReadExactly(stream, 3)) != "OK\n")
+                        {
+                            return null;
+                        }
+
+                        while (true)
+                        {
+                            var packet = ReadExactly(stream, ReadExactly(stream, 1)[0]);
+                            if (packet.Length >= 5 && packet[2] == 0xA5)
+                            {
+                                return packet[4] == 2 ? Encoding.ASCII.GetString(packet, 6, packet.Length - 6).TrimEnd('\0') : null;
+                            }
+                        }
+                    }
+                    catch (IOException)
+                    {
+                        return null;
+                    }
+                }
+            }
+        }
+
+        private static byte[] ReadExactly(Stream stream, int count)
+        {
+            var bytes = new byte[count];
+            for (var got = 0; got < count;)
+            {
+                var n = stream.Read(bytes, got, count - got);
+                if (n == 0)
+                {
+                    throw new IOException("The simulator closed the channel");
+                }
+
+                got += n;
+            }
+
+            return bytes;
         }
 
         /// <summary>

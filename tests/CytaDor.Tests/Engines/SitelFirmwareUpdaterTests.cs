@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.Sitel;
 using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
+using CytaDor.Tests.CydaZo;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using CytaDor.DeviceApis.UsbDeviceScanning;
@@ -14,7 +15,8 @@ using static CytaDor.Tests.Engines.CsrSitelMxUvcTestSupport;
 namespace CytaDor.Tests.Engines
 {
     /// <summary>
-    /// The Sitel engine (032) with the SitelHidFwuWrapper stand-in, on the simulated headset.
+    /// The Sitel engine (032) with the SitelHidFwuWrapper stand-in, on the simulated headset; over
+    /// the air, from CydaZo's start, to the headset behind a dongle.
     /// </summary>
     [Collection("Headset simulator")]
     public class SitelFirmwareUpdaterTests : IDisposable
@@ -31,20 +33,20 @@ namespace CytaDor.Tests.Engines
         /// <summary>
         /// A build vector for the test headset with one base firmware image for the Sitel target 1.
         /// </summary>
-        private string MakePackage(string imageName, string image)
+        private string MakePackage(string imageName, string image, int usbPid = 0x24A1, int gnpAddress = 1)
         {
             var source = Directory.CreateDirectory(Path.Combine(folder, "source")).FullName;
             File.WriteAllText(Path.Combine(source, "info.xml"), $@"<?xml version=""1.0"" encoding=""utf-8""?>
 <buildVector productName=""Fenlario Test Headset"" releaseDate=""2024-05-01"" version=""1.9.0"">
   <targetUsbPids>
-    <usbPid>0x24A1</usbPid>
+    <usbPid>0x{usbPid:X4}</usbPid>
   </targetUsbPids>
   <files>
     <file name=""{imageName}"">
       <content>firmware</content>
       <target>base</target>
       <version>1.9.0</version>
-      <gnpAddress>1</gnpAddress>
+      <gnpAddress>{gnpAddress}</gnpAddress>
       <sitelHidTargetId>1</sitelHidTargetId>
       <updateOrder>1</updateOrder>
     </file>
@@ -84,6 +86,20 @@ namespace CytaDor.Tests.Engines
 
                 Assert.True(status == FirmwareUpdateProgressStatus.Ended, message);
                 Assert.Equal("1.9.0", await ReadFirmwareVersionAsync());
+            }
+        }
+
+        [Fact]
+        public void Writes_the_image_over_the_air_to_the_headset_behind_the_dongle()
+        {
+            using (new SimulatedHeadsets("Fenlario Test Dongle, 0x0B0E, 0x2520, 0x2521, 70BF92C25202, 1.0.0, usb, yes",
+                       "Fenlario Sitel OTA Test Headset, 0x0B0E, 0x2540, 0x2541, 70BF92C25401, 1.2.0, dongle, yes, fwu=12"))
+            {
+                var run = CydaZoRun.Main("-p", "2540", "-f", MakePackage("headset.bin", "Sitel headset image, version=1.9.0\n", 0x2541, 4));
+
+                Assert.True(run.ExitCode == 0, run.ToString());
+                Assert.Contains("100%  complete", run.Output);
+                Assert.Equal("1.9.0", CydaZoRun.Main("-firmwareversion", "-p", "2540").Output.Trim());
             }
         }
 
