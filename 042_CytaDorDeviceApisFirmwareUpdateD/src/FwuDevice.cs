@@ -66,7 +66,6 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
             IsSelfPowered = device.IsSelfPowered;
             MustBePowerCycledAfterFirmwareUpdate = device.MustBePowerCycledAfterFwUpdate;
             MustBeDockedInCradleAfterFirmwareUpdate = device.MustBeDockedInCradleAfterFwUpdate;
-            MustBeDockedInCradleAfterFwUpdate = device.MustBeDockedInCradleAfterFwUpdate;
             HasGnpAddress2 = device.HasGnpAddress2;
             HasDockableHeadset = device.HasDockableHeadset;
         }
@@ -109,7 +108,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
         public bool MustBeDockedInCradleAfterFirmwareUpdate { get; }
 
-        public bool MustBeDockedInCradleAfterFwUpdate { get; }
+        bool IOtaDevice.MustBeDockedInCradleAfterFwUpdate => MustBeDockedInCradleAfterFirmwareUpdate;
 
         public string FirmwareUpdateModeCommandType { get; }
 
