@@ -33,14 +33,14 @@ namespace CytaDor.DeviceApis.LanvaRen
 			this.packetPredicate = packetPredicate;
 			this.globalCancellation = globalCancellation;
 
-			this.responseTask = new TaskCompletionSource<GnpPacket>();
+			this.responseTask = new TaskCompletionSource<GnpPacket>(TaskCreationOptions.RunContinuationsAsynchronously);
 			lanvaRen.GnProtocolReplyPacketReceived += LanvaRen_LanvaRenPacketReceived;
 			lanvaRen.GnProtocolEventPacketReceived += LanvaRen_LanvaRenPacketReceived;
 		}
 
 		/// <summary>
 		/// May run on the listener's thread; TrySetResult ignores later matches once a result is
-		/// set.
+		/// set, and the waiter's continuation runs on the pool, not on the listener's thread.
 		/// </summary>
 		private void LanvaRen_LanvaRenPacketReceived(object sender,
 			GnProtocolPacketInputEventArgs e)

@@ -1130,6 +1130,7 @@ static void handle_gnp(device_t *d, const uint8_t *p, size_t len)
         if (rq.sub == 0x12 && !rd) {                                         /* END_CONFIG_MODE */
             ack(d, &rq);
             if (d->dfu_mode) { say("[%s] leaving DFU mode", d->serial); schedule_reboot(d, NULL); }
+            else if (memchr(d->fwu, 11, (size_t)d->nfwu)) { say("[%s] camera leaving configuration mode; restarting", d->serial); schedule_reboot(d, NULL); } /* MxUvc (fwu=11) */
             return;
         }
         break;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.LanvaRen;
 using CytaDor.DeviceApis.LanvaRen.UsbHid;
@@ -46,6 +47,37 @@ namespace CytaDor.Tests.Devices
                 {
                     Assert.Equal("Fenlario Engage 50", await gnp.ReadNameAsync(Address.PC));
                     Assert.Equal("2.3.0", (await gnp.ReadFirmwareVersionAsync(Address.PC)).ToString());
+                }
+            }
+        }
+
+        [Fact]
+        public async Task A_waiter_that_blocks_after_its_reply_does_not_hold_up_the_next_reply()
+        {
+            using (var services = new ServiceCollection().AddLogging().AddUsbDeviceScanner().BuildServiceProvider())
+            {
+                var headset = await FindAttachedHeadset(services, "00003D733C6F0F");
+                using (var gnp = new GnProtocolOverUsbHidFactory(NullLogger.Instance, new RawPacketDataReader()).Create(headset))
+                using (var handle = new PacketAwaiter(gnp).CreateWaitHandle(packet => packet.Type == PacketType.Reply))
+                {
+                    // As the MxUvc engine's progress queue does after the reply to its last write.
+                    var hold = new ManualResetEventSlim();
+                    async Task BlockAfterReply()
+                    {
+                        await handle.Wait(CancellationToken.None);
+                        hold.Wait();
+                    }
+
+                    _ = BlockAfterReply();
+                    try
+                    {
+                        Assert.Equal("Fenlario Engage 50", await gnp.ReadNameAsync(Address.PC));
+                        Assert.Equal("2.3.0", (await gnp.ReadFirmwareVersionAsync(Address.PC)).ToString());
+                    }
+                    finally
+                    {
+                        hold.Set();
+                    }
                 }
             }
         }
