@@ -34,15 +34,8 @@ namespace Calranex.Tests
             using (new CommunicatorAudioDevice("Headset Earphone (" + HeadsetName + ")"))
             using (var sharedInfo = new SharedSoftphoneInfoManager())
             {
-                var calls = new BlockingCollection<string>();
-                var deviceManager = new HidDeviceManager(calls.Add);
-                DalveRix.Marshal.RegisterActiveObject(deviceManager.GetTransparentProxy(), HidDeviceManager.ProgId);
-                IHidHandset handset = new JalteRiaHandset();
-                try
+                WithSoftphoneDriver((handset, calls) =>
                 {
-                    handset.InitDevice();
-                    handset.StartDevice();
-
                     // The driver publishes the headset it selected.
                     var stopwatch = Stopwatch.StartNew();
                     while (sharedInfo.CallControlDeviceName != HeadsetName && stopwatch.Elapsed < Timeout)
@@ -66,12 +59,7 @@ namespace Calranex.Tests
                     string call;
                     Assert.True(calls.TryTake(out call, Timeout), "no call reached the softphone");
                     Assert.Equal("HookSwitchUp()", call);
-                }
-                finally
-                {
-                    handset.StopDevice();
-                    DalveRix.Marshal.RevokeActiveObject(HidDeviceManager.ProgId);
-                }
+                });
             }
         }
 
@@ -88,14 +76,8 @@ namespace Calranex.Tests
             using (new DeviceBridgeInstallation())
             using (var host = new PluginHost(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins"), new StringWriter()))
             {
-                var calls = new BlockingCollection<string>();
-                var deviceManager = new HidDeviceManager(calls.Add);
-                DalveRix.Marshal.RegisterActiveObject(deviceManager.GetTransparentProxy(), HidDeviceManager.ProgId);
-                IHidHandset handset = new JalteRiaHandset();
-                try
+                WithSoftphoneDriver((handset, calls) =>
                 {
-                    handset.InitDevice();
-                    handset.StartDevice();
                     host.Start();
 
                     // The driver opens the headset a while after it starts, so the hook is lifted
@@ -108,14 +90,32 @@ namespace Calranex.Tests
                         simulator.Type($"release hook {Serial}");
                         calls.TryTake(out call, TimeSpan.FromSeconds(1));
                     }
-                    Assert.Equal("HookSwitchUp()", call);
-                }
-                finally
-                {
                     host.Stop();
-                    handset.StopDevice();
-                    DalveRix.Marshal.RevokeActiveObject(HidDeviceManager.ProgId);
-                }
+                    Assert.Equal("HookSwitchUp()", call);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Offers the softphone's HidDeviceManager, whose calls are collected, and starts the driver's
+        /// handset as the softphone does; stops both after the body.
+        /// </summary>
+        private static void WithSoftphoneDriver(Action<IHidHandset, BlockingCollection<string>> body)
+        {
+            var calls = new BlockingCollection<string>();
+            var deviceManager = new HidDeviceManager(calls.Add);
+            DalveRix.Marshal.RegisterActiveObject(deviceManager.GetTransparentProxy(), HidDeviceManager.ProgId);
+            IHidHandset handset = new JalteRiaHandset();
+            try
+            {
+                handset.InitDevice();
+                handset.StartDevice();
+                body(handset, calls);
+            }
+            finally
+            {
+                handset.StopDevice();
+                DalveRix.Marshal.RevokeActiveObject(HidDeviceManager.ProgId);
             }
         }
 
