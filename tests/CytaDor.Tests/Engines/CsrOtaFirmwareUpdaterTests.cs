@@ -49,7 +49,7 @@ namespace CytaDor.Tests.Engines
         [Fact]
         public void Sends_the_image_through_the_dongle_and_the_headset_returns_with_the_version_of_the_file()
         {
-            using (new SimulatedHeadsets("Fenlario Test Dongle, 0x0B0E, 0x2520, 0x2521, 70BF92C25201, 1.0.0, usb, yes",
+            using (new SimulatedHeadsets("Fenlario Test Dongle, 0x0B0E, 0x2520, 0x2521, 70BF92C25203, 1.0.0, usb, yes",
                        "Fenlario OTA Test Headset, 0x0B0E, 0x2530, 0x2531, 70BF92C25301, 1.2.0, dongle, yes, fwu=7"))
             {
                 var run = CydaZoRun.Main("-p", "2530", "-f", MakeDfuFile(folder, "1 1.9.0 test build", 0x0B0E, 0x2531, imageSize: 6000));
