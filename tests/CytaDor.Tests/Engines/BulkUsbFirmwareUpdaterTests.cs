@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Threading;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.FirmwareUpdate;
@@ -33,30 +32,15 @@ namespace CytaDor.Tests.Engines
         public void Dispose() => Directory.Delete(folder, true);
 
         /// <summary>
-        /// A build vector for the test headset's update-mode PID with one firmware file.
+        /// A build vector for the test headset with one firmware file.
         /// </summary>
         private string MakeBuildVector(string version)
         {
-            var source = Directory.CreateDirectory(Path.Combine(folder, "source")).FullName;
-            File.WriteAllText(Path.Combine(source, "info.xml"), $@"<?xml version=""1.0"" encoding=""utf-8""?>
-<buildVector productName=""Fenlario Test Headset"" releaseDate=""2024-05-01"" version=""{version}"">
-  <targetUsbPids>
-    <usbPid>0x{DfuPid.Value:X4}</usbPid>
-  </targetUsbPids>
-  <files>
-    <file name=""system.bin"">
-      <content>firmware</content>
-      <target>base</target>
-      <version>{version}</version>
-    </file>
-  </files>
-</buildVector>");
             var image = new byte[5000];
             new Random(11).NextBytes(image);
-            File.WriteAllBytes(Path.Combine(source, "system.bin"), image);
-            var zip = Path.Combine(folder, "update.zip");
-            ZipFile.CreateFromDirectory(source, zip);
-            return zip;
+            var file = Path.Combine(folder, "system.bin");
+            File.WriteAllBytes(file, image);
+            return MakePackage(file, version);
         }
 
         [Fact]

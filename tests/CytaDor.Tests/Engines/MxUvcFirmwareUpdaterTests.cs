@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.MxUvc;
@@ -32,24 +31,9 @@ namespace CytaDor.Tests.Engines
         /// </summary>
         private string MakePackage(string image)
         {
-            var source = Directory.CreateDirectory(Path.Combine(folder, "source")).FullName;
-            File.WriteAllText(Path.Combine(source, "info.xml"), @"<?xml version=""1.0"" encoding=""utf-8""?>
-<buildVector productName=""Fenlario Test Headset"" releaseDate=""2024-05-01"" version=""1.9.0"">
-  <targetUsbPids>
-    <usbPid>0x24A1</usbPid>
-  </targetUsbPids>
-  <files>
-    <file name=""camera.img"">
-      <content>firmware</content>
-      <target>base</target>
-      <version>1.9.0</version>
-    </file>
-  </files>
-</buildVector>");
-            File.WriteAllText(Path.Combine(source, "camera.img"), image);
-            var zip = Path.Combine(folder, "package.zip");
-            ZipFile.CreateFromDirectory(source, zip);
-            return zip;
+            var file = Path.Combine(folder, "camera.img");
+            File.WriteAllText(file, image);
+            return CsrSitelMxUvcTestSupport.MakePackage(file, "1.9.0");
         }
 
         private async Task<(FirmwareUpdateProgressStatus Status, string Message)> UpdateAsync(string package, TimeSpan timeout)
