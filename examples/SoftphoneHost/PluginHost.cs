@@ -55,7 +55,7 @@ namespace SoftphoneHost
 
         /// <summary>
         /// The softphone in focus is the first part whose softphone is installed, else the first part;
-        /// it is set once the parts have started.
+        /// it is set before Start and again once the parts have started.
         /// </summary>
         public void Start()
         {
@@ -68,13 +68,14 @@ namespace SoftphoneHost
 
             foreach (var part in Parts)
             {
+                Call(part, "SoftphoneInFocus", () => part.SoftphoneInFocus = focusId);
                 Call(part, "SetPresenceEnabled", () => part.SetPresenceEnabled = part.IsSetPresenceSupported);
                 Call(part, "Start", part.Start);
                 Print("Part '{0}' started: {1}", part.Name, part.IsStarted);
             }
 
-            // Once the parts have started: a part that shares the focus with its softphone (029)
-            // pushes it only after Start.
+            // Again once the parts have started: a part that shares the focus with its softphone
+            // (029) pushes it only after Start.
             foreach (var part in Parts)
             {
                 Call(part, "SoftphoneInFocus", () => part.SoftphoneInFocus = focusId);
