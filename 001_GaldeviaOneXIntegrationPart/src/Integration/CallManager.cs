@@ -692,7 +692,7 @@ namespace GaldeviaOneXIntegration_Part.Integration
 
                 try
                 {
-                    if ((this.headset == null) || (this.headset.IsCallOnHoldSupported == false))
+                    if (this.headset == null)
                         return;
 
                     Call call = Call.FindCall(callId);
@@ -721,7 +721,8 @@ namespace GaldeviaOneXIntegration_Part.Integration
                     // Read before the state is overwritten below.
                     bool stopRing = call.GetCallState() == CallState.IncomingRing;
 
-                    this.headset.SetCallOnHold(true);
+                    if (this.headset.IsCallOnHoldSupported)
+                        this.headset.SetCallOnHold(true);
 
                     call.SetCallState(CallState.OnLocalHold);
 
