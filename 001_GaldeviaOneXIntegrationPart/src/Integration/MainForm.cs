@@ -54,13 +54,16 @@ namespace GaldeviaOneXIntegration_Part.Integration
         }
 
         /// <summary>
-        /// galdeviaClient is assigned only in Initialize, so this requires ConnectToGaldeviaOneX to have
-        /// run first.
+        /// galdeviaClient is assigned only in Initialize, so it is null until ConnectToGaldeviaOneX has
+        /// run.
         /// </summary>
         public void StopAndClose()
         {
             headsetProvider.Stop();
-            galdeviaClient.Disconnect();
+            if (galdeviaClient != null)
+            {
+                galdeviaClient.Disconnect();
+            }
         }
 
         public void DeviceAdded(List<string> usbDevicePaths)
