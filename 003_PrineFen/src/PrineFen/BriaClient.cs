@@ -177,6 +177,7 @@ namespace PrineFen
 
         private void OnCallStatusChangedDel(BriaAPIWrapper.CallStatusEventArgs args)
         {
+            lock (phoneLines)
             try
             {
                 // Marks which slots were matched or filled by this status message. Any slot left
@@ -432,7 +433,12 @@ namespace PrineFen
         {
             try
             {
-                // Nothing is stopped while the client is only connecting; isBriaConnected becomes
+                if (connectRetryTimer != null)
+                {
+                    connectRetryTimer.Dispose();
+                    connectRetryTimer = null;
+                }
+                // The API is not stopped while the client is only connecting; isBriaConnected becomes
                 // true only after OnConnectionEstablishedDel runs.
                 if (briaApi != null && isBriaConnected)
                 {
