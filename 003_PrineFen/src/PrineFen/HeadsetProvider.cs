@@ -44,12 +44,14 @@ namespace PrineFen
 
                 if (currentDevice != null)
                 {
-                    // The reference is dropped without ResetCallControlDevice, so the event
-                    // subscription and device state are left as they were.
-                    currentDevice = null;
-                    CallManager.Instance.SetHeadset(null);
+                    // ResetCallControlDevice unsubscribes, resets the device state and releases it.
+                    ResetCallControlDevice();
                 }
 
+                foreach (var device in availableDevices)
+                {
+                    device.Dispose();
+                }
                 availableDevices.Clear();
                 statusMessageDelegate("Make sure the softphone is running and you are logged in");
 
@@ -314,9 +316,9 @@ namespace PrineFen
         /// </summary>        
         public void UpdateCurrentDevice(string deviceName)
         {
-            // The match is a substring test on the given name, so two devices whose audio names
-            // both appear in it make SingleOrDefault throw. A null deviceName throws as well.
-            var device = (from dev in availableDevices where deviceName.Contains(dev.AudioDeviceName) select dev).SingleOrDefault();
+            // The match is a substring test on the given name; the first device whose audio name
+            // appears in it is chosen. A null deviceName throws.
+            var device = (from dev in availableDevices where deviceName.Contains(dev.AudioDeviceName) select dev).FirstOrDefault();
             if (device != null)
             {
                 if (device != currentDevice)
