@@ -316,9 +316,13 @@ namespace PrineFen
                 },
                 TaskContinuationOptions.OnlyOnFaulted);
 
-            // Waits at most 10 000 ms. The return value is not checked, so IsStarted becomes true
-            // even if the form was not constructed in time.
-            mainFormStartedEvent.WaitOne(10000);
+            // Waits at most 10 000 ms. IsStarted becomes true only if the form was constructed in
+            // time.
+            if (!mainFormStartedEvent.WaitOne(10000))
+            {
+                Logger.Write("MELTAFENBRIA integration did not start");
+                return;
+            }
 
             Logger.Write("MELTAFENBRIA integration is now started");
             this.IsStarted = true;
