@@ -53,8 +53,8 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
         /// <returns>A device container describing the root of the <paramref name="device" />'s container.</returns>
         public static DeviceContainer For(DeviceInstance device)
         {
-            // Throws DevicePropertyNotFoundException when the device has no property set entry for
-            // the container id.
+            // A device with no property set entry for the container id gets
+            // DeviceContainerId.Invalid.
             DeviceContainerId containerId = device.GetContainerId();
             // Climbs from the device to the highest ancestor sharing its container id, so any
             // member of the container yields the same root.
@@ -124,8 +124,8 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
         /// </summary>
         public bool Contains(DeviceInstance device)
         {
-            // Reads the container property of the device on every call, so a device without that
-            // property throws.
+            // Reads the container property of the device on every call; a device without that
+            // property has DeviceContainerId.Invalid.
             return device != null && device.GetContainerId() == Id;
         }
 

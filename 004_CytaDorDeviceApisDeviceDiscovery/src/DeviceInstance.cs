@@ -238,7 +238,15 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32
 
         public static DeviceContainerId GetContainerId(this IDeviceInstance deviceInstance)
         {
-            object containerId = GetPropertyValue(deviceInstance, PropertyId.Device.ContainerId);
+            object containerId;
+            try
+            {
+                containerId = GetPropertyValue(deviceInstance, PropertyId.Device.ContainerId);
+            }
+            catch (DevicePropertyNotFoundException)
+            {
+                containerId = null;
+            }
 
             // A missing or non-Guid value becomes the empty Guid, which equals
             // DeviceContainerId.Invalid.
