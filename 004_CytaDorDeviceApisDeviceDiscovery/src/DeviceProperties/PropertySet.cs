@@ -72,7 +72,7 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32.DeviceProperties
         {
             var bufferSize = 0U;
             var result = Properties.CM_Get_DevNode_Property_Keys(devInst, IntPtr.Zero, ref bufferSize, 0);
-            if (result != (int)ErrorCode.NotDosDisk)
+            if (result != (int)ErrorCode.NotDosDisk && result != (int)ErrorCode.Success)
             {
                 throw new DevicePropertyException(result);
             }
