@@ -70,10 +70,10 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32.NativeMethods
             DEVPROP_TYPE_SECURITY_DESCRIPTOR_STRING = 0x00000014,
             DEVPROP_TYPE_DEVPROPKEY = 0x00000015,
             DEVPROP_TYPE_DEVPROPTYPE = 0x00000016,
-            DEVPROP_TYPE_BINARY = 0x00000017,
-            DEVPROP_TYPE_ERROR = 0x00000018,
-            DEVPROP_TYPE_NTSTATUS = 0x00000019,
-            DEVPROP_TYPE_STRING_INDIRECT = 0x0000001A,
+            DEVPROP_TYPE_BINARY = 0x00001003,
+            DEVPROP_TYPE_ERROR = 0x00000017,
+            DEVPROP_TYPE_NTSTATUS = 0x00000018,
+            DEVPROP_TYPE_STRING_INDIRECT = 0x00000019,
 
             DEVPROP_TYPE_MAX = 0x0000001B,
 
@@ -83,7 +83,7 @@ namespace CytaDor.DeviceApis.DeviceDiscovery.Win32.NativeMethods
             /// </summary>
             DEVPROP_TYPE_ARRAY = 0x00001000,
             DEVPROP_TYPE_MODIFIER = 0x00002000,
-            DEVPROP_TYPE_MASK = 0x0000FFFF
+            DEVPROP_TYPE_MASK = 0x00000FFF
         }
 
         /// <summary>
