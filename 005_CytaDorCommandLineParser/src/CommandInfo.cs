@@ -27,8 +27,11 @@ namespace CytaDor.CommandLineParser
         /// <param name="switches">The switches that select the command.</param>
         internal static CommandInfo<TExit> From<TExit>(ParameterlessCommand<TExit> command, string[] switches)
         {
-            // A null name makes the name come from the attribute or the type name.
-            return CommandInfo<TExit>.From<ParameterlessCommand<TExit>>(null, _ => command, switches);
+            // The name comes from the attribute or the type name of the command's own type.
+            var type = command.GetType();
+            var info = type.GetCustomAttribute<CommandInfoAttribute>();
+            return new CommandInfo<TExit>(info?.Name ?? type.Name.RemoveFromEnd("Command"), info?.Description,
+                _ => command, new[] { new SwitchInfo(switches) });
         }
 
         /// <summary>
