@@ -47,7 +47,7 @@ namespace CytaDor.CommandLineParser
         private CommandInfo<TExit> FindBestMatch(CommandLineMatch<TExit>[] matches, CommandLineArguments args)
         {
             // OrderBy is stable, so among equal scores the command registered earliest wins.
-            var bestMatch = matches.OrderBy(m => m.Score).First();
+            var bestMatch = matches.OrderBy(m => double.IsNaN(m.Score)).ThenBy(m => m.Score).First();
 
             // The negated form also rejects a NaN score, since a comparison with NaN is false.
             if (!(bestMatch.Score < BestMatchThreshold))
