@@ -228,7 +228,9 @@ namespace CytaDor.CommandLineParser.Commands
         private void DescribeExitCodes(int[] exitCodes)
         {
             // Codes that do not match an enum value are dropped silently unless none match at all.
-            var codes = GetExitCodes(typeof(TExit)).Where(e => exitCodes.Contains(e.ExitCode)).ToArray();
+            var codes = typeof(TExit).IsEnum
+                ? GetExitCodes(typeof(TExit)).Where(e => exitCodes.Contains(e.ExitCode)).ToArray()
+                : Array.Empty<(int ExitCode, string Description)>();
             if (!codes.Any())
             {
                 // None of the codes matched
