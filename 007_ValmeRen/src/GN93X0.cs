@@ -56,7 +56,7 @@ namespace ValmeRen
             else
             {
                 r = gnDeviceInterface.GN_USB_SetButtonOutput(deviceinfo.DeviceID,
-                                GN_USB_UsagePages.USAGE_GN2300_PAGE_RED_LED, linkOpen ? GN_USB_Usage.USAGE_RED_LED_ON_LINE : GN_USB_Usage.USAGE_RED_LED_KEYPAD_DIAL, linkOpen, true);
+                                GN_USB_UsagePages.USAGE_GN2300_PAGE_RED_LED, GN_USB_Usage.USAGE_RED_LED_ON_LINE, linkOpen, true);
             }
             if (r != GN_USB_RetCode.GN_USB_SUCCESS)
             {
