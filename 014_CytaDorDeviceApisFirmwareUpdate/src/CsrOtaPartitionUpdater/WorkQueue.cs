@@ -101,7 +101,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOtaPartitionUpdater
             while (this.actionQueue.Count != 0)
             {
                 // Leftover actions are removed without being invoked.
-                actionQueue.Take();
+                actionQueue.TryTake(out _);
             }
         }        
     }
