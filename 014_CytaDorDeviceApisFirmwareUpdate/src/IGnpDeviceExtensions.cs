@@ -115,9 +115,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
         public static async Task<RegionId> GetLanguagePackRegionAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
-            // Unlike the other reads, the address is cast to byte before the call, so the null
-            // default does not fall back to the primary address through the same path.
-            var result = await gnpDevice.ReadAsync(IDENTSubcommand.LANGUAGE_PACK_REGION, Address.Get((byte)targetGnpAddress));
+            // As with the other reads, the null default falls back to the primary address.
+            var result = await gnpDevice.ReadAsync(IDENTSubcommand.LANGUAGE_PACK_REGION, targetGnpAddress);
             var regionId = new RegionId(result[0]);
             return regionId;
         }
