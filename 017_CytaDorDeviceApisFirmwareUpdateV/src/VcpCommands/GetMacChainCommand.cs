@@ -69,9 +69,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.VS3K.VcpCommands
                     var parts = ParsingHelper.SplitSpaces(trimmedLine);
                     if (parts.Length >= 2)
                     {
-                        // The last value line wins and only its first space-separated token is
-                        // kept.
-                        value = parts[1];
+                        // The last value line wins and all its space-separated tokens after the
+                        // label are joined into one hex string, whose fixed positions the parser
+                        // reads.
+                        value = string.Join("", parts, 1, parts.Length - 1);
                     }
                 }
             }
