@@ -451,14 +451,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Csr
                 // We don't use language specific file. We try to fetch common file which exists
                 if (fi == null)
                 {
-                    fi = buildVector.FindFirmwareFile(TargetID.Link2BT_NoLang);
+                    fi = buildVector.GetFirmwareFiles(TargetID.Link2BT_NoLang).FirstOrDefault(file => file.Language == null);
 
                     if (fi != null && GetDfuFileValidationError(fi.Filename).TryGet(out var missingPrecondition))
                     {
                         preconditionStatus = missingPrecondition;
                         fi = null;
                     }
-                    else
+                    else if (fi != null)
                     {
                         // A valid common file means StartUpdateAsync need not look up a
                         // language-specific file again.
