@@ -130,7 +130,7 @@ namespace CytaDor.DeviceApis.LanvaRen
             // Length is ORed into the type bits, so it must stay at or below 63.
             bytes[3] = (byte) ((byte) Type | Length);
             bytes[4] = (byte) Command.Id;
-            if (Command != Command.ACK)
+            if (Command != Command.ACK && !Subcommand.IsEmpty)
             {
                 bytes[5] = (byte) Subcommand.Id;
             }
