@@ -61,9 +61,9 @@ namespace CytaDor.DeviceApis.LanvaRen
         {
             get
             {
-                // Needs more than MinHeaderSize bytes, so a buffer of exactly five bytes still
-                // yields null.
-                if (this.data.Count <= MinHeaderSize)
+                // Needs more than MinHeaderSize bytes, the sixth holding a subcommand, unless the
+                // packet is complete, so a complete five-byte packet already yields a header.
+                if (this.data.Count <= MinHeaderSize && !this.IsComplete)
                 {
                     return null;
                 }
