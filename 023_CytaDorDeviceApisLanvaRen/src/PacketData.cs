@@ -89,6 +89,23 @@ namespace CytaDor.DeviceApis.LanvaRen
 
 		}
 
+		/// <inheritdoc/>
+		public override bool Equals(object obj) => Equals(obj as PacketData);
+
+		/// <inheritdoc/>
+		public override int GetHashCode()
+		{
+			unchecked
+			{
+				int hash = 17;
+				foreach (byte b in GetBytes())
+				{
+					hash = hash * 31 + b;
+				}
+				return hash;
+			}
+		}
+
 		/// <summary>
 		///     Returns the data bytes printed in hexadecimal.
 		/// </summary>
