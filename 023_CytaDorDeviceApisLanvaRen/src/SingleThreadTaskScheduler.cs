@@ -78,9 +78,8 @@ namespace CytaDor.DeviceApis.LanvaRen
         /// <param name="taskWasPreviouslyQueued">if set to <c>true</c> [task was previously queued].</param>
         protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
         {
-            // Inlining is allowed on any STA thread, not only this worker, so an STA caller may
-            // run the task itself.
-            if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
+            // Inlining is allowed only on this worker thread, so no other thread runs the task.
+            if (Thread.CurrentThread == this.thread)
             {
                 return this.TryExecuteTask(task);
             }
