@@ -50,9 +50,10 @@ namespace CytaDor.DeviceApis.Bluetooth.Classic
                 // least 30 bytes.
                 var port = BitConverter.ToInt32(sockAddrBuffer, 26);
                 var macAddr = new byte[6];
-                // The address bytes are copied in buffer order, while Serialize writes them
-                // reversed, so a round trip does not reproduce the same byte order.
+                // The address bytes are copied in buffer order and then reversed, undoing the
+                // reversal Serialize applies, so a round trip reproduces the same byte order.
                 Array.Copy(sockAddrBuffer, 2, macAddr, 0, macAddr.Length);
+                Array.Reverse(macAddr);
 
                 return new BluetoothEndPoint(new BluetoothAddress(macAddr), serviceId, port);
             }
