@@ -515,6 +515,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
                             break;
                     }
                 }
+                catch (PreconditionNotSatisfiedException)
+                {
+                    throw;
+                }
                 catch (Exception)
                 {
                     throw new PreconditionNotSatisfiedException(PreconditionStatusCode.PC_FILE_NOT_SUPPORTED);
