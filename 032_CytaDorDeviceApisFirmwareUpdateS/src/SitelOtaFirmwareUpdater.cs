@@ -319,7 +319,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
 		{
 			// The transition runs on the thread pool and is not awaited, so native callbacks
 			// return without waiting for it.
-			Task.Factory.StartNew(() => EnterStateTaskAsync(newState));
+			Task.Factory.StartNew(() => EnterStateTaskAsync(newState)).Unwrap().ContinueWith(t =>
+			{
+				logger.LogError(t.Exception, "State transition failed.");
+				currentState = State.FAILED;
+				this.ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.Failure, updateEnded: true, "Firmware update failed");
+			}, TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		private async Task EnterStateTaskAsync(State newState)
