@@ -21,7 +21,16 @@ namespace CytaDor.DeviceApis.PanaCast
             var apiWrapper = new PanaCastApiWrapper(api, mutex);
             // The wrapper raises Disposed from its own Dispose, which decrements the count, so
             // each wrapper must be disposed exactly once.
-            apiWrapper.Disposed += ReleaseApi;
+            apiWrapper.Disposed += (sender, e) =>
+            {
+                lock (instanceLock)
+                {
+                    if (ReferenceEquals(instance, api))
+                    {
+                        ReleaseApi(sender, e);
+                    }
+                }
+            };
 
             return apiWrapper;
         }
