@@ -235,7 +235,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrUsbOta
         /// Determine whether or not to skip updating the firmware in the device if the firmware in the file has the same version number as in the device.
         /// Default is true. The ProgressChanged event will be raised and the PreconditionStatus will be set with the warning code 'UpToDate'.
         /// </summary>
-        public bool SkipSubtargetUpdateIfUpToDate { get; set; }
+        public bool SkipSubtargetUpdateIfUpToDate { get; set; } = true;
 
         /// <summary>
         /// Determine whether or no to create the internal Device API log file. The file is placed in the same folder as this assembly libraray.
