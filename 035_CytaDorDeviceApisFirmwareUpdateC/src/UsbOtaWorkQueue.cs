@@ -52,11 +52,11 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrUsbOta
                             action();
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         // Exceptions after Stop end the loop quietly; any exception thrown by an
-                        // action before Stop is rethrown and faults the task, ending the worker
-                        // thread.
+                        // action before Stop is logged and the worker goes on with the next
+                        // action.
                         if (exit)
                         {
                             logger.LogDebug("UsbOtaWorkQueue: GnpEventQueue - action cancelled - firmware updater disposed");
@@ -64,7 +64,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrUsbOta
                         }
                         else
                         {
-                            throw;
+                            logger.LogError(ex, "UsbOtaWorkQueue: GnpEventQueue - action threw an exception");
                         }
                     }
                 }
@@ -87,12 +87,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrUsbOta
             exit = true;
             cancellationTokenSource.Cancel();
 
-            // Drains pending actions so nothing queued before Stop runs later; Take without a
-            // token may block if another thread empties the queue between the count check and the
-            // take.
-            while (actionQueue.Count != 0)
+            // Drains pending actions so nothing queued before Stop runs later.
+            while (actionQueue.TryTake(out _))
             {
-                actionQueue.Take();
             };            
         }		
 	}
