@@ -281,8 +281,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOta
             var preconditionStatus = await preconditionChecker.CheckFirmwareUpdatePreconditionsAsync();
             if (!preconditionStatus.ReadForUpdate)
             {
-                // Only the first missing precondition is kept and reported.
-                this.preconditionStatus = preconditionStatus.MissingPreconditions.First();
+                // Only the first missing precondition is reported.
+                throw new PreconditionNotSatisfiedException(preconditionStatus.MissingPreconditions.First());
             }
 
             if (PreconditionStatus != PreconditionStatusCode.OK)
