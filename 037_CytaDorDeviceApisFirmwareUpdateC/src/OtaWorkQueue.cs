@@ -63,10 +63,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOta
                             action();
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         // Before Stop, any exception, including one thrown by an action, is
-                        // rethrown and ends the worker. Actions still queued are then not run.
+                        // logged and the worker goes on with the next queued action.
                         if (this.exit)
                         {
                             this.logger.LogDebug("OtaWorkQueue: GnpEventQueue - action cancelled - firmware updater disposed");
@@ -74,7 +74,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOta
                         }
                         else
                         {
-                            throw;
+                            this.logger.LogError(ex, "OtaWorkQueue: GnpEventQueue - action failed");
                         }
                     }
                 }
@@ -94,9 +94,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOta
 
             // Drops actions that were queued but not yet taken, so none run after Stop. An action
             // already running is not waited for.
-            while (this.actionQueue.Count != 0)
+            while (this.actionQueue.TryTake(out _))
             {
-                this.actionQueue.Take();
             }
         }
     }
