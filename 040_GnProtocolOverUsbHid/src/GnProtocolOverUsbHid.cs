@@ -38,6 +38,7 @@ namespace GnProtocolOverUsbHid
         private readonly object sequenceNumberLock;
         private readonly object disposeLock;
         private GnpPacket responsePacket;
+        private GnpPacket replyPacket;
         IUsbHidDevice device;
 
         public event EventHandler<GnProtocolPacketInputEventArgs> GnProtocolEventPacketReceived;
@@ -225,8 +226,9 @@ namespace GnProtocolOverUsbHid
                         {
                             // A NACK reply becomes a GnpNackException, which is rethrown after the
                             // mutex is released.
-                            this.ConvertNackResponseToException(this.responsePacket);
-                            return this.responsePacket;
+                            var reply = this.replyPacket;
+                            this.ConvertNackResponseToException(reply);
+                            return reply;
                         }
                     }
                     catch (Exception e)
@@ -372,6 +374,7 @@ namespace GnProtocolOverUsbHid
                     // the waiting sender resumes.
                     if (this.responsePacket.SequenceNumber == this.sequenceNumberForReply)
                     {
+                        this.replyPacket = this.responsePacket;
                         this.responseReceivedEvent.Set();
                     }
                 }
