@@ -66,12 +66,12 @@ namespace CytaDor.DeviceApis.UsbHidDevices.Descriptors
                 {
                     // A ranged button expands into one single-bit capability per usage, so
                     // UsageMin 5 to UsageMax 7 adds three.
-                    for (ushort usageId = c.Range.UsageMin; usageId <= c.Range.UsageMax; usageId++)
+                    for (int usageId = c.Range.UsageMin; usageId <= c.Range.UsageMax; usageId++)
                     {
                         reportDescriptor.Add(
                             new Capability(
                                 new ReportId(c.ReportID),
-                                Usage.Get(c.UsagePage, usageId),
+                                Usage.Get(c.UsagePage, (ushort)usageId),
                                 c.IsAbsolute,
                                 1,
                                 DataSize.OneBit));
