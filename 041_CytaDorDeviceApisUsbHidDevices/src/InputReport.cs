@@ -27,9 +27,9 @@ namespace CytaDor.DeviceApis.UsbHidDevices {
             if (!Descriptor.HasSwitchItems()) {
                 return new Usage[0];
             }
-            // Capacity is the input button capability count. usageLength goes in as that capacity
-            // and comes back as the number of usages actually set.
-            NativeMethods.USAGE_AND_PAGE[] usages = new NativeMethods.USAGE_AND_PAGE[_nativeHidData.Capabilities.NumberInputButtonCaps];
+            // Capacity is one slot per bit of the report, which bounds how many usages can be set.
+            // usageLength goes in as that capacity and comes back as the number of usages actually set.
+            NativeMethods.USAGE_AND_PAGE[] usages = new NativeMethods.USAGE_AND_PAGE[_reportBuffer.Length * 8];
             int usageLength = usages.Length;
 
             int result = NativeMethods.HidP_GetUsagesEx(
