@@ -102,8 +102,14 @@ namespace CytaDor.DeviceApis.UsbHidDevices
             NativeMethods.USAGE_AND_PAGE[] onUsages = new NativeMethods.USAGE_AND_PAGE[ButtonCaps];
             var result = NativeMethods.HidP_GetUsagesEx(NativeReportType, 0, onUsages, ref length, _nativeHidData.PreparsedTlcData,
                 _reportBuffer, _reportBuffer.Length);
-            // Any non-success status, including a buffer too small for all on usages, makes the
-            // result false instead of throwing.
+            if (result != NativeMethods.HIDP_STATUS_SUCCESS && length > onUsages.Length)
+            {
+                // length now holds the size needed for all on usages, so read again with that size.
+                onUsages = new NativeMethods.USAGE_AND_PAGE[length];
+                result = NativeMethods.HidP_GetUsagesEx(NativeReportType, 0, onUsages, ref length, _nativeHidData.PreparsedTlcData,
+                    _reportBuffer, _reportBuffer.Length);
+            }
+            // Any other non-success status makes the result false instead of throwing.
             if (result == NativeMethods.HIDP_STATUS_SUCCESS)
             {
                 // Only the first length entries were filled, so the loop stops there rather than
