@@ -20,8 +20,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
         /// <summary>
         /// Returns normally when the protocol is supported or when the device cannot report its
-        /// protocols; throws FirmwareUpdateProtocolException only when a reported list lacks the
-        /// protocol.
+        /// protocols and Csr or the device's own protocol is requested; otherwise throws
+        /// FirmwareUpdateProtocolException.
         /// </summary>
         public async System.Threading.Tasks.Task AssertProtocolIsSupportedAsync(IDevice device, FirmwareUpdateProtocolId protocolId)
         {
@@ -47,6 +47,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
                 // The device does not implement the FirmwareUpdateProtocols command.
                 // Devices that do not support this command also do not support an alternative firmware update
                 // protocol (they are assumed to support only the Csr protocol).
+                if (protocolId != FirmwareUpdateProtocolId.Csr && protocolId != device.FirmwareUpdateProtocolId)
+                {
+                    throw new FirmwareUpdateProtocolException(protocolId);
+                }
             }
         }
 
