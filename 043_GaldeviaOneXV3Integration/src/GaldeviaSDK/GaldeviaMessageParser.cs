@@ -80,6 +80,7 @@ namespace GaldeviaOneXV3Integration.GaldeviaSDK
 
         private bool _mIsParsed;
         private string _mMessage;
+        private ArrayList _mExtraCallDetails = new ArrayList();
 
         public GaldeviaMessageParser(string message)
         {
@@ -241,15 +242,28 @@ namespace GaldeviaOneXV3Integration.GaldeviaSDK
 
                     if (getCallsResponse.CallsResponseDetails != null)
                     {
-                        // A single table is shared across the loop, so a second call in the array
-                        // makes Add throw on its duplicate key; the catch then drops the whole
-                        // event, leaving the table without its participants entry.
-                        Hashtable participants = new Hashtable();
+                        // The first call fills the returned table; each further call gets its own
+                        // table, which is added to Data after the returned one.
+                        bool firstCall = true;
                         foreach (JsonMessageParser.CallResponseDetails callResponseDetails in getCallsResponse.CallsResponseDetails)
                         {
-                            AddCallDetails(callDetails, participants, callResponseDetails);
+                            Hashtable participants = new Hashtable();
+                            if (firstCall)
+                            {
+                                AddCallDetails(callDetails, participants, callResponseDetails);
+                                callParticipants.Add(participants);
+                                firstCall = false;
+                            }
+                            else
+                            {
+                                Hashtable otherCall = new Hashtable();
+                                ArrayList otherParticipants = new ArrayList();
+                                AddCallDetails(otherCall, participants, callResponseDetails);
+                                otherParticipants.Add(participants);
+                                otherCall.Add(ApiStringConstants.CallStatusResponse.Participants, otherParticipants);
+                                _mExtraCallDetails.Add(otherCall);
+                            }
                         }                        
-                        callParticipants.Add(participants);
                     }
                 }
                 else
@@ -477,7 +491,7 @@ namespace GaldeviaOneXV3Integration.GaldeviaSDK
 
         /// <summary>
         /// Type fields are reset once per read, not per message, so with several messages the last
-        /// one wins; every message adds one table to Data, even an error or register reply, which
+        /// one wins; every message adds at least one table to Data, even an error or register reply, which
         /// then appears as an empty table.
         /// </summary>
         private void InternalParseMessage(IEnumerable<string> messageArray)
@@ -549,6 +563,8 @@ namespace GaldeviaOneXV3Integration.GaldeviaSDK
                     }
                 }
                 callsDetail.Add(callStatusDetail);
+                callsDetail.AddRange(_mExtraCallDetails);
+                _mExtraCallDetails.Clear();
             }
             Data = callsDetail;
         }
