@@ -104,6 +104,8 @@ namespace GaldeviaOneXV3Integration
                         // CallManager.Headset is cleared only when a control device was set.
                         CallManager.Headset = null;
                     }
+                    ReSetEventHandlers();
+                    availableDevices.ForEach(d => ((IDisposable)d).Dispose());
                     availableDevices.Clear();
 
                     logger.Write("AVAYAONEXV3: Disconnected from Fenlario Device Service");
@@ -275,7 +277,7 @@ namespace GaldeviaOneXV3Integration
             lock (deviceLock)
             {
                 var device = sender as ITelephonyDevice;
-                if (device == null)
+                if (device == null || !availableDevices.Contains(device))
                 {
                     return;
                 }
@@ -435,6 +437,15 @@ namespace GaldeviaOneXV3Integration
                 if (disposing)
                 {
                     // Dispose managed resources.
+                    ReSetEventHandlers();
+                    availableDevices.ForEach(d =>
+                    {
+                        if (!Equals(d, currentDevice))
+                        {
+                            ((IDisposable)d).Dispose();
+                        }
+                    });
+                    availableDevices.Clear();
                     if (currentDevice != null)
                     {
                         ((IDisposable)currentDevice).Dispose();
