@@ -36,6 +36,7 @@ namespace GaldeviaOneXV3Integration
         /// </summary>
         private readonly CallStateHelperClass.PhoneLine[] phoneLines = new CallStateHelperClass.PhoneLine[MAX_PHONELINES_ALLOWED];
         private readonly bool[] lineInUse = new bool[MAX_PHONELINES_ALLOWED];
+        private readonly object phoneLinesLock = new object();
         private delegate void OnCallStatusDelegate(GaldeviaPipeAPI.CallStatusEventArgs args);
         private readonly OnCallStatusDelegate onCallStatusDelegate;
         private delegate void OnMuteStatusDelegate(GaldeviaPipeAPI.MuteStatusEventArgs args);
@@ -65,7 +66,7 @@ namespace GaldeviaOneXV3Integration
             this.galdeviaApi.OnDisconnected += new EventHandler(this.OnDisconnected);
             this.galdeviaApi.OnConnected += new EventHandler(this.OnConnected);
             // Created stopped; Connect, a disconnect or a timeout starts it. Once started it keeps
-            // firing every 10 seconds until Dispose, including while connected.
+            // firing every 10 seconds until Disconnect or Dispose, including while connected.
             connectRetryTimer = new Timer(Reconnect, null, Timeout.Infinite, Timeout.Infinite);
             connectRetryTimerRunning = false;
         }
@@ -91,6 +92,7 @@ namespace GaldeviaOneXV3Integration
                     }
                     logger.Write("AVAYAONEXV3: SoftphoneAdaptor.Reconnect - Softphone is NOT running");
                     softphoneProcessFound = false;
+                    isGaldeviaConnected = false;
                     CallManager.Softphone = null;
                     // Passed unformatted. SoftphoneIntegrationPart compares this text exactly
                     // against its NOTCONNECTED constant and fills in the name, so both strings
@@ -419,6 +421,7 @@ namespace GaldeviaOneXV3Integration
         /// </summary>
         private void OnCallStatusChangedDel(GaldeviaPipeAPI.CallStatusEventArgs args)
         {
+            lock (phoneLinesLock)
             try
             {
                 foreach (GaldeviaPipeAPI.Call call in args.CallList)
@@ -459,7 +462,9 @@ namespace GaldeviaOneXV3Integration
                             if (phoneLines[j] == null)
                             {
                                 phoneLines[j] = line;
-                                lineInUse[j] = true;
+                                lineInUse[j] = call.Participant.CallState != GaldeviaPipeAPI.CallStates.Failed &&
+                                    call.Participant.CallState != GaldeviaPipeAPI.CallStates.Ended &&
+                                    call.Participant.CallState != GaldeviaPipeAPI.CallStates.Ignored;
                                 break;
                             }
                         }
@@ -507,8 +512,9 @@ namespace GaldeviaOneXV3Integration
         }
 
         /// <summary>
-        /// Acts only while connected. Unregister is sent before Stop, while the pipe is still
-        /// started.
+        /// Unregisters only while connected, and always stops the retry timer; connectRetryTimerRunning
+        /// stays set, so the disconnect event that Stop raises does not start it again. Unregister is
+        /// sent before Stop, while the pipe is still started.
         /// </summary>
         public void Disconnect()
         {
@@ -523,6 +529,7 @@ namespace GaldeviaOneXV3Integration
                     logger.Write("AVAYAONEXV3: SoftphoneAdaptor.Disconnect - Unregistered from Galdevia Communicator");
                     StatusMessageDelegate("Make sure {0} is running and you are logged in");
                 }
+                connectRetryTimer.Change(Timeout.Infinite, Timeout.Infinite);
             }
             catch (Exception disconnectException)
             {
