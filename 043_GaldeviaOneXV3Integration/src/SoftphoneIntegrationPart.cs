@@ -221,7 +221,10 @@ namespace GaldeviaOneXV3Integration
                 {
                     logger.Write("AVAYAONEXV3: SoftphoneIntegrationPart.SoftphoneInFocus -  Galdevia one-X is in focus");
                 }
-                headsetProvider.IsInFocus = isInFocus;
+                if (headsetProvider != null)
+                {
+                    headsetProvider.IsInFocus = isInFocus;
+                }
             }
         }
 
@@ -255,6 +258,17 @@ namespace GaldeviaOneXV3Integration
                 return;
             }
             logger.Write("AVAYAONEXV3: SoftphoneIntegrationPart.Start - Integration version: " + this.Version + ". Starting AVAYAONEXV3 Integration thread");
+            if (headsetProvider == null)
+            {
+                headsetProvider = IocContainer.Container.Resolve<IHeadsetProvider>();
+            }
+            if (softphoneAdaptor == null)
+            {
+                softphoneAdaptor = IocContainer.Container.Resolve<ISoftphone>();
+                softphoneAdaptor.StatusMessageDelegate = UpdateSoftphoneStatus;
+                softphoneAdaptor.CallManager = callManager;
+                callManager.Softphone = softphoneAdaptor;
+            }
             var softphoneInterfaceStartedEvent = new AutoResetEvent(false);
 
             Task.Factory.StartNew(() =>
