@@ -80,7 +80,13 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching.Bluetooth
             // pending tasks are collected.
             await Task.Delay(200);
 
-            await Task.WhenAll(deviceCreationTasks.ToArray());
+            Task[] pending;
+            lock (deviceCreationTasks)
+            {
+                pending = deviceCreationTasks.ToArray();
+            }
+
+            await Task.WhenAll(pending);
         }
 
         private void Scanner_UsbHidDeviceAdded(object sender, UsbHidDeviceEventArgs e)
@@ -88,7 +94,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching.Bluetooth
             if (deviceFactory.IsDongleDevice(e.Device))
             {
                 // Probing talks to the device, so it runs off the scanner's event thread.
-                deviceCreationTasks.Add(Task.Run(() => OnDongleAdded(e.Device)));
+                lock (deviceCreationTasks)
+                {
+                    deviceCreationTasks.Add(Task.Run(() => OnDongleAdded(e.Device)));
+                }
             }
         }
 
