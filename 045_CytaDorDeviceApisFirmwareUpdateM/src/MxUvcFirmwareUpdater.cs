@@ -234,6 +234,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                     try
                     {
                         logger.LogDebug("Cleanup() called");
+                        stateChangeDetectionTimer?.Dispose();
+                        progressQueue.Stop();
                         this.BuildVectorInfo?.Delete();
                         device = null;
                         firmwareFile = null;
@@ -266,6 +268,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
             // away from the flashing thread.
             progressQueue.AddWork(async () =>
             {
+                var failed = false;
                 using (var l = disposeLock.Enter())
                 {
                     if (disposed)
@@ -306,7 +309,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                             case Status.Failed:
                             case Status.FatalError:
                             case Status.Cancelled:
-                                ReportErrorProgressDuringUpdate("Unexpected error during update.");
+                                // Reported below, once the lock is released: the caller may
+                                // dispose this updater as soon as it learns of the failure.
+                                failed = true;
                                 break;
                             default:
                                 break;
@@ -316,6 +321,11 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                     {
                         ReportErrorProgressDuringUpdate($"MxUvcFwUpdateApiOnProgress exception", e);
                     }
+                }
+
+                if (failed)
+                {
+                    ReportErrorProgressDuringUpdate("Unexpected error during update.");
                 }
             });
         }
@@ -425,9 +435,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                     if (!mxUvcFwUpdateApi.UpdateFirmware(((IFwuDevice)device).NormalModeProductId.Value, device.DeviceInstanceId.SerialNumber.Value, firmwareFile.Filename, 
                         firmwareFile.ContentId != ContentID.CID_BOOTLOADER ? FirmwareImageType.MainImage : FirmwareImageType.BootloaderImage))
                     {
-                        // When UpdateFirmware returns false, the state changes to Error with no
-                        // progress event and the timer is stopped, so no timeout report follows
-                        // either.
+                        // UpdateFirmware returns false after it has reported Failed to the
+                        // progress handler, which reports the error; the state changes to Error
+                        // and the timer is stopped, so no timeout report follows.
                         ChangeState(FwUpdateStates.Error);
                     }
                 }
