@@ -62,10 +62,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                         await work();
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Cancellation from Stop ends the loop; any other exception is rethrown, which
-                    // faults the listener task and stops all work that is still queued.
+                    // Cancellation from Stop ends the loop; any other exception is logged and the
+                    // loop goes on with the work that is still queued.
                     if (exit)
                     {
                         logger.LogDebug(name + ": action cancelled - plugin disposed");
@@ -73,9 +73,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                     }
                     else
                     {
-                        logger.LogDebug(name + ": Got an exception");
-
-                        throw;
+                        logger.LogError(ex, name + ": Got an exception");
                     }
                 }
             }
@@ -89,7 +87,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
             // Drops the queued work without running it.
             while (actionQueue.Count != 0)
             {
-                actionQueue.Take();
+                actionQueue.TryTake(out _);
             }
         }
 
