@@ -21,7 +21,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 
 	/// <summary>
 	/// Volatile because the timer thread and the receive thread both read and write it. Set to true
-	/// after a launch so that later refused connects do not start the client again until a connect
+	/// before a launch so that later refused connects do not start the client again until a connect
 	/// succeeds.
 	/// </summary>
 	private volatile bool _closedByPlugin = false;
@@ -116,7 +116,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 				string fileName = string.Empty;
 				
 				// Launch happens at most once per disconnect cycle, because the flag is set to
-				// true after a launch.
+				// true before a launch.
 				if(!_closedByPlugin)
 				{					
 					Logger.Write(string.Format(StringTable.Get(-1650370926), sametimeClassicInstalled, sametimeEmbeddedInstalled));
@@ -125,16 +125,16 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 					if(sametimeClassicInstalled)
 					{
 						fileName = GetSametimeClassicsClientInstallLocation();
+						_closedByPlugin = true;
 						// Blocks this timer callback until the launched process exits, because
 						// LaunchProcess waits for exit.
 						StartSametimeAppProcess(fileName);
-						_closedByPlugin = true;
 					}
 					else if(sametimeEmbeddedInstalled)
 					{
 						fileName = GetSametimeEmbeddedClientInstallLocation();
-						StartSametimeAppProcess(fileName);
 						_closedByPlugin = true;
+						StartSametimeAppProcess(fileName);
 					}
 					else
 					{
@@ -624,9 +624,12 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 				try
 				{
 					// Any message carrying an id cancels a pending decline timeout for that id.
-					if(_declineCallRequests.Contains(imId))
+					lock(_declineCallRequests)
 					{
-						_declineCallRequests.Remove(imId);							
+						if(_declineCallRequests.Contains(imId))
+						{
+							_declineCallRequests.Remove(imId);							
+						}
 					}
 				}
 				catch
@@ -652,7 +655,10 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 				{
 					try
 					{
-						_declineCallRequests.Add(imId);
+						lock(_declineCallRequests)
+						{
+							_declineCallRequests.Add(imId);
+						}
 						// Each new incoming call restarts the timeout, so all pending ids expire
 						// together.
 						_declineCallTimeoutTimer.Change(Settings.Default.DeclineCallTimeoutMs, Settings.Default.DeclineCallTimeoutMs);
@@ -819,13 +825,18 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 	{
 		// Disarms the timer first so that it fires only once per batch of requests.
 		_declineCallTimeoutTimer.Change(Timeout.Infinite, Settings.Default.DeclineCallTimeoutMs);
-		// This list is also changed by the receive thread without a lock.
-		foreach(string declineId in _declineCallRequests)
+		// This list is also changed by the receive thread, so it is copied and cleared under a lock.
+		List<string> pendingDeclines;
+		lock(_declineCallRequests)
+		{
+			pendingDeclines = new List<string>(_declineCallRequests);
+			_declineCallRequests.Clear();
+		}
+		foreach(string declineId in pendingDeclines)
 		{
 			Logger.Write(StringTable.Get(-1650373033) + declineId);
 			CallController.GetInstance().DeclineAction(declineId, string.Empty);
 		}
-		_declineCallRequests.Clear();			
 	}
 
     #endregion
