@@ -54,7 +54,7 @@ namespace UsbHidTelephonyDevice
                 topLevelCollection.SetHidButtonOutput(USAGE_PAGE_LED, linkOpen ? USAGE_LED_ON_LINE : USAGE_LED_OFF_LINE, true);
             }
             else {
-                topLevelCollection.SetHidButtonOutput(USAGE_PAGE_LED, linkOpen ? USAGE_LED_ON_LINE : USAGE_LED_OFF_LINE, linkOpen);
+                topLevelCollection.SetHidButtonOutput(USAGE_PAGE_LED, USAGE_LED_ON_LINE, linkOpen);
             }
             // Audio link state is tracked as hook state, so IsOffHook follows the link.
             isOffHook = linkOpen;
