@@ -586,7 +586,7 @@ namespace UsbHidTelephonyDevice
                         usbDevice.TopLevelCollections.FirstOrDefault(
                             x => x.MainUsagePage.Id == USAGE_PAGE_CONSUMER);
                 }
-                if (consumerTlc != null)
+                if (consumerTlc != null && consumerTlc != topLevelCollection)
                 {
                     consumerTlc.ButtonInputReceived += OnButtonInputReceived;
                     consumerTlc.Open();
