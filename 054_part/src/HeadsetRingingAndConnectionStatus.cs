@@ -208,6 +208,7 @@ internal sealed class StatusForm : System.Windows.Forms.Form
 	{
 		deviceSelector.el(true);
 		bridge.hc();
+		this.FormClosing -= new System.Windows.Forms.FormClosingEventHandler(this.StatusFormClosing);
 		this.Close();
 	}
 
