@@ -174,7 +174,10 @@ namespace LyncIntegration.Integration
             if (headset != null && headset.IsSetBusylightSupported)
             {
                 CancelPresenceSyncTimer();
-                PresenceSyncOnSetHeadset();
+                if (softphone != null)
+                {
+                    PresenceSyncOnSetHeadset();
+                }
             }
             else if (headset == null || presenceSyncAttemptCount == PRESENCE_SYNC_MAX_ATTEMPTS)
             {
