@@ -382,15 +382,14 @@ namespace LyncIntegration.Integration
                             };
 
                 // Busy from a headset call gets the on-the-phone activity; idle-busy clears the
-                // activity. If the device reports both, both keys would be added and
-                // Dictionary.Add throws.
+                // activity. If the device reports both, the on-the-phone activity is used.
                 if (newState == ContactAvailability.Busy)
                 {
                     if (callManager.IsDeviceBusy)
                     {
                         updatedInformation.Add(PublishableContactInformationType.ActivityId,ACTIVITY_IN_A_CALL);
                     }
-                    if (callManager.IsDeviceIdleBusy)
+                    else if (callManager.IsDeviceIdleBusy)
                     {
                         updatedInformation.Add(PublishableContactInformationType.ActivityId, "");
                     }
