@@ -55,7 +55,7 @@ namespace LyncIntegration.Integration
                     {
                         // Allow cancel to exit this
                         if (!exit)
-                            throw;
+                            continue;
                     }
                 }
             }, TaskCreationOptions.LongRunning);
@@ -72,7 +72,7 @@ namespace LyncIntegration.Integration
 
             // Flush work queue
             while (actionQueue.Count != 0)
-                actionQueue.Take();
+                actionQueue.TryTake(out _);
         }
     }
 }
