@@ -750,9 +750,9 @@ namespace PrineFen
             lock (deviceLock) {
                 Logger.Write(String.Format("MELTAFENBRIA FromSoftphoneCallOnHold - CallId: {0} NumberOfCalls: {1}", callId, Call.NumberOfCalls()));
                 try {
-                    // Without hold support on the headset, hold events are ignored and held calls
-                    // count as active in AnyCallsActive.
-                    if (headset == null || !headset.IsCallOnHoldSupported)
+                    // Without hold support on the headset, held calls count as active in
+                    // AnyCallsActive.
+                    if (headset == null)
                         return;
                     Call newCall = Call.FindCall(callId);
                     if (newCall == null || newCall.GetCallState() == CallState.OnLocalHold)
