@@ -848,7 +848,7 @@ namespace GaldeviaOneXV3Integration
                 logger.Write("AVAYAONEXV3: CallManager.FromSoftphoneCallOnHold - callId=" + callId);
                 try
                 {
-                    if (headset == null || !headset.IsCallOnHoldSupported)
+                    if (headset == null)
                         return;
 
                     var call = calls.FindCall(callId);
