@@ -327,10 +327,13 @@ namespace GaldeviaOneXIntegration_Part
                 }
             }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
 
-            // Blocks the caller for at most 10 seconds until the worker has created mainForm. The
-            // wait result is ignored, so Start marks the integration started even if the form does
-            // not exist yet.
-            mainFormStartedEvent.WaitOne(10000); // 10 seconds
+            // Blocks the caller for at most 10 seconds until the worker has created mainForm. Start
+            // marks the integration started only if the form exists by then.
+            if (!mainFormStartedEvent.WaitOne(10000)) // 10 seconds
+            {
+                Logger.Write("AVAYAONEX integration did not start");
+                return;
+            }
 
             Logger.Write("AVAYAONEX integration is now started");
 
