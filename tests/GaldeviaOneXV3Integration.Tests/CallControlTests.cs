@@ -83,6 +83,16 @@ namespace GaldeviaOneXV3Integration.Tests
             Assert.True(Eventually(() => !callManager.Headset.IsOffHook && !callManager.Headset.IsLocked, Timeout), "the headset is not idle");
         }
 
+        [Fact]
+        public void StartAfterStopConnectsAgain()
+        {
+            part.Stop();
+            Assert.True(softphone.TryWaitFor("client disconnected", Timeout), "the part did not disconnect");
+            part.Start();
+
+            Assert.True(softphone.TryWaitFor("GetCalls:", ConnectTimeout), "the part did not connect again");
+        }
+
         public void Dispose()
         {
             try
