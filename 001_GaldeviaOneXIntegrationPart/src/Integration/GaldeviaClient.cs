@@ -363,6 +363,7 @@ namespace GaldeviaOneXIntegration_Part.Integration
 
         private void GaldeviaSessionEndedEventD(short nConnectionId)
         {
+            lock (phoneLines)
             try
             {
                 callManager.FromSoftphoneCallEnded(nConnectionId);
@@ -378,6 +379,7 @@ namespace GaldeviaOneXIntegration_Part.Integration
 
         private void GaldeviaSessionUpdatedEventExD(short nConnectionId, short nCallState)
         {                                           
+            lock (phoneLines)
             try
             {
                 Logger.Write(string.Format("AVAYAONEX GaldeviaSessionUpdatedEvenExD Id: {0} CallState: {1}", nConnectionId, nCallState));
