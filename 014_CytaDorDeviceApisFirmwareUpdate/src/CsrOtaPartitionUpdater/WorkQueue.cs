@@ -67,7 +67,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOtaPartitionUpdater
                         // A null action is taken and skipped.
                         takenAction?.Invoke();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         if (this.exit)
                         {
@@ -75,9 +75,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOtaPartitionUpdater
                         }
                         else
                         {
-                            // An exception from an action while running ends the loop and faults
-                            // the task, so later actions are never run.
-                            throw;
+                            // An exception from an action while running is logged and the loop
+                            // goes on with the next action.
+                            this.logger.LogError(ex, "WorkQueue: action failed");
                         }
                     }
                 }
