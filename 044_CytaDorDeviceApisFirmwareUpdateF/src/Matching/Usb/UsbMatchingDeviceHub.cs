@@ -72,7 +72,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching.Usb
 
         /// <summary>
         /// Filled from scanner event handlers and awaited in StartAsync; List&lt;Task&gt; is not
-        /// thread-safe, so events arriving on several threads can race here.
+        /// thread-safe, so it is only used under a lock on itself.
         /// </summary>
         private readonly List<Task> deviceCreationTasks = new List<Task>();
 
@@ -106,13 +106,22 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching.Usb
             // awaited; a shorter wait may return before all present devices are matched.
             await Task.Delay(200);
 
-            await Task.WhenAll(deviceCreationTasks.ToArray());
+            Task[] pending;
+            lock (deviceCreationTasks)
+            {
+                pending = deviceCreationTasks.ToArray();
+            }
+
+            await Task.WhenAll(pending);
         }
 
         private void Scanner_UsbHidDeviceAdded(object sender, UsbHidDeviceEventArgs e)
         {
             // Creation talks to the device, so it runs off the scanner's event thread.
-            deviceCreationTasks.Add(Task.Run(() => OnHidDeviceAdded(e.Device)));
+            lock (deviceCreationTasks)
+            {
+                deviceCreationTasks.Add(Task.Run(() => OnHidDeviceAdded(e.Device)));
+            }
         }
 
         private async Task OnHidDeviceAdded(UsbHidDeviceInfo device)
@@ -175,7 +184,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching.Usb
         {
             if (IsFenlarioReach(e.Device))
             {
-                deviceCreationTasks.Add(Task.Run(() => SyncFenlarioReachDevices(e.Device)));
+                lock (deviceCreationTasks)
+                {
+                    deviceCreationTasks.Add(Task.Run(() => SyncFenlarioReachDevices(e.Device)));
+                }
                 return;
             }
 
