@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.IO.Compression;
 using Xunit;
 
 namespace CytaDor.Tests.CydaZo
@@ -52,6 +54,28 @@ namespace CytaDor.Tests.CydaZo
                 Assert.True(transfer.ExitCode == 0, transfer.ToString());
                 Assert.Contains("100%  complete", transfer.Output);
                 Assert.Equal("2.6.0", CydaZoRun.Main("-firmwareversion", "-p", "4001").Output.Trim());
+            }
+        }
+
+        [Fact]
+        public void Failed_flash_of_a_camera_ends_the_run_with_the_failure()
+        {
+            using (new SimulatedHeadsets("Fenlario Test Camera, 0x0B0E, 0x2510, 0x2511, 70BF92C25111, 1.2.0, usb, yes, fwu=11"))
+            {
+                // An empty image, which the MxUvc engine (045) cannot flash.
+                var source = Directory.CreateDirectory(Path.Combine(CydaZoRun.Folder, "camera")).FullName;
+                File.WriteAllText(Path.Combine(source, "camera.img"), "");
+                File.WriteAllText(Path.Combine(source, "info.xml"),
+                    "<?xml version=\"1.0\" encoding=\"utf-8\"?><buildVector productName=\"Fenlario Test Camera\" releaseDate=\"2024-06-01\" version=\"1.9.0\">" +
+                    "<targetUsbPids><usbPid>0x2510</usbPid><usbPid>0x2511</usbPid></targetUsbPids>" +
+                    "<files><file name=\"camera.img\"><content>firmware</content><target>base</target><version>1.9.0</version></file></files></buildVector>");
+                var package = Path.Combine(CydaZoRun.Folder, "camera.zip");
+                ZipFile.CreateFromDirectory(source, package);
+
+                var run = CydaZoRun.Process(TimeSpan.FromSeconds(60), "-p", "2510", "-f", package);
+
+                Assert.True(run.ExitCode == (int)global::CydaZo.ExitCode.FirmwareUpdateFailed, run.ToString());
+                Assert.Contains("Firmware update failed", run.Error);
             }
         }
     }

@@ -57,7 +57,13 @@ namespace CytaDor.Tests.CydaZo
         /// <summary>
         /// Runs CydaZo.exe as its own process under Mono.
         /// </summary>
-        public static Result Process(params string[] args)
+        public static Result Process(params string[] args) => Process(Timeout.InfiniteTimeSpan, args);
+
+        /// <summary>
+        /// As Process, but a run that has not ended within the timeout is killed and gives exit
+        /// code -1.
+        /// </summary>
+        public static Result Process(TimeSpan timeout, params string[] args)
         {
             var exe = typeof(Program).Assembly.Location;
             var startInfo = new ProcessStartInfo("mono", $"\"{exe}\" {string.Join(" ", args)}")
@@ -69,9 +75,16 @@ namespace CytaDor.Tests.CydaZo
             using (var process = System.Diagnostics.Process.Start(startInfo))
             {
                 var error = process.StandardError.ReadToEndAsync();
-                var output = process.StandardOutput.ReadToEnd();
+                var output = process.StandardOutput.ReadToEndAsync();
+                if (!process.WaitForExit((int)timeout.TotalMilliseconds))
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                    return new Result(-1, output.Result, error.Result + $"(killed: no end within {timeout})");
+                }
+
                 process.WaitForExit();
-                return new Result(process.ExitCode, output, error.Result);
+                return new Result(process.ExitCode, output.Result, error.Result);
             }
         }
 
