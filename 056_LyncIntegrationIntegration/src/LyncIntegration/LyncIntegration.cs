@@ -358,9 +358,12 @@ namespace LyncIntegration
                 }
             }, TaskContinuationOptions.OnlyOnFaulted);
 
-            // Returns after at most 10000 ms whether or not the form signalled. IsStarted is set
-            // either way.
-            lyncInterfaceStartedEvent.WaitOne(10000);
+            // Returns after at most 10000 ms. IsStarted is set only if the form signalled by then.
+            if (!lyncInterfaceStartedEvent.WaitOne(10000))
+            {
+                Logger.Write("LYNC integration did not start");
+                return;
+            }
 
             Logger.Write("LYNC integration is now started");
 
