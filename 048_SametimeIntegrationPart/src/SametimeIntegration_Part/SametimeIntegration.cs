@@ -323,9 +323,13 @@ namespace SametimeIntegration_Part
             // Runs only if initialization throws; it resets the state and reports the exception.
             initializeTask.ContinueWith(this.InitializeFailed, TaskContinuationOptions.OnlyOnFaulted);
             
-            // Waits at most 10 seconds (10 * 1000 ms); started is set true even if the wait times
-            // out.
-            startedEvent.WaitOne(10 * 1000);
+            // Waits at most 10 seconds (10 * 1000 ms); started is set true only if initialization
+            // signalled by then.
+            if (!startedEvent.WaitOne(10 * 1000))
+            {
+                Logger.Write("Sametime Part did not start");
+                return;
+            }
 
             Logger.Write("Sametime Part Started");
             this.SetIsStarted(true);
