@@ -230,12 +230,12 @@ namespace CytaDor.CommandLineParser
 
             // Created before ClaimSelectors, which needs the cached instance to recognise
             // parameterless commands.
-            var c = command.CreateCommand(parameters);
+            var commandInstance = command.CreateCommand(parameters);
             command.ClaimSelectors(arguments);
             
-            LastCommand = c.GetType();
+            LastCommand = commandInstance.GetType();
             
-            return c.InvokeAsync(parameters, args);
+            return commandInstance.InvokeAsync(parameters, args);
         }
 
         /// <summary>

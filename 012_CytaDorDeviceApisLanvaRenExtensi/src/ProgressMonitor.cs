@@ -20,13 +20,13 @@ namespace CytaDor.DeviceApis.LanvaRen.Extensions
 		{
 			// Widened to long so 100 * current cannot overflow int for large files; 27500 of 55000
 			// bytes gives 50.
-			int num = (int)(100L * current / _totalToReport);
+			int percent = (int)(100L * current / _totalToReport);
 			// Reports only when the whole percent changes, so a 55-byte block stream fires at most
 			// about 101 times.
-			if (_handler != null && num != lastReportedPercent)
+			if (_handler != null && percent != lastReportedPercent)
 			{
-				lastReportedPercent = num;
-				_handler(num, current, _totalToReport);
+				lastReportedPercent = percent;
+				_handler(percent, current, _totalToReport);
 			}
 		}
 	}

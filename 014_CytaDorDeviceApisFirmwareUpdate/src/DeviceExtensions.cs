@@ -112,10 +112,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>A <see cref="bool"/> indicating whether or not the device is currently busy.</returns>
         public static bool IsBusy(this IDevice device, Address address)
         {
-            var b = device.SendGnpReadPacket(address, (Subcommand)STATUSSubcommand.USB_STATE);
+            var usbState = device.SendGnpReadPacket(address, (Subcommand)STATUSSubcommand.USB_STATE);
             // Only bit 2 (mask 4) of the first USB_STATE byte marks busy; other bits are ignored.
             // 0x05 is busy, 0x03 is not.
-            return (b[0] & 4) != 0;
+            return (usbState[0] & 4) != 0;
         }
 
         /// <summary>

@@ -64,8 +64,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             // The reply is read as a little-endian 16-bit value: low byte first, so bytes 0x34,
             // 0x12 give 0x34 + 256 * 0x12 = 0x1234. A reply shorter than two bytes fails on the
             // index.
-            var p = await device.ReadAsync(address, IDENTSubcommand.DFU_PID);
-            return new ProductId(p[0] + 256 * p[1]);
+            var reply = await device.ReadAsync(address, IDENTSubcommand.DFU_PID);
+            return new ProductId(reply[0] + 256 * reply[1]);
         }
 
         /// <summary>
@@ -171,9 +171,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>Product ID</returns>
         public static async Task<ProductId> GetProductIdAsync(this IGnpDevice device, Address address)
         {
-            var p = await device.ReadAsync(address, IDENTSubcommand.PID);
+            var reply = await device.ReadAsync(address, IDENTSubcommand.PID);
             // Same low-byte-first layout as the DFU product id.
-            return new ProductId(p[0] + 256 * p[1]);
+            return new ProductId(reply[0] + 256 * reply[1]);
         }
 
         /// <summary>

@@ -275,12 +275,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
 			string logPath = null;
 			if (CreateLogFile)
 			{
-				string text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Fenlario");
-				if (!Directory.Exists(text))
+				string logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Fenlario");
+				if (!Directory.Exists(logFolder))
 				{
-					Directory.CreateDirectory(text);
+					Directory.CreateDirectory(logFolder);
 				}
-				logPath = Path.Combine(text, "SitelFwu");
+				logPath = Path.Combine(logFolder, "SitelFwu");
 			}
 			sitelFwuApi.Init(logPath);
 			sitelFwuApi.SetProgressHandler(OnProgress);

@@ -109,11 +109,11 @@ namespace CytaDor.DeviceApis.FwBuildVectorReader
             }
 
             // System.Version throws on text that is not a dotted version such as "1.2.3".
-            var v = new Version(version);
+            var parsedVersion = new Version(version);
             // SubtargetName keeps the raw XML text, even for unknown subtargets.
             var data = new FirmwareFileInfo
             {
-                Version = FirmwareVersion.From(v),
+                Version = FirmwareVersion.From(parsedVersion),
                 Filename = fileName,
                 TargetName = null,
                 SubtargetId = SubtargetID.Unspecified,

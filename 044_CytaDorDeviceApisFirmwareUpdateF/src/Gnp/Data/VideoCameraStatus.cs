@@ -20,11 +20,11 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Gnp.Data
 
         public static bool IsBusyStatus(PacketData data)
         {
-            var d = data[0];
+            var statusCode = data[0];
 
             // Unknown codes count as not busy, and Off (0) is not busy, so only values 1 to 3 mean
             // busy.
-            return Enum.IsDefined(typeof(Status), d) && d > (byte) Status.Off;
+            return Enum.IsDefined(typeof(Status), statusCode) && statusCode > (byte) Status.Off;
         }
     }
 }

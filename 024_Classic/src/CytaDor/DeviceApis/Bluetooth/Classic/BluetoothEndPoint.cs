@@ -97,10 +97,10 @@ namespace CytaDor.DeviceApis.Bluetooth.Classic
                 }
             }
 
-            var p = BitConverter.GetBytes(Port);
-            for (var i = 0; i < p.Length; i++)
+            var portBytes = BitConverter.GetBytes(Port);
+            for (var i = 0; i < portBytes.Length; i++)
             {
-                address[26 + i] = p[i];
+                address[26 + i] = portBytes[i];
             }
 
             return address;
