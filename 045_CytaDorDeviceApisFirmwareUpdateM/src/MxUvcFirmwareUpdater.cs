@@ -269,7 +269,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
             progressQueue.AddWork(async () =>
             {
                 var failed = false;
-                using (var l = disposeLock.Enter())
+                using (disposeLock.Enter())
                 {
                     if (disposed)
                         return;
