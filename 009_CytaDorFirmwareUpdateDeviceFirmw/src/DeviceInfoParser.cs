@@ -42,8 +42,7 @@ namespace CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo
                 // Every child of the root element is parsed as a device, whatever its name. Only
                 // XmlException is wrapped; format errors from ParseDevice already are
                 // DeviceInfoFormatException and pass through.
-                var repository = new DeviceFwuInfoCollection(XDocument.Parse(deviceInfoXml).Root.Elements().Select(ParseDevice));
-                return repository;
+                return new DeviceFwuInfoCollection(XDocument.Parse(deviceInfoXml).Root.Elements().Select(ParseDevice));
             }
             catch (XmlException ex)
             {

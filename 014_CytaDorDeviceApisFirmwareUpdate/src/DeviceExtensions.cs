@@ -158,8 +158,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             // The version is read as ASCII and ends at the first null byte. FirmwareVersion.Parse
             // then decides which formats are accepted.
             var stringData = AsciiString.From(readPacket, StringProperties.NullTerminated);
-            var version = FirmwareVersion.Parse(stringData.Value);
-            return version; 
+            return FirmwareVersion.Parse(stringData.Value);
         }
 
         /// <summary>
@@ -183,8 +182,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             // requirement 2.5. The reply needs at least two bytes.
             int major = readPacket[0];
             int minor = readPacket[1];
-            var version = new VersionRequirement(major, minor);
-            return version;
+            return new VersionRequirement(major, minor);
         }
 
         /// <summary>
@@ -207,8 +205,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             // Values outside CameraStatus count as not busy, so only 1, 2 or 3 report busy.
             // Enum.IsDefined needs a value of the enum's underlying type (byte) and throws for
             // other integral types, so keep value and the enum's base type in step.
-            var busy = value != (int)CameraStatus.Off && System.Enum.IsDefined(typeof(CameraStatus), value);
-            return busy;
+            return value != (int)CameraStatus.Off && System.Enum.IsDefined(typeof(CameraStatus), value);
         }
 
         /// <summary>

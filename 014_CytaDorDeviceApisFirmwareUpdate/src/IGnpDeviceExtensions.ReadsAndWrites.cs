@@ -247,8 +247,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             var cameraStatus = data[cameraStatusCodeIndex];
             // Only a defined status other than Off counts as busy, so an unknown status byte is
             // treated as not busy.
-            var isCameraBusy = Enum.IsDefined(typeof(CameraStatus), cameraStatus) && cameraStatus != (byte) CameraStatus.Off;
-            return isCameraBusy;
+            return Enum.IsDefined(typeof(CameraStatus), cameraStatus) && cameraStatus != (byte) CameraStatus.Off;
         }
 
         /// <summary>

@@ -65,40 +65,34 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             var result = await gnpDevice.ReadAsync(IDENTSubcommand.TYPE, targetGnpAddress);
             var group = result[1];
             var identifier = result[2];
-            var deviceType = new DeviceType(group, identifier);
-            return deviceType;
+            return new DeviceType(group, identifier);
         }
 
         public static async Task<SerialNumber> GetSerialNumberAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
-            var serialNumber = SerialNumber.Parse(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.ID, targetGnpAddress));
-            return serialNumber;
+            return SerialNumber.Parse(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.ID, targetGnpAddress));
         }
 
         public static async Task<FirmwareVersion> GetGnpFirmwareVersionAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
             // The reply string must parse as System.Version, e.g. "1.2.3"; otherwise the Version
             // constructor throws.
-            var firmwareVersion = FirmwareVersion.From(new Version(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.VERSION, targetGnpAddress)));
-            return firmwareVersion;
+            return FirmwareVersion.From(new Version(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.VERSION, targetGnpAddress)));
         }
 
         public static async Task<FirmwareVersion> GetGraphicsFirmwareVersionAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
-            var firmwareVersion = FirmwareVersion.From(new Version(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.GRAPHICS_VERSION, targetGnpAddress)));
-            return firmwareVersion;
+            return FirmwareVersion.From(new Version(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.GRAPHICS_VERSION, targetGnpAddress)));
         }
 
         public static async Task<FirmwareVersion> GetLanguagePackFirmwareVersionAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
-            var firmwareVersion = FirmwareVersion.From(new Version(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.LANGUAGE_PACK_VERSION, targetGnpAddress)));
-            return firmwareVersion;
+            return FirmwareVersion.From(new Version(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.LANGUAGE_PACK_VERSION, targetGnpAddress)));
         }
 
         public static async Task<FirmwareVersion> GetTunePackFirmwareVersionAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
-            var firmwareVersion = FirmwareVersion.From(new Version(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.TUNES_PACK_VERSION, targetGnpAddress)));
-            return firmwareVersion;
+            return FirmwareVersion.From(new Version(await gnpDevice.GetStringPropertyAsync(IDENTSubcommand.TUNES_PACK_VERSION, targetGnpAddress)));
         }
 
         public static Task FirmwareUpdateOverDfuAsync(this IGnpDevice gnpDevice)
@@ -109,16 +103,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         public static async Task<RegionId> GetTunePackRegionAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
             var result = await gnpDevice.ReadAsync(IDENTSubcommand.TUNES_PACK_REGION, targetGnpAddress);
-            var regionId = new RegionId(result[0]);
-            return regionId;
+            return new RegionId(result[0]);
         }
 
         public static async Task<RegionId> GetLanguagePackRegionAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
             // As with the other reads, the null default falls back to the primary address.
             var result = await gnpDevice.ReadAsync(IDENTSubcommand.LANGUAGE_PACK_REGION, targetGnpAddress);
-            var regionId = new RegionId(result[0]);
-            return regionId;
+            return new RegionId(result[0]);
         }
 
         public static async Task<LanguageId> GetLanguageCodeAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
@@ -132,8 +124,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         public static async Task<LanguageId> GetTunesLanguageCodeAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)
         {
             var result = await gnpDevice.ReadAsync(CONFIGSubcommand.CURRENT_TUNES_LANGUAGE, targetGnpAddress);
-            var languageId = new LanguageId(result[0] + (result[1] * 256));
-            return languageId;
+            return new LanguageId(result[0] + (result[1] * 256));
         }
 
         public static async Task<bool> IsHeadsetDockedAsync(this IGnpDevice gnpDevice, Address targetGnpAddress = null)

@@ -571,8 +571,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.CsrOta
             // so another device in normal mode is not taken instead.
             targetDevice = await rebootAwaiter.WaitForDeviceInNormalModeAsync(async d =>
             {
-                var result = (productId == d.ProductId) && (serialNumber == await d.GetSerialNumberAsync(gnpAddress));
-                return result;
+                return (productId == d.ProductId) && (serialNumber == await d.GetSerialNumberAsync(gnpAddress));
             }, TimeSpan.FromSeconds(120), default(System.Threading.CancellationToken));
         }
 

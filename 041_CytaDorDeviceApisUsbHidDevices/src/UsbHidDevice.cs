@@ -28,8 +28,7 @@ namespace CytaDor.DeviceApis.UsbHidDevices
                 deviceInfo.TopLevelCollections
                     .Select(devIfInfo =>
                     {
-                        var topLevelCollection = new TopLevelCollection(logger, devIfInfo);
-                        return topLevelCollection;
+                        return new TopLevelCollection(logger, devIfInfo);
                     }));
         }
 

@@ -86,8 +86,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.BulkUsb.StageControl
             {
                 var fwuState = p[0];
                 logger.LogDebug($"FWU_STATE -> {p}");
-                var status = fwuState == 16;
-                return status;
+                return fwuState == 16;
             });
         }
     }

@@ -16,8 +16,7 @@ namespace CydaZo.View.Preconditions
                 { "Exit Code", e => e },
                 { "Description", e => GetExitCodeDescription(e) }
             };
-            var statusTable = TablePrinter.PrintTable(statusView.ExitCodes, columns);
-            return statusTable;
+            return TablePrinter.PrintTable(statusView.ExitCodes, columns);
         }
 
         /// <summary>
