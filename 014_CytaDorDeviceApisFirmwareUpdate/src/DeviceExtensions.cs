@@ -29,7 +29,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>The DFU PID.</returns>
         public static ProductId GetDfuPid(this IDevice device, Address address)
         {
-            var readPacket = device.SendGnpReadPacket(address, (Subcommand)IDENTSubcommand.DFU_PID);
+            var readPacket = device.SendGnpReadPacket(address, IDENTSubcommand.DFU_PID);
             // Little-endian 16-bit value, low byte first. Bytes 0x34, 0x12 give 0x1234. The reply
             // needs at least two bytes.
             var pid = readPacket[0] + 256 * readPacket[1];
@@ -46,7 +46,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         {
             // Each reply byte becomes one protocol ID with no check against defined members. An
             // empty reply gives an empty array.
-            return device.SendGnpReadPacket(address, (Subcommand)IDENTSubcommand.FWU_PROTOCOL).Select(id => (FirmwareUpdateProtocolId)id).ToArray();
+            return device.SendGnpReadPacket(address, IDENTSubcommand.FWU_PROTOCOL).Select(id => (FirmwareUpdateProtocolId)id).ToArray();
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>The name of the device.</returns>
         public static string GetGnpName(this IDevice device, Address address)
         {
-            var readPacket = device.SendGnpReadPacket(address, (Subcommand)IDENTSubcommand.NAME);
+            var readPacket = device.SendGnpReadPacket(address, IDENTSubcommand.NAME);
             // The name is decoded as UTF-8 and ends at the first null byte.
             var stringData = Utf8String.From(readPacket, StringProperties.NullTerminated);
             return stringData.Value;
@@ -112,7 +112,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>A <see cref="bool"/> indicating whether or not the device is currently busy.</returns>
         public static bool IsBusy(this IDevice device, Address address)
         {
-            var usbState = device.SendGnpReadPacket(address, (Subcommand)STATUSSubcommand.USB_STATE);
+            var usbState = device.SendGnpReadPacket(address, STATUSSubcommand.USB_STATE);
             // Only bit 2 (mask 4) of the first USB_STATE byte marks busy; other bits are ignored.
             // 0x05 is busy, 0x03 is not.
             return (usbState[0] & 4) != 0;
@@ -133,7 +133,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>The PID of the device at <paramref name="address"/>.</returns>
         public static ProductId GetProductId(this IDevice device, Address address)
         {
-            var readPacket = device.SendGnpReadPacket(address, (Subcommand)IDENTSubcommand.PID);
+            var readPacket = device.SendGnpReadPacket(address, IDENTSubcommand.PID);
             // Same little-endian decoding as GetDfuPid. Bytes 0x34, 0x12 give PID 0x1234.
             var pid = readPacket[0] + 256 * readPacket[1];
             return new ProductId(pid);
@@ -154,7 +154,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>The firmware version running on the device at the given <paramref name="address"/>.</returns>
         public static FirmwareVersion GetFirmwareVersion(this IDevice device, Address address)
         {
-            var readPacket = device.SendGnpReadPacket(address, (Subcommand)IDENTSubcommand.VERSION);
+            var readPacket = device.SendGnpReadPacket(address, IDENTSubcommand.VERSION);
             // The version is read as ASCII and ends at the first null byte. FirmwareVersion.Parse
             // then decides which formats are accepted.
             var stringData = AsciiString.From(readPacket, StringProperties.NullTerminated);
@@ -176,7 +176,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>The version requirements of the device at the given address.</returns>
         public static VersionRequirement GetVersionRequirement(this IDevice device, Address address)
         {
-            var readPacket = device.SendGnpReadPacket(address, (Subcommand)IDENTSubcommand.VERSION_REQ);
+            var readPacket = device.SendGnpReadPacket(address, IDENTSubcommand.VERSION_REQ);
 
             // Major and minor are one byte each, so each ranges 0 to 255. Bytes 2, 5 give
             // requirement 2.5. The reply needs at least two bytes.
@@ -200,7 +200,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// <returns>The value returned by the device.</returns>
         public static bool IsCameraBusy(this IDevice device, Address address)
         {
-            var readPacket = device.SendGnpReadPacket(address, (Subcommand)VIDEOSubcommand.CAMERA_STATUS);
+            var readPacket = device.SendGnpReadPacket(address, VIDEOSubcommand.CAMERA_STATUS);
             var value = readPacket[0];
             // Values outside CameraStatus count as not busy, so only 1, 2 or 3 report busy.
             // Enum.IsDefined needs a value of the enum's underlying type (byte) and throws for

@@ -181,7 +181,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         private static async Task<string> GetStringPropertyAsync(this IGnpDevice gnpDevice, Subcommand subcommand, Address gnpAddress)
         {
             var data = await gnpDevice.ReadAsync(subcommand, gnpAddress);
-            return ((StringData)AsciiString.From(data, StringProperties.NullTerminated)).Value;
+            return AsciiString.From(data, StringProperties.NullTerminated).Value;
         }
 
         private static Task<PacketData> ReadAsync(this IGnpDevice gnpDevice, Subcommand subcommand, Address gnpAddress)

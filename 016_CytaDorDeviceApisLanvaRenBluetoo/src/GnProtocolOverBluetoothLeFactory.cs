@@ -25,7 +25,7 @@ namespace CytaDor.DeviceApis.LanvaRen.Bluetooth.Le.Uwp
         {
             // The device object is disposed on return, while the service obtained from it stays in
             // use by the returned connection.
-            using (var bleDevice = await BluetoothLEDevice.FromIdAsync(((BluetoothLeDeviceId)device.Id).Value!))
+            using (var bleDevice = await BluetoothLEDevice.FromIdAsync(device.Id.Value!))
             {
                 var gnpService = await GetGnpService(bleDevice);
                 // Shared mode lets other clients use the same service; the open status is not

@@ -24,8 +24,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile.Tasks
         {
             // The camera check runs first, and the general busy check runs only when the camera is
             // free.
-            var busy = await ((IGnpDevice)device).IsCameraBusyAsync(gnpAddress);
-            if (!busy) busy = await ((IGnpDevice)device).IsBusyAsync(gnpAddress);
+            var busy = await device.IsCameraBusyAsync(gnpAddress);
+            if (!busy) busy = await device.IsBusyAsync(gnpAddress);
             if (busy)
             {
                 throw new DeviceBusyException();

@@ -66,7 +66,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile.Tasks
         /// </summary>
         async Task<bool> RequestReboot (IGnProtocol gnpDevice)
         {
-            var getConfigModePacket = GnpPacket.CreateReadPacket((Subcommand)DEVICESubcommand.GET_CONFIG_MODE_PERMISSION, gnpAddress);
+            var getConfigModePacket = GnpPacket.CreateReadPacket(DEVICESubcommand.GET_CONFIG_MODE_PERMISSION, gnpAddress);
             var getConfigModeResult = await (gnpDevice.SendGnProtocolPacketAndWaitForResponseAsync(getConfigModePacket));
             // Only a first data byte of exactly 1 counts as permission; any other value aborts the
             // reboot.
@@ -75,7 +75,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile.Tasks
 
             // END_CONFIG_MODE is sent only after permission was granted, as the unit's boot out of
             // DFU mode follows from it.
-            var endConfigModePacket = GnpPacket.CreateWritePacket((Subcommand)DEVICESubcommand.END_CONFIG_MODE, gnpAddress);
+            var endConfigModePacket = GnpPacket.CreateWritePacket(DEVICESubcommand.END_CONFIG_MODE, gnpAddress);
             await (gnpDevice.SendGnProtocolPacketAndWaitForResponseAsync(endConfigModePacket));
             return true;
         }

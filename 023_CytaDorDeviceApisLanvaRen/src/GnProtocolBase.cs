@@ -158,7 +158,7 @@ namespace CytaDor.DeviceApis.LanvaRen
                 GnProtocolReplyPacketReceived?.Invoke(this, 
                     new GnProtocolPacketInputEventArgs(packet));
             }
-            else if ((byte)packet.Type == (byte)PacketType.Event)
+            else if (packet.Type == (byte)PacketType.Event)
             {
                 GnProtocolEventPacketReceived?.Invoke(this, 
                     new GnProtocolPacketInputEventArgs(packet));

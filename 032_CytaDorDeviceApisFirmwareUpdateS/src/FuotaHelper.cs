@@ -24,7 +24,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
             // The cast throws InvalidCastException when the device does not implement IGnpDevice.
             var gnpDongle = (IGnpDevice)fuotaDongle;
             var result = await gnpDongle.ReadAsync(
-                gnpDongle.PrimaryGnpAddress, (Subcommand)DEVICESubcommand.GET_FUOTA_MODE_PERMISSION, PacketData.Empty, fifteenSec);
+                gnpDongle.PrimaryGnpAddress, DEVICESubcommand.GET_FUOTA_MODE_PERMISSION, PacketData.Empty, fifteenSec);
 
             if (result[0] != FUOTA_MODE_ENABLED)
                 throw new Exception("FUOTA mode permission request was rejected");
@@ -39,7 +39,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
             var tenSec = TimeSpan.FromMilliseconds(10000);
             var gnpDongle = (IGnpDevice)fuotaDongle;
             await gnpDongle.WriteAsync(
-                gnpDongle.PrimaryGnpAddress, (Subcommand)DEVICESubcommand.END_FUOTA_MODE, PacketData.Empty, tenSec);
+                gnpDongle.PrimaryGnpAddress, DEVICESubcommand.END_FUOTA_MODE, PacketData.Empty, tenSec);
         }
     }
 }

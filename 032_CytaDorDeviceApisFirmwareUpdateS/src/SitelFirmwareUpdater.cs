@@ -1805,7 +1805,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
                         gnpHandler.GnProtocolEventPacketReceived += this.OnGnProtocolEventPacketReceived;
 
                         /* Attach the HEADSET system slave */
-                        GnpPacket gnprequest = GnpPacket.CreateEventPacket((Subcommand)DEVICESubcommand.ATTACH_EVENT, Address.BASE,
+                        GnpPacket gnprequest = GnpPacket.CreateEventPacket(DEVICESubcommand.ATTACH_EVENT, Address.BASE,
                         new Raw(new byte[2] { 5, 0 }));
 
                         // The timeout is armed before sending, so a lost response still ends the
@@ -1860,7 +1860,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
                             }
                         }
                     }
-                    else if (args.Packet.Command == Command.DEVICE && attachReceived == false && args.Packet.Subcommand == (Subcommand)DEVICESubcommand.ATTACH_EVENT)
+                    else if (args.Packet.Command == Command.DEVICE && attachReceived == false && args.Packet.Subcommand == DEVICESubcommand.ATTACH_EVENT)
                     {
                         /* Ignore unless we got an attach response with index = GNP_IDENT_TYPE_DESKSTAND (2) and status = ONLINE (3) */
                         if (args.Packet.Data[0] == GNP_IDENT_TYPE_DESKSTAND && args.Packet.Data[1] == 3)
@@ -1873,7 +1873,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
                             // Read STATUS_ATTACHED_DEVICES
                             logger.LogDebug("Controller detected after boot normal");
 
-                            GnpPacket gnprequest = GnpPacket.CreateWritePacket((Subcommand)DFUSubcommand.ATTACHED_DEVICES, Address.BASE);
+                            GnpPacket gnprequest = GnpPacket.CreateWritePacket(DFUSubcommand.ATTACHED_DEVICES, Address.BASE);
                             await gnpHandler.SendGnProtocolPacketAndWaitForResponseAsync(gnprequest);
                             /* Remain in this state and wait for 120 seconds for UPDATING to be reported */
                             this.secondaryImageUpdateCompletedTimeoutTimer.Change(120000, -1);

@@ -46,8 +46,8 @@ namespace CytaDor.DeviceApis.UsbHidDevices {
 
             // Take drops the unused trailing slots, so only the usages reported as on are
             // returned.
-            return usages.Take(usageLength).Select(usage => Usage.Get((int) usage.usagePage,
-                (int) usage.usage)).ToArray();
+            return usages.Take(usageLength).Select(usage => Usage.Get(usage.usagePage,
+                usage.usage)).ToArray();
         }
 
         /// <summary>

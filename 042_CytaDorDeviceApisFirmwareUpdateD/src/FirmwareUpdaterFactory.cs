@@ -133,7 +133,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
                     break;
 
                 case FirmwareUpdateProtocolId.BulkUsb:
-                    iFwu = new BulkUsbFirmwareUpdater(logger, firmwareFilename, (IFwuGnpDevice)targetDevice, new BulkUsbConfiguration(deviceRebootAwaiter));
+                    iFwu = new BulkUsbFirmwareUpdater(logger, firmwareFilename, targetDevice, new BulkUsbConfiguration(deviceRebootAwaiter));
                     break;
 
                 default:

@@ -152,7 +152,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
             {
                 // Support is checked against the update-mode product ID, while flashing and
                 // bootloader selection use the normal-mode ID.
-                if (!this.BuildVectorInfo.IsUsbPidSupported(((IFwuDevice)this.device).FirmwareUpdateModeProductId))
+                if (!this.BuildVectorInfo.IsUsbPidSupported(this.device.FirmwareUpdateModeProductId))
                 {
                     preconditionStatus = PreconditionStatusCode.NoFirmwareImageAvailableForDevice;
                     return;
@@ -197,7 +197,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                 this.mxUvcFwUpdateApi.SetProgressHandler(this.MxUvcFwUpdateApiOnProgress);
                 // The version is read from the device again here rather than taken from
                 // InitializeAsync, and it decides whether the bootloader goes first.
-                var firstFile = this.GetNextBinary(this.state, ((IFwuDevice)this.device).NormalModeProductId, await this.device.GetFirmwareVersionAsync());
+                var firstFile = this.GetNextBinary(this.state, this.device.NormalModeProductId, await this.device.GetFirmwareVersionAsync());
                 UpdateSingleBinary(firstFile);
             }
             catch (Exception)
@@ -292,7 +292,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                                 // bootloader state GetNextBinary ignores that argument anyway.
                                 if (this.state == FwUpdateStates.BootloaderImageUpdateInProgress)
                                 {
-                                    var fw = this.GetNextBinary(this.state, ((IFwuDevice)this.device).NormalModeProductId, this.DeviceFirmwareVersion);
+                                    var fw = this.GetNextBinary(this.state, this.device.NormalModeProductId, this.DeviceFirmwareVersion);
                                     UpdateSingleBinary(fw);
                                 }
                                 else
@@ -432,7 +432,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
             {
                 try
                 {
-                    if (!mxUvcFwUpdateApi.UpdateFirmware(((IFwuDevice)device).NormalModeProductId.Value, device.DeviceInstanceId.SerialNumber.Value, firmwareFile.Filename, 
+                    if (!mxUvcFwUpdateApi.UpdateFirmware(device.NormalModeProductId.Value, device.DeviceInstanceId.SerialNumber.Value, firmwareFile.Filename, 
                         firmwareFile.ContentId != ContentID.CID_BOOTLOADER ? FirmwareImageType.MainImage : FirmwareImageType.BootloaderImage))
                     {
                         // UpdateFirmware returns false after it has reported Failed to the
@@ -474,7 +474,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.MxUvc
                 // progress queue thread for that time.
                 Thread.Sleep(1000);
                 logger.LogDebug("Sending reboot command");
-                await ((IGnpDevice)device).WriteAsync(((IGnpDevice)device).PrimaryGnpAddress, DEVICESubcommand.END_CONFIG_MODE);
+                await device.WriteAsync(device.PrimaryGnpAddress, DEVICESubcommand.END_CONFIG_MODE);
                 // The reboot stage is entered only after the write succeeds, which arms the
                 // 30-second completion timer.
                 ChangeState(FwUpdateStates.Rebooting, REBOOTING_TIMEOUT);

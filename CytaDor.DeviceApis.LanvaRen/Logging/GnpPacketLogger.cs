@@ -18,7 +18,7 @@ namespace CytaDor.DeviceApis.LanvaRen.Logging
         {
             var filename = Registry.GetValue(LogFileRegistryKey, LogFileRegistryValue, "") as string;
             return string.IsNullOrEmpty(filename)
-                ? (IGnpPacketLogger)new NoPacketLogger()
+                ? new NoPacketLogger()
                 : new FilePacketLogger(filename);
         }
 

@@ -66,7 +66,7 @@ namespace CydaZo.FirmwareUpdate
             {
                 if (disposing)
                 {
-                    ((IDisposable)reachFwUpdater).Dispose();
+                    reachFwUpdater.Dispose();
                 }
 
                 disposedValue = true;

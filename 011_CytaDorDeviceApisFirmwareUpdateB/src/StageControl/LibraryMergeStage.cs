@@ -82,7 +82,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.BulkUsb.StageControl
         {
             // Only a state byte equal to 16 completes this handle. Other FWU_STATE packets are
             // logged and ignored.
-            return this.fwuGnpDevice.CreateEventWaitHandle((Subcommand)STATUSSubcommand.FWU_STATE, p =>
+            return this.fwuGnpDevice.CreateEventWaitHandle(STATUSSubcommand.FWU_STATE, p =>
             {
                 var fwuState = p[0];
                 logger.LogDebug($"FWU_STATE -> {p}");

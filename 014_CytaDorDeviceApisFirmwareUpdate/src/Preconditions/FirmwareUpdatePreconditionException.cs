@@ -80,9 +80,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Preconditions
         }
 
         /// <summary>
-        /// The product id value is cast to int so the message prints it in decimal.
+        /// The product id value is an int, so the message prints it in decimal.
         /// </summary>
-        public TargetMismatchException(ProductId targetDevicePid) : this((int) targetDevicePid.Value)
+        public TargetMismatchException(ProductId targetDevicePid) : this(targetDevicePid.Value)
         {
         }
     }

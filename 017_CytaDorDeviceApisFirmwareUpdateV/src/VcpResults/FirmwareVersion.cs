@@ -98,7 +98,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.VS3K.VcpResults
             {
                 // The unchecked block lets the multiply-and-add wrap on overflow instead of
                 // throwing.
-                return (int)((((((((((17 * 23 + this.ProductNumber.GetHashCode()) * 23 + this.Major.GetHashCode()) * 23 + this.Minor.GetHashCode()) * 23 + this.Patch.GetHashCode()) * 23 + this.ProductId.GetHashCode()) * 23 + this.BuildId.GetHashCode()) * 23 + this.Platform.GetHashCode()) * 23 + this.ImageType.GetHashCode()) * 23 + this.VersionType.GetHashCode()) * 23 + this.Revision.GetHashCode());
+                return (((((((((17 * 23 + this.ProductNumber.GetHashCode()) * 23 + this.Major.GetHashCode()) * 23 + this.Minor.GetHashCode()) * 23 + this.Patch.GetHashCode()) * 23 + this.ProductId.GetHashCode()) * 23 + this.BuildId.GetHashCode()) * 23 + this.Platform.GetHashCode()) * 23 + this.ImageType.GetHashCode()) * 23 + this.VersionType.GetHashCode()) * 23 + this.Revision.GetHashCode();
             }
         }
 
@@ -276,8 +276,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.VS3K.VcpResults
             {
                 ProductNumber = combinedProductNumber,
                 ProductId = combinedProductNumber,
-                Major = (byte)major,
-                Minor = (byte)minor,
+                Major = major,
+                Minor = minor,
                 Patch = patch,
                 BuildId = buildId,
                 Platform = platform,

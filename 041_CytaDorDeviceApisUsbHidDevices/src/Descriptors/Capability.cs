@@ -17,14 +17,14 @@ namespace CytaDor.DeviceApis.UsbHidDevices.Descriptors
         /// Only the NotRange usage is read, so each value capability maps to one usage.
         /// </summary>
         internal static Capability From(NativeMethods.HIDP_VALUE_CAPS valueCaps) =>
-            new Capability(new ReportId(valueCaps.ReportID), Usage.Get((int) valueCaps.UsagePage, (int) valueCaps.NotRange.Usage), valueCaps.IsAbsolute, valueCaps.ReportCount, new DataSize(valueCaps.BitSize));
+            new Capability(new ReportId(valueCaps.ReportID), Usage.Get(valueCaps.UsagePage, valueCaps.NotRange.Usage), valueCaps.IsAbsolute, valueCaps.ReportCount, new DataSize(valueCaps.BitSize));
 
         /// <summary>
         /// Each button capability is taken as a single one-bit field, so it always counts as a
         /// switch.
         /// </summary>
         internal static Capability From(NativeMethods.HIDP_BUTTON_CAPS buttonCaps) =>
-            new Capability(new ReportId(buttonCaps.ReportID), Usage.Get((int) buttonCaps.UsagePage, (int) buttonCaps.NotRange.Usage), buttonCaps.IsAbsolute, 1, DataSize.OneBit);
+            new Capability(new ReportId(buttonCaps.ReportID), Usage.Get(buttonCaps.UsagePage, buttonCaps.NotRange.Usage), buttonCaps.IsAbsolute, 1, DataSize.OneBit);
 
         public ReportId ReportId { get; }
 

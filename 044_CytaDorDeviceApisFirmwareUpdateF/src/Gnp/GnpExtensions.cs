@@ -11,7 +11,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Gnp
         {
             var packet = await gnp.Read(IDENTSubcommand.DFU_PID, address);
             // Little-endian 16-bit value: bytes 0x41 and 0x40 give 0x40 * 256 + 0x41 = 0x4041.
-            return new ProductId((int)(packet[0] + 256 * packet[1]));
+            return new ProductId(packet[0] + 256 * packet[1]);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Gnp
             var response = await gnProtocol.SendGnProtocolPacketAndWaitForResponseAsync(request);
 
             // The reply payload is read as ASCII text ending in a null terminator.
-            return ((StringData)AsciiString.From(response.Data, StringProperties.IncludesTrailingNullTermination)).Value;
+            return AsciiString.From(response.Data, StringProperties.IncludesTrailingNullTermination).Value;
         }
     }
 }

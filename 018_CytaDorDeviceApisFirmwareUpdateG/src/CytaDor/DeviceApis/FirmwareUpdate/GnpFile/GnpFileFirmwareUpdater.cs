@@ -62,9 +62,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.GnpFile
 
             // These casts throw InvalidCastException when the device does not implement IGnpDevice
             // and IFwuDevice; there is no precondition status for that case.
-            primaryGnpAddress = ((IGnpDevice)device).PrimaryGnpAddress;
-            normalModePid = ((IFwuDevice)device).NormalModeProductId;
-            fwUpdateModePid = ((IFwuDevice)device).FirmwareUpdateModeProductId;
+            primaryGnpAddress = device.PrimaryGnpAddress;
+            normalModePid = device.NormalModeProductId;
+            fwUpdateModePid = device.FirmwareUpdateModeProductId;
 
             // A failed precondition returns early and leaves BuildVectorInfo, binaryFile and
             // FirmwareFileVersion unset, so an update must not be started unless the status is Ok.

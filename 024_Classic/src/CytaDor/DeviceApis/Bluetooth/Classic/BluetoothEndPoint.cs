@@ -84,7 +84,7 @@ namespace CytaDor.DeviceApis.Bluetooth.Classic
             {
                 // The address is written in reverse byte order: Bytes[5] lands at offset 2 and
                 // Bytes[0] at offset 7.
-                address[i + 2] = (byte)Address.Bytes[5 - i];
+                address[i + 2] = Address.Bytes[5 - i];
             }
 
             // An empty GUID leaves bytes 10-25 zero.
