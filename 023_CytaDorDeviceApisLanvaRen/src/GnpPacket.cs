@@ -94,7 +94,7 @@ namespace CytaDor.DeviceApis.LanvaRen
             var packetType = (PacketType)(byte)(bytes[3] & 0xC0);
             var length = (bytes[3] & 0x3F);
             var command = Command.Get(bytes[4]);
-            byte headerSize = 6;
+            byte headerSize = DefaultHeaderSize;
             Subcommand subcommand = new EmptySubcommand(command);
             // The subcommand byte is read only for non-ACK commands whose length exceeds 5.
             // Otherwise the header is 5 bytes and the subcommand stays empty.
