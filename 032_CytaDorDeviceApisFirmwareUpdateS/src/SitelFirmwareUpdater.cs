@@ -1814,9 +1814,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
 
                         await gnpHandler.SendGnProtocolPacketAsync(gnprequest);
                     }
-                    catch (Exception e1)
+                    catch (Exception ex)
                     {
-                        logger.LogError(e1, "Failed to communicate with device after boot normal.");
+                        logger.LogError(ex, "Failed to communicate with device after boot normal.");
                         ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.UPDATED, true, "Failed to communicate with device after boot normal");
                     }
                 }
@@ -1880,9 +1880,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
                         }
                     }
                 }
-                catch (Exception e1)
+                catch (Exception ex)
                 {
-                    logger.LogError(e1, "Failed to communicate with device after boot normal.");
+                    logger.LogError(ex, "Failed to communicate with device after boot normal.");
                     ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.INTERNAL_PROBLEM, true, "Controller update failed");
                     EnterStateAsync(State.FAILED);
                 }

@@ -402,8 +402,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
 						// With 3 targets, overallProgress 33 and percent 60, this gives 33 + 60 /
 						// 3 = 53. Math.Max keeps the reported value from going backwards when a
 						// phase restarts at a low percent.
-						int percentCompleted2 = (lastProgressPercent = Math.Max(lastProgressPercent, overallProgress + percent / totalDownloads));
-						this.ProgressChanged(percentCompleted2, FirmwareUpdateProgressStatus.PerformingUpdate, updateEnded: false, "Checking " + currentTargetName);
+						int percentCompleted = (lastProgressPercent = Math.Max(lastProgressPercent, overallProgress + percent / totalDownloads));
+						this.ProgressChanged(percentCompleted, FirmwareUpdateProgressStatus.PerformingUpdate, updateEnded: false, "Checking " + currentTargetName);
 					}
 					// Either CHECKING or VERIFYING reaching 100 counts as the current target being
 					// finished and pops the next one.
@@ -427,8 +427,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Sitel
 					}
 					if (this.ProgressChanged != null)
 					{
-						int percentCompleted3 = (lastProgressPercent = Math.Max(lastProgressPercent, overallProgress + percent / totalDownloads));
-						this.ProgressChanged(percentCompleted3, FirmwareUpdateProgressStatus.PerformingUpdate, updateEnded: false, "Writing " + currentTargetName);
+						int percentCompleted = (lastProgressPercent = Math.Max(lastProgressPercent, overallProgress + percent / totalDownloads));
+						this.ProgressChanged(percentCompleted, FirmwareUpdateProgressStatus.PerformingUpdate, updateEnded: false, "Writing " + currentTargetName);
 					}
 					break;
 				case Status.HID_FWU_VERIFYING:
