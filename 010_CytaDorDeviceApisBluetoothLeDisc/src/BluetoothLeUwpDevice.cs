@@ -15,13 +15,13 @@ namespace CytaDor.DeviceApis.Bluetooth.Le.Discovery.Uwp
     /// </summary>
     internal class BluetoothLeUwpDevice : BluetoothLeDevice
     {
-        private BluetoothLEDevice belwDev;
+        private BluetoothLEDevice bluetoothLeDevice;
         private ILogger logger;
 
         public BluetoothLeUwpDevice(BluetoothLeDeviceId id, BluetoothLEDevice device, BluetoothAddress address, string name, DeviceInformationServiceInfo deviceInformation, ILogger logger)
             : base(id, address, name, deviceInformation.VendorId, deviceInformation.ProductId, deviceInformation.FirmwareVersion)
         {
-            belwDev = device;
+            bluetoothLeDevice = device;
             this.logger = logger ?? NullLogger.Instance;
         }
 
@@ -29,7 +29,7 @@ namespace CytaDor.DeviceApis.Bluetooth.Le.Discovery.Uwp
         {
             // Uncached mode queries the device itself rather than using stored service data.
             GattDeviceServicesResult result =
-                await belwDev.GetGattServicesForUuidAsync(serviceId.Value, BluetoothCacheMode.Uncached);
+                await bluetoothLeDevice.GetGattServicesForUuidAsync(serviceId.Value, BluetoothCacheMode.Uncached);
 
             // A failed query and a missing service both give None; when several services match,
             // only the first is used.
@@ -42,7 +42,7 @@ namespace CytaDor.DeviceApis.Bluetooth.Le.Discovery.Uwp
 
         protected override void Dispose(bool disposing)
         {
-            belwDev?.Dispose();
+            bluetoothLeDevice?.Dispose();
             base.Dispose(disposing);
         }
     }
