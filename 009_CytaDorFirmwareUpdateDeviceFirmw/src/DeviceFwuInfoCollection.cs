@@ -20,12 +20,12 @@ namespace CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo
             this.devices = devices.ToArray();
         }
 
-        public IDeviceFwuInfoRepository MergeWith(IDeviceFwuInfoRepository other, global::System.Version firwmareUpdaterVersion)
+        public IDeviceFwuInfoRepository MergeWith(IDeviceFwuInfoRepository other, global::System.Version firmwareUpdaterVersion)
         {
             // Drops entries whose minimum updater version is above the given one before merging. A
             // device with no minimum keeps its null, and Version.CompareTo treats any version as
             // greater than null, so it always passes.
-            return this.MergeWith(new DeviceFwuInfoCollection(other.Where(d => firwmareUpdaterVersion.CompareTo(d.MinFwuAppVersion) >= 0)));
+            return this.MergeWith(new DeviceFwuInfoCollection(other.Where(d => firmwareUpdaterVersion.CompareTo(d.MinFwuAppVersion) >= 0)));
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo
         /// <summary>
         /// Merges only entries of other whose minimum version is at most the given updater version.
         /// </summary>
-        IDeviceFwuInfoRepository MergeWith(IDeviceFwuInfoRepository other, global::System.Version firwmareUpdaterVersion);
+        IDeviceFwuInfoRepository MergeWith(IDeviceFwuInfoRepository other, global::System.Version firmwareUpdaterVersion);
 
         IDeviceFwuInfoRepository MergeWith(IDeviceFwuInfoRepository other);
 
