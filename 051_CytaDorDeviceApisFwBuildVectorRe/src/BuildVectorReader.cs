@@ -345,7 +345,7 @@ public static class BuildVectorReader
 		{
 			// Region id and name are required; a missing one throws, and a duplicate id throws on
 			// Add.
-			RegionInfo ri = new RegionInfo
+			RegionInfo regionInfo = new RegionInfo
 			{
 				Languages = new List<Tuple<int, string>>(),
 				Id = int.Parse(regionNode.Attributes["id"].Value),
@@ -360,12 +360,12 @@ public static class BuildVectorReader
 					// The first two characters are dropped as a 0x prefix; a failed parse leaves
 					// the id 0.
 					int.TryParse(languageNode.Attributes["id"].Value.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out identifier);
-					ri.Languages!.Add(new Tuple<int, string>(identifier, languageNode.InnerText));
+					regionInfo.Languages!.Add(new Tuple<int, string>(identifier, languageNode.InnerText));
 				}
 			}
 			// The matching file is the first for the collection target and region id, or null.
-			ri.FileInfo = firmwareFiles.FirstOrDefault((FirmwareFile f) => f.Target.Id == regionCollection.TargetId && f.RegionId?.Value == ri.Id);
-			regionCollection.Regions.Add(ri.Id, ri);
+			regionInfo.FileInfo = firmwareFiles.FirstOrDefault((FirmwareFile f) => f.Target.Id == regionCollection.TargetId && f.RegionId?.Value == regionInfo.Id);
+			regionCollection.Regions.Add(regionInfo.Id, regionInfo);
 		}
 		return new RegionCollection(regionCollection);
 	}

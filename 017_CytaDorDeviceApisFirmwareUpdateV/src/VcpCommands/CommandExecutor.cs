@@ -167,9 +167,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.VS3K.VcpCommands
                             // Process exited between timeout and kill attempt.
                             stdErr.AppendLine("Timed out process exited before termination could be requested.");
                         }
-                        catch (Win32Exception podEx)
+                        catch (Win32Exception ex)
                         {
-                            stdErr.AppendLine($"Failed to terminate timed out process: {podEx.Message}");
+                            stdErr.AppendLine($"Failed to terminate timed out process: {ex.Message}");
                         }
 
                         // A timeout is reported as exit code -1 with a timeout message; errors
