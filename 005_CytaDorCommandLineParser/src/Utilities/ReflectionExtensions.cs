@@ -15,7 +15,7 @@ namespace CytaDor.CommandLineParser.Utilities
         /// Walks the base-class chain comparing open generic definitions; interfaces are not
         /// checked and object is never reached.
         /// </summary>
-        public static bool InheritsFromGenetic(this Type input, Type generic)
+        public static bool InheritsFromGeneric(this Type input, Type generic)
         {
             for (; input != null && input != typeof(object); input = input.BaseType)
             {
