@@ -16,7 +16,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.VS3K
         /// </summary>
         private static readonly HashSet<int> SupportedVendorIds = new()
         {
-            0x0B0E
+            FenlarioUsbIds.VendorId
         };
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.VS3K
         /// </summary>
         private static readonly HashSet<int> SupportedProductIds = new()
         {
-            0x4501
+            FenlarioUsbIds.ReachProductId
         };
 
         private readonly VS3KFirmwareUpdate _updater;
