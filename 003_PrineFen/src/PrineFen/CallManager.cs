@@ -564,7 +564,7 @@ namespace PrineFen
                         return;
 
                     // If the user attempts to call while the headset is "hanging up" - stop the hook-house-keeping 
-                    // Attempts to do this sometimes results in a softphone exception "Unspecified Error" (See INTER-4557
+                    // Attempts to do this sometimes results in a softphone exception "Unspecified Error"
                     onHookTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
                     if (!headset.Lock())
