@@ -1458,8 +1458,8 @@ namespace UsbHidTelephonyDevice
                     }
                     catch (GnpNackException ex2)
                     {
-                        if ((int)ex2.NackCode == 0xF6 ||
-                            (int)ex2.NackCode == 0xFF)
+                        if (ex2.NackCode == NackSubcommand.GNP_NACK_UNKNOWN_CMD ||
+                            ex2.NackCode == NackSubcommand.GNP_NACK_UNKNOWN_SUB_CMD)
                         {
                             isBatteryStatusSupported = false;
                         }
@@ -1468,8 +1468,8 @@ namespace UsbHidTelephonyDevice
                     // only when the second try neither succeeded nor gave a decisive code.
                     if (!isBatteryStatusSupported.HasValue)
                     {
-                        if ((int)ex.NackCode == 0xF6 ||
-                            (int)ex.NackCode == 0xFF)
+                        if (ex.NackCode == NackSubcommand.GNP_NACK_UNKNOWN_CMD ||
+                            ex.NackCode == NackSubcommand.GNP_NACK_UNKNOWN_SUB_CMD)
                         {
                             isBatteryStatusSupported = false;
                         }
@@ -1520,16 +1520,16 @@ namespace UsbHidTelephonyDevice
                     }
                     catch (GnpNackException ex2)
                     {
-                        if ((int)ex2.NackCode == 0xF6 ||
-                            (int)ex2.NackCode == 0xFF)
+                        if (ex2.NackCode == NackSubcommand.GNP_NACK_UNKNOWN_CMD ||
+                            ex2.NackCode == NackSubcommand.GNP_NACK_UNKNOWN_SUB_CMD)
                         {
                             isSetBusylightSupported = false;
                         }
                     }
                     if (!isSetBusylightSupported.HasValue)
                     {
-                        if ((int)ex.NackCode == 0xF6 ||
-                            (int)ex.NackCode == 0xFF)
+                        if (ex.NackCode == NackSubcommand.GNP_NACK_UNKNOWN_CMD ||
+                            ex.NackCode == NackSubcommand.GNP_NACK_UNKNOWN_SUB_CMD)
                         {
                             isSetBusylightSupported = false;
                         }
