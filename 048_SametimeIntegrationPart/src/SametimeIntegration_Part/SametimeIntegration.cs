@@ -47,7 +47,7 @@ namespace SametimeIntegration_Part
             this._softphoneInFocusGuid = Guid.Empty;
             // The part begins as not integrated, using the sync message for this softphone;
             // InitializeFailed sets the same state again.
-            this.SetCurrentIntegrationState(new IntegrationState(false, string.Format(Properties.Resources.SyncStateMessage, (object)this.SoftphoneName)));
+            this.SetCurrentIntegrationState(new IntegrationState(false, string.Format(Properties.Resources.SyncStateMessage, this.SoftphoneName)));
             this.RaisePropertyChanged(ObservableName.CurrentIntegrationState);
             // Installation is checked once here; IsSoftphoneInstalled never re-checks it later.
             this.SetSoftphoneInstalled(CheckSoftphoneSupport());
@@ -87,7 +87,7 @@ namespace SametimeIntegration_Part
         internal void UpdateIntegrationState(IntegrationState state)
         {
             // Raises no change notification when the new state equals the current one.
-            if (this.CurrentIntegrationState.Equals((object) state))
+            if (this.CurrentIntegrationState.Equals(state))
             {
                 return;
             }
@@ -98,14 +98,14 @@ namespace SametimeIntegration_Part
 
         public void UpdateCallControlDevice(string usbDevicePath, string deviceName)
         {
-            Logger.Write(string.Format("CallControlDevice changed to: {0}", (object)deviceName));
+            Logger.Write(string.Format("CallControlDevice changed to: {0}", deviceName));
             this.CallControlDevice = deviceName;
             this.RaisePropertyChanged(PropertyName.CallControlDevice);
         }
 
         public void UpdateAudioInputDevice(string deviceName)
         {
-            Logger.Write(string.Format("Audio input device changed to: {0}", (object)deviceName));
+            Logger.Write(string.Format("Audio input device changed to: {0}", deviceName));
             this.AudioInputDevice = deviceName;
             this.RaisePropertyChanged(ObservableName.AudioInputDevice);
         }
@@ -124,7 +124,7 @@ namespace SametimeIntegration_Part
             catch (Exception ex)
             {
                 // Only the message is logged; the exception is not rethrown to the host.
-                Logger.Write(string.Format("Sametime Part DeviceAdded exception: {0}", (object)ex.Message));
+                Logger.Write(string.Format("Sametime Part DeviceAdded exception: {0}", ex.Message));
             }
         }
 
@@ -403,7 +403,7 @@ namespace SametimeIntegration_Part
 
         private void InitializeFailed(Task initializeTask)
         {
-            this.UpdateIntegrationState(new IntegrationState(false, string.Format(Properties.Resources.SyncStateMessage, (object)this.SoftphoneName)));
+            this.UpdateIntegrationState(new IntegrationState(false, string.Format(Properties.Resources.SyncStateMessage, this.SoftphoneName)));
             this.SetIsStarted(false);
 
             // Returns after resetting state when no exception is present, so subscribers are not
