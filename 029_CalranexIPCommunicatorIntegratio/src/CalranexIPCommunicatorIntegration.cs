@@ -18,7 +18,7 @@ namespace CalranexIPCommunicatorIntegration_Part
 
 		private readonly object m_lock;
 		private bool m_fIsStarted;
-		private SharedSoftphoneInfoManager m_smf;
+		private SharedSoftphoneInfoManager m_sharedInfoManager;
 		private string m_sCallControlDevice;
 		private string m_sAudioInputDevice;
 		private string m_sAudioOutputDevice;
@@ -57,9 +57,9 @@ namespace CalranexIPCommunicatorIntegration_Part
 
 			try
 			{
-				m_smf = new SharedSoftphoneInfoManager();
-				m_smf.RegisterClient(Id);
-				m_smf.SharedInfoUpdated += OnSharedInfoUpdated;
+				m_sharedInfoManager = new SharedSoftphoneInfoManager();
+				m_sharedInfoManager.RegisterClient(Id);
+				m_sharedInfoManager.SharedInfoUpdated += OnSharedInfoUpdated;
 				// Called once by hand with null arguments so the state and device names reflect
 				// the shared memory at once, without waiting for the first update event.
 				OnSharedInfoUpdated(null, null);
@@ -84,10 +84,10 @@ namespace CalranexIPCommunicatorIntegration_Part
 
 			try
 			{
-				m_smf.SharedInfoUpdated -= OnSharedInfoUpdated;
-				m_smf.UnregisterClient();
-				m_smf.Dispose();
-				m_smf = null;
+				m_sharedInfoManager.SharedInfoUpdated -= OnSharedInfoUpdated;
+				m_sharedInfoManager.UnregisterClient();
+				m_sharedInfoManager.Dispose();
+				m_sharedInfoManager = null;
 			}
 			catch (Exception)
 			{
@@ -207,11 +207,11 @@ namespace CalranexIPCommunicatorIntegration_Part
 			set
 			{
 				m_softphoneInFocus = value;
-				if (m_smf != null)
+				if (m_sharedInfoManager != null)
 				{
 					// Keeps the shared focus flag in line with the host's choice; a selection made
-					// before Start is not pushed, because m_smf does not exist yet.
-					m_smf.IsInFocus = value == Id;
+					// before Start is not pushed, because m_sharedInfoManager does not exist yet.
+					m_sharedInfoManager.IsInFocus = value == Id;
 				}
 			}
 		}
@@ -241,24 +241,24 @@ namespace CalranexIPCommunicatorIntegration_Part
 			lock (m_lock)
 			{
 				Logger.Write(String.Format("Info. ReferenceCount: {0}, Connect: {1}, Reay: {2}",
-					m_smf.ReferenceCount, m_smf.IsSoftphoneConnected, m_smf.IsSoftphoneReady));
+					m_sharedInfoManager.ReferenceCount, m_sharedInfoManager.IsSoftphoneConnected, m_sharedInfoManager.IsSoftphoneReady));
 
 				// A reference count above 1 means at least one other client shares the memory
 				// besides this part, which registered itself in Start; with only this part
 				// registered, the state stays "not started".
-				if (m_smf.ReferenceCount > 1
-					&& m_smf.IsSoftphoneConnected)
+				if (m_sharedInfoManager.ReferenceCount > 1
+					&& m_sharedInfoManager.IsSoftphoneConnected)
 				{
-					SetIntegrationState(new IntegrationState(m_smf.IsSoftphoneReady, m_smf.IsSoftphoneReady
+					SetIntegrationState(new IntegrationState(m_sharedInfoManager.IsSoftphoneReady, m_sharedInfoManager.IsSoftphoneReady
 						? String.Empty : String.Format("{0} is not started", SoftphoneName)));
 
 					// Device names are copied only while the softphone is ready; otherwise the
 					// last known names stay in place.
 					if (CurrentIntegrationState.Connected)
 					{
-						CallControlDevice = m_smf.CallControlDeviceName;
-						AudioInputDevice = m_smf.AudioInputDeviceName;
-						AudioOutputDevice = m_smf.AudioOutputDeviceName;
+						CallControlDevice = m_sharedInfoManager.CallControlDeviceName;
+						AudioInputDevice = m_sharedInfoManager.AudioInputDeviceName;
+						AudioOutputDevice = m_sharedInfoManager.AudioOutputDeviceName;
 						Logger.Write("Call Control Device: " + CallControlDevice);
 					}
 				}
