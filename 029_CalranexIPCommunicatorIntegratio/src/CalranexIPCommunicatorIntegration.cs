@@ -279,10 +279,10 @@ namespace CalranexIPCommunicatorIntegration_Part
 
 			if (clsidKey != null)
 			{
-				var obj = clsidKey.GetValue("EnumeratorName");
-				if (obj != null)
+				var enumeratorNameValue = clsidKey.GetValue("EnumeratorName");
+				if (enumeratorNameValue != null)
 				{
-				    var sEnumeratorName = obj as string;
+				    var sEnumeratorName = enumeratorNameValue as string;
 				    if (sEnumeratorName != null)
 				    {
 				        // The softphone counts as hooked up only when the enumerator name equals
