@@ -19,7 +19,7 @@ internal sealed partial class CallController
 	private const int DialpadShowDelayMs = 1000;
 
 	/// <summary>
-	/// True while the headset rings for the incoming call pSametimeId.
+	/// True while the headset rings for the incoming call _ringingCallId.
 	/// </summary>
 	private bool _ringing;
 	private string _callerId = string.Empty;
@@ -96,7 +96,7 @@ internal sealed partial class CallController
 		}
 		bool firstTimeRun = _activeCallId == null;
 		_activeCallId = imId;
-		pSametimeId = imId;
+		_ringingCallId = imId;
 		_ringing = true;
 		_callerId = callerId;
 		QueueCallEvent(CallInfo.CallState.IncomingRing, imId, firstTimeRun);
@@ -129,7 +129,7 @@ internal sealed partial class CallController
 		_activeCallId = imId;
 		_callActive = true;
 		_ringing = false;
-		pSametimeId = string.Empty;
+		_ringingCallId = string.Empty;
 		QueueCallEvent(CallInfo.CallState.InProgress, imId, firstTimeRun);
 	}
 
@@ -240,7 +240,7 @@ internal sealed partial class CallController
 		_callActive = false;
 		_ringing = false;
 		_callerId = string.Empty;
-		pSametimeId = string.Empty;
+		_ringingCallId = string.Empty;
 	}
 
 	/// <summary>

@@ -21,7 +21,7 @@ internal sealed partial class CallController : ContextBoundObject
 	private List<CallInfo> _callQueue;
 	private System.Threading.Timer _setTimer;
 	private System.Threading.Timer _dialpadShowTimer;
-	private string pSametimeId = string.Empty;
+	private string _ringingCallId = string.Empty;
 
 	#endregion
 
