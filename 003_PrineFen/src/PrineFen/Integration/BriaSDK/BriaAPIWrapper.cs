@@ -1112,12 +1112,12 @@ namespace PrineFen.Integration.BriaSDK
         public void HandleAudioDeviceChangeStatus(ArrayList data)
         {
             var deviceDetailsList = new List<DeviceDetails>();
-            foreach (Hashtable h in data)
+            foreach (Hashtable deviceHashtable in data)
             {
-                var detailsObj = h["selected Mode"];
-                if (detailsObj != null && (string)h["selected Mode"] != "ringOn")
+                var selectedMode = deviceHashtable["selected Mode"];
+                if (selectedMode != null && (string)deviceHashtable["selected Mode"] != "ringOn")
                 {
-                    DeviceDetails details = new DeviceDetails((string)h["name"], (string)h["selected Mode"], (string)h["type"]);
+                    DeviceDetails details = new DeviceDetails((string)deviceHashtable["name"], (string)deviceHashtable["selected Mode"], (string)deviceHashtable["type"]);
 
                     deviceDetailsList.Add(details);
                 }
