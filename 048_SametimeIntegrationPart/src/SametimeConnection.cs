@@ -795,9 +795,8 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 	/// <param name="extra">String.</param>
 	private void SplitSametimeData( string data, ref string command, ref string id, ref string extra )
 	{
-		string lData = data;
 		// Splitting on single spaces drops empty entries, so runs of spaces collapse into one.
-		string [] parts = lData.Split(new char [] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		string [] parts = data.Split(new char [] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		if(parts.Length > 0)
 		{
 			command = parts[0];
