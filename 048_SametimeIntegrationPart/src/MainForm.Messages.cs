@@ -73,13 +73,13 @@ internal sealed partial class MainForm
     /// The plugin connection reports its state; it is connected once the plugin has set up the
     /// call connection.
     /// </summary>
-    private void KeyPressEvent(string message)
+    private void ConnectionStatusChanged(string message)
     {
         if (InvokeRequired)
         {
             if (IsHandleCreated)
             {
-                BeginInvoke(new LogMessageHandler(KeyPressEvent), message);
+                BeginInvoke(new LogMessageHandler(ConnectionStatusChanged), message);
             }
             return;
         }

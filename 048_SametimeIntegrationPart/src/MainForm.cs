@@ -46,7 +46,7 @@ internal sealed partial class MainForm : System.Windows.Forms.Form
 
         // The plugin connection is created last and stays idle until SetWindowHandle arms its
         // connect timer.
-        _eventListener = new SametimeConnection(new LogMessageHandler(KeyPressEvent));
+        _eventListener = new SametimeConnection(new LogMessageHandler(ConnectionStatusChanged));
     }
 
     #endregion
