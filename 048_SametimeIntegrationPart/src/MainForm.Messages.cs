@@ -16,7 +16,7 @@ internal sealed partial class MainForm
         BeginInvoke(new Action<bool>(ShowSoftphone), inFocus);
     }
 
-    public void TryUpdateSoftphoneDeviceFirmware(List<string> usbDevicePaths)
+    public void DeviceAdd(List<string> usbDevicePaths)
     {
         _devicesManager.DeviceAdded(usbDevicePaths);
     }

@@ -116,7 +116,7 @@ namespace SametimeIntegration_Part
             {
                 // The firmware work is handed to _queueFenlarioDevicesChanged rather than run on the
                 // caller's thread.
-                var deviceChanged = (Action<List<string>>) this.TryUpdateSoftphoneDeviceFirmware;
+                var deviceChanged = (Action<List<string>>) this.DeviceAdd;
                 // With no worker set, the event is dropped silently.
                 if (this._queueFenlarioDevicesChanged != null)
                     this._queueFenlarioDevicesChanged.Invoke(deviceChanged, usbDevicePaths);
@@ -364,10 +364,10 @@ namespace SametimeIntegration_Part
 
         #region Sametime Related Methods
 
-        private void TryUpdateSoftphoneDeviceFirmware(List<string> usbDevicePaths)
+        private void DeviceAdd(List<string> usbDevicePaths)
         {
             // Runs on the worker and assumes _queueFenlarioDevicesChanged is still set.
-            this._queueFenlarioDevicesChanged.TryUpdateSoftphoneDeviceFirmware(usbDevicePaths);
+            this._queueFenlarioDevicesChanged.DeviceAdd(usbDevicePaths);
         }
 
         private void DeviceRemove(List<string> usbDevicePaths)
