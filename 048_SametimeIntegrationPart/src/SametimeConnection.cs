@@ -29,7 +29,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 	private TcpClient _client = null;
 	private NetworkStream _ns = null;
 
-	private LogMessageHandler _telephonyEventDataAction;
+	private LogMessageHandler _connectionStatusAction;
 	private Timer _startSametimeAppTimer;
 	private Timer _declineCallTimeoutTimer;
 	private Thread _receiveThread;
@@ -38,9 +38,9 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 	private string callerNumber = String.Empty;
 	private string _commonAppDataDir = string.Empty;
 			
-	public SametimeConnection(LogMessageHandler telephonyEventDataAction)
+	public SametimeConnection(LogMessageHandler connectionStatusAction)
 	{
-		_telephonyEventDataAction = telephonyEventDataAction;			
+		_connectionStatusAction = connectionStatusAction;			
 		// Created disarmed; the 15000 ms period is used only once Change arms it.
 		_startSametimeAppTimer = new Timer( new TimerCallback(StartSametimeAppThread), null, Timeout.Infinite, 15000);
 		// Created disarmed; armed when an incoming-call id is queued for decline.
@@ -51,7 +51,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 	public void SetWindowHandle(IntPtr handle)
 	{
 		_sametimeAppHandle = handle;
-		_telephonyEventDataAction(StringTable.Get(-1650370338));
+		_connectionStatusAction(StringTable.Get(-1650370338));
 		// Starts connect attempts right away and repeats them every 15 s until one succeeds.
 		_startSametimeAppTimer.Change(0, 15000);				
 	}
@@ -98,7 +98,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 			// Stops retrying once connected. CloseConnection arms the timer again.
 			_startSametimeAppTimer.Change(Timeout.Infinite, 15000);
 			_closedByPlugin = false;
-			_telephonyEventDataAction(StringTable.Get(-1650370338));
+			_connectionStatusAction(StringTable.Get(-1650370338));
 		}
 		catch(SocketException se)
 		{				
@@ -151,7 +151,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 		catch(Exception e)
 		{
 			// Any non-socket failure also just logs; the periodic timer keeps retrying.
-			_telephonyEventDataAction(StringTable.Get(-1650370338));
+			_connectionStatusAction(StringTable.Get(-1650370338));
 			Logger.Write(StringTable.Get(-1650372128) + e.Message);
 			return;
 		}
@@ -172,17 +172,17 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 			}
 			catch(ObjectDisposedException ode)
 			{
-				_telephonyEventDataAction(StringTable.Get(-1650371116));
+				_connectionStatusAction(StringTable.Get(-1650371116));
 				Logger.Write(StringTable.Get(-1650372149) + ode.Message);
 			}
 			catch (InvalidOperationException ioe)
 			{
-				_telephonyEventDataAction(StringTable.Get(-1650371116));
+				_connectionStatusAction(StringTable.Get(-1650371116));
 				Logger.Write(StringTable.Get(-1650372210) + ioe.Message);
 			}
 			catch(Exception ex)
 			{
-				_telephonyEventDataAction(StringTable.Get(-1650371116));
+				_connectionStatusAction(StringTable.Get(-1650371116));
 				Logger.Write(StringTable.Get(-1650372285) + ex.Message);
 			}
 		}
@@ -239,7 +239,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 		Logger.Write(StringTable.Get(-1650372341));
 		// Reconnect attempts resume after 15 s and then repeat every 15 s.
 		_startSametimeAppTimer.Change(15000, 15000);
-		_telephonyEventDataAction(StringTable.Get(-1650370338));
+		_connectionStatusAction(StringTable.Get(-1650370338));
 	}
 
 	/// <summary>
@@ -638,7 +638,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 			}
 			if(currentState == StringTable.Get(-1650373569))
 			{
-				_telephonyEventDataAction(StringTable.Get(-1650369868));
+				_connectionStatusAction(StringTable.Get(-1650369868));
 				// Remembers the number from the setup message. Later connect, disconnect and
 				// answer messages are ignored unless their extra equals it.
 				callerNumber = extra;
@@ -646,7 +646,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 			}
 			else if(currentState == StringTable.Get(-1650373592))
 			{
-				_telephonyEventDataAction(StringTable.Get(-1650370338));
+				_connectionStatusAction(StringTable.Get(-1650370338));
 				CallController.GetInstance().SetSoftphone(null);
 			}
 			else if(currentState == StringTable.Get(-1650373606))
