@@ -13,7 +13,7 @@ internal sealed partial class MainForm
     /// </summary>
     public void QueueSoftphoneInFocusState(bool inFocus)
     {
-        BeginInvoke(new Action<bool>(ShowSoftphone), inFocus);
+        BeginInvoke(new Action<bool>(EnableCallController), inFocus);
     }
 
     public void DeviceAdd(List<string> usbDevicePaths)
@@ -39,9 +39,9 @@ internal sealed partial class MainForm
     /// <summary>
     /// The headset's buttons go to Sametime only while it is the softphone in focus.
     /// </summary>
-    private void ShowSoftphone(bool show)
+    private void EnableCallController(bool enable)
     {
-        CallController.GetInstance().Enable(show);
+        CallController.GetInstance().Enable(enable);
     }
 
     /// <summary>

@@ -34,12 +34,12 @@ internal sealed partial class MainForm : System.Windows.Forms.Form
         //
         InitializeComponent();
 
-        // The device manager must exist before ShowSoftphone and Start, which run next.
+        // The device manager must exist before EnableCallController and Start, which run next.
         _devicesManager = new DeviceManager(new LogMessageHandler(DeviceChanged));
         
-        // The softphone is shown only when this integration's Id equals the one currently in
+        // The call controller is enabled only when this integration's Id equals the one currently in
         // focus.
-        ShowSoftphone(sametimeIntegration.Id.Equals(sametimeIntegration.SoftphoneInFocus));
+        EnableCallController(sametimeIntegration.Id.Equals(sametimeIntegration.SoftphoneInFocus));
         
         // Start device management.
         _devicesManager.Start();
