@@ -105,7 +105,7 @@ namespace GaldeviaOneXV3Integration
                         CallManager.Headset = null;
                     }
                     ReSetEventHandlers();
-                    availableDevices.ForEach(d => ((IDisposable)d).Dispose());
+                    availableDevices.ForEach(d => d.Dispose());
                     availableDevices.Clear();
 
                     logger.Write("AVAYAONEXV3: Disconnected from Fenlario Device Service");
@@ -210,7 +210,7 @@ namespace GaldeviaOneXV3Integration
                         CallManager.FromHeadsetLineBusyChanged(false);
 
                     }
-                    ((IDisposable)removedDevice).Dispose();
+                    removedDevice.Dispose();
                 }
             }
         }
@@ -442,13 +442,13 @@ namespace GaldeviaOneXV3Integration
                     {
                         if (!Equals(d, currentDevice))
                         {
-                            ((IDisposable)d).Dispose();
+                            d.Dispose();
                         }
                     });
                     availableDevices.Clear();
                     if (currentDevice != null)
                     {
-                        ((IDisposable)currentDevice).Dispose();
+                        currentDevice.Dispose();
                         // Cleared so that nothing later reaches the disposed device through this
                         // provider.
                         currentDevice = null;

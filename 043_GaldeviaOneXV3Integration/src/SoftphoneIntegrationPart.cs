@@ -313,13 +313,13 @@ namespace GaldeviaOneXV3Integration
             logger.Write("AVAYAONEXV3: SoftphoneIntegrationPart.Stop - Stopping integration thread");
             if (headsetProvider != null)
             {
-                ((IDisposable)headsetProvider).Dispose();
+                headsetProvider.Dispose();
                 headsetProvider = null;
             }
             if (softphoneAdaptor != null)
             {
                 softphoneAdaptor.Disconnect();
-                ((IDisposable)softphoneAdaptor).Dispose();
+                softphoneAdaptor.Dispose();
                 softphoneAdaptor = null;
             }
             logger.Write("AVAYAONEXV3: SoftphoneIntegrationPart.Stop - The integration thread has stopped");
