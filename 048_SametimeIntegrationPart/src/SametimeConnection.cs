@@ -324,7 +324,7 @@ internal sealed class SametimeConnection : ISoftphoneCallbacks
 			}
 			finally
 			{
-				((IDisposable) sw).Dispose();
+				sw.Dispose();
 			}
 														
 			StringBuilder jarParameter = new StringBuilder();
