@@ -30,8 +30,8 @@ namespace CydaZo.Commands
         }
 
         /// <summary>
-        /// Matching failures are reported on the console and still return Success, so callers
-        /// cannot tell an error from an empty result by exit code.
+        /// Matching failures are reported on the console and return the exit code of their
+        /// exception, as a failed update does.
         /// </summary>
         public override async Task<ExitCode> InvokeAsync(DeviceInfoSettings settings)
         {
@@ -53,6 +53,7 @@ namespace CydaZo.Commands
             catch (DeviceMatchingException e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                return ExitCodeExceptionMapping.GetExitCode(e);
             }
             catch (Exception e)
             {
@@ -60,6 +61,7 @@ namespace CydaZo.Commands
                 // log.
                 Console.WriteLine("An unexpected error occurred");
                 logger.LogError(e, $"An unexpected error occurred: {e.Message}");
+                return ExitCodeExceptionMapping.GetExitCode(e);
             }
             return ExitCode.Success;
         }

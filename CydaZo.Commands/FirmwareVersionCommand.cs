@@ -19,8 +19,8 @@ namespace CydaZo.Commands
         }
 
         /// <summary>
-        /// Every failure is logged and still returns Success; only the version, or the error line,
-        /// reaches the console.
+        /// Every failure is logged and returns the exit code of its exception; only the version,
+        /// or the error line, reaches the console.
         /// </summary>
         public override async Task<ExitCode> InvokeAsync(FirmwareVersionSettings parameters)
         {
@@ -33,6 +33,7 @@ namespace CydaZo.Commands
             {
                 Console.WriteLine("An unexpected error occurred");
                 logger.LogError(e, $"An unexpected error occurred: {e.Message}");
+                return ExitCodeExceptionMapping.GetExitCode(e);
             }
 
             return ExitCode.Success;

@@ -23,8 +23,8 @@ namespace CydaZo.Commands
         }
 
         /// <summary>
-        /// Errors while listing are logged and shown as a generic line, and the command still
-        /// returns Success.
+        /// Errors while listing are logged and shown as a generic line, and the command returns
+        /// the exit code of the exception.
         /// </summary>
         public override async Task<ExitCode> InvokeAsync(AttachedDeviceListSettings settings)
         {
@@ -58,6 +58,7 @@ namespace CydaZo.Commands
             {
                 Console.WriteLine("An unexpected error occurred");
                 logger.LogError(e, $"An unexpected error occurred: {e.Message}");
+                return ExitCodeExceptionMapping.GetExitCode(e);
             }
 
             return ExitCode.Success;

@@ -21,8 +21,8 @@ namespace CydaZo.Commands
         }
 
         /// <summary>
-        /// Matching errors show their message and other failures are logged; both still return
-        /// Success.
+        /// Matching errors show their message and other failures are logged; both return the
+        /// exit code of their exception.
         /// </summary>
         public override async Task<ExitCode> InvokeAsync(DeviceMatchSettings settings)
         {
@@ -44,11 +44,13 @@ namespace CydaZo.Commands
             catch (DeviceMatchingException e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                return ExitCodeExceptionMapping.GetExitCode(e);
             }
             catch (Exception e)
             {
                 Console.WriteLine("An unexpected error occurred");
                 logger.LogError(e, $"An unexpected error occurred: {e.Message}");
+                return ExitCodeExceptionMapping.GetExitCode(e);
             }
 
             return ExitCode.Success;

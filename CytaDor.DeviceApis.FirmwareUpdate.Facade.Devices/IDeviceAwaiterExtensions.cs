@@ -15,9 +15,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices
 
         public static Task<IFwuGnpDevice> WaitForDeviceInNormalModeWithDfuPidAsync(this IDeviceAwaiter deviceWaiter, ProductId productId, TimeSpan maxWait)
         {
-            // Compares the normal mode product id, even though the method name mentions the DFU
-            // pid.
-            return deviceWaiter.WaitForDeviceInNormalModeAsync((device) => Task.FromResult(device.NormalModeProductId == productId), maxWait);
+            return deviceWaiter.WaitForDeviceInNormalModeAsync((device) => Task.FromResult(device.FirmwareUpdateModeProductId == productId), maxWait);
         }
 
         public static Task<IRecoverableDevice> WaitForDeviceInDfuModeWithProductId(this IDeviceAwaiter deviceWaiter, ProductId productId, TimeSpan maxWait)

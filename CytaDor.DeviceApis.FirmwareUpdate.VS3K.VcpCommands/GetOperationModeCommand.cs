@@ -1,4 +1,5 @@
 using CytaDor.DeviceApis.FirmwareUpdate.VS3K.VcpResults;
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -40,8 +41,13 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.VS3K.VcpCommands
                 mibParam.GetLeafSizeString()
             };
 
-            // The exit status is never checked, so a failed run is handed straight to the parser.
             var commandResult = await Executor.ExecuteAsync(args).ConfigureAwait(false);
+
+            if (!commandResult.IsSuccess)
+            {
+                throw new InvalidOperationException(
+                    $"Failed to get operation mode. Exit code: {commandResult.ExitCode}. Error: {commandResult.StandardError}");
+            }
 
             return ParseOutput(commandResult);
         }

@@ -167,7 +167,8 @@ namespace CytaDor.DeviceApis.LanvaRen
                 throw new InvalidOperationException("The packet is incomplete.");
             }
 
-            return GnpPacket.Read(this.data);
+            var packet = GnpPacket.Read(this.data);
+            return packet.WithData(parser.Read(packet.Subcommand, packet.Type, packet.Data.GetBytes()));
         }
     }
 }

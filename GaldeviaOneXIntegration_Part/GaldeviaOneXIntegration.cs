@@ -300,7 +300,9 @@ namespace GaldeviaOneXIntegration_Part
                 mainForm = new MainForm(this) { IsInFocus = isInFocus };
 
                 // Signalled before ConnectToGaldeviaOneX, so Start does not wait for the connection
-                // attempt itself.
+                // attempt itself. IsStarted is set first, so a fault continuation always clears it
+                // after.
+                IsStarted = true;
                 mainFormStartedEvent.Set();
 
                 mainForm.ConnectToGaldeviaOneX();
@@ -327,8 +329,7 @@ namespace GaldeviaOneXIntegration_Part
                 }
             }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
 
-            // Blocks the caller for at most 10 seconds until the worker has created mainForm. Start
-            // marks the integration started only if the form exists by then.
+            // Blocks the caller for at most 10 seconds until the worker has created mainForm.
             if (!mainFormStartedEvent.WaitOne(10000)) // 10 seconds
             {
                 Logger.Write("AVAYAONEX integration did not start");
@@ -336,8 +337,6 @@ namespace GaldeviaOneXIntegration_Part
             }
 
             Logger.Write("AVAYAONEX integration is now started");
-
-            IsStarted = true;
         }
 
         public void Stop()

@@ -73,8 +73,8 @@ namespace GaldeviaOneXV3Integration.GaldeviaSDK
         public void Stop()
         {
             m_stopRequested = true;
-            Pipe.Close();
-            Pipe.Dispose();
+            Pipe?.Close();
+            Pipe?.Dispose();
         }
         #endregion
 
@@ -86,7 +86,7 @@ namespace GaldeviaOneXV3Integration.GaldeviaSDK
         /// </summary>
         public void Write(string message)
         {
-            if (Pipe.IsConnected && Pipe.CanWrite)
+            if (Pipe != null && Pipe.IsConnected && Pipe.CanWrite)
             {
                 if (PipeWriter == null)
                 {

@@ -273,6 +273,8 @@ namespace GaldeviaOneXV3Integration
 
             Task.Factory.StartNew(() =>
             {
+                // Set before the signal, so a fault continuation always clears it after.
+                IsStarted = true;
                 softphoneInterfaceStartedEvent.Set();
                 headsetProvider.IsInFocus = isInFocus;
                 headsetProvider.Start();
@@ -294,10 +296,9 @@ namespace GaldeviaOneXV3Integration
                 }
                 return;
             }, TaskContinuationOptions.OnlyOnFaulted);
-            // Waits at most 10 seconds; IsStarted is set whether or not the signal arrived.
+            // Waits at most 10 seconds for the worker to start.
             softphoneInterfaceStartedEvent.WaitOne(10000);
             logger.Write("AVAYAONEXV3: SoftphoneIntegrationPart.Start - integration is now started");
-            IsStarted = true;
         }
 
         /// <summary>

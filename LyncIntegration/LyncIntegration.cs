@@ -329,7 +329,9 @@ namespace LyncIntegration
                 mainForm = new Integration.MainForm(UpdateState);
 
                 // Signalled right after construction and before ConnectToSoftphone, so Start does
-                // not wait for the connection.
+                // not wait for the connection. IsStarted is set first, so a fault continuation
+                // always clears it after.
+                IsStarted = true;
                 lyncInterfaceStartedEvent.Set();
 
                 mainForm.IsInFocus = isInFocus;
@@ -358,7 +360,7 @@ namespace LyncIntegration
                 }
             }, TaskContinuationOptions.OnlyOnFaulted);
 
-            // Returns after at most 10000 ms. IsStarted is set only if the form signalled by then.
+            // Returns after at most 10000 ms, once the form has signalled.
             if (!lyncInterfaceStartedEvent.WaitOne(10000))
             {
                 Logger.Write("LYNC integration did not start");
@@ -366,8 +368,6 @@ namespace LyncIntegration
             }
 
             Logger.Write("LYNC integration is now started");
-
-            IsStarted = true;
         }
 
         /// <summary>

@@ -281,7 +281,9 @@ namespace PrineFen
                 {
                     this.mainForm = new MainForm(this);
                     // Signalled once the form is constructed and before connecting, so Start does
-                    // not wait for the connection.
+                    // not wait for the connection. IsStarted is set first, so a fault continuation
+                    // always clears it after.
+                    this.IsStarted = true;
                     mainFormStartedEvent.Set();
 
                     this.mainForm.IsInFocus = this.isInFocus;
@@ -316,8 +318,7 @@ namespace PrineFen
                 },
                 TaskContinuationOptions.OnlyOnFaulted);
 
-            // Waits at most 10 000 ms. IsStarted becomes true only if the form was constructed in
-            // time.
+            // Waits at most 10 000 ms for the form to be constructed.
             if (!mainFormStartedEvent.WaitOne(10000))
             {
                 Logger.Write("MELTAFENBRIA integration did not start");
@@ -325,7 +326,6 @@ namespace PrineFen
             }
 
             Logger.Write("MELTAFENBRIA integration is now started");
-            this.IsStarted = true;
         }
 
         /// <summary>

@@ -323,8 +323,7 @@ namespace SametimeIntegration_Part
             // Runs only if initialization throws; it resets the state and reports the exception.
             initializeTask.ContinueWith(this.InitializeFailed, TaskContinuationOptions.OnlyOnFaulted);
             
-            // Waits at most 10 seconds (10 * 1000 ms); started is set true only if initialization
-            // signalled by then.
+            // Waits at most 10 seconds (10 * 1000 ms) for initialization to signal.
             if (!startedEvent.WaitOne(10 * 1000))
             {
                 Logger.Write("Sametime Part did not start");
@@ -332,7 +331,6 @@ namespace SametimeIntegration_Part
             }
 
             Logger.Write("Sametime Part Started");
-            this.SetIsStarted(true);
         }
 
         public void Stop()
@@ -386,6 +384,8 @@ namespace SametimeIntegration_Part
             var mainForm = new MainForm(this);
             var handle = mainForm.Handle;
             this._queueFenlarioDevicesChanged = mainForm;
+            // Set before the signal, so InitializeFailed always clears it after.
+            this.SetIsStarted(true);
             startedEvent.Set();
             Application.Run();
         }

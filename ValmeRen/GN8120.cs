@@ -83,8 +83,8 @@ namespace ValmeRen
         }
 
         /// <summary>
-        /// Only VoiceMail is forwarded, as Flash with no value; every other button event is
-        /// dropped.
+        /// VoiceMail is forwarded as Flash with no value; every other button event is forwarded
+        /// as it is.
         /// </summary>
         internal override void RaiseButtonEvent(ButtonId buttonId, bool? value)
         {
@@ -92,6 +92,10 @@ namespace ValmeRen
             {
                 // The 'VoiceMail' button has been translated into the 'Flash' button (by the GNDeviceInterface DLL).
                 base.RaiseButtonEvent(ButtonId.Flash, null);
+            }
+            else
+            {
+                base.RaiseButtonEvent(buttonId, value);
             }
         }
 

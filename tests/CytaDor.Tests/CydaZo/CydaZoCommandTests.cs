@@ -67,6 +67,10 @@ namespace CytaDor.Tests.CydaZo
             var table = CydaZoRun.Main("-info", "-p", "24B0", "-format", "Tabular");
             Assert.Equal(0, table.ExitCode);
             Assert.Contains(table.Output.Split('\n'), l => l.Contains("Fenlario Bulk Test Headset") && l.Contains("70BF92C1B0B1") && l.Contains("18"));
+
+            // The product id of one headset with the serial number of the other.
+            var conflict = CydaZoRun.Main("-info", "-p", "4001", "-esn", "70BF92C1B0B1");
+            Assert.Equal((35, "Error: The provided device identification parameters are in conflict with each other."), (conflict.ExitCode, conflict.Output.Trim()));
         }
 
         [Fact]
